@@ -9,14 +9,9 @@ using System.Net;
 using System.IO;
 
 using CommonLib;
-using CommonLib.Command;
 using CommonLib.Control;
-using CommonLib.IPAutoScan;
-using CommonLib.Structure;
 using CommonLib.Units;
 
-using DllMstrSysMan.Network;
-using DllMstrSysMan.Log;
 
 using MSLib;
 using MSLib.MSInfo;
@@ -147,8 +142,9 @@ namespace DllMstrSysMan
             IPEndPoint iep = null;
 
              // Replies are broadcast on the master-to-client port rather than sent to the
-             // requester's address.
-             iep = new IPEndPoint(IPAddress.Broadcast, AUTOSCAN.MASTER_TO_CLIENT);
+             // requester's address, unless the settings name the reply address.
+             string strReplyAddr = MSInfoManager.IniReadValue(MSInfoManager.CommonSession, "AutoScanReplyAddress");
+             iep = new IPEndPoint(strReplyAddr == "" ? IPAddress.Broadcast : IPAddress.Parse(strReplyAddr), AUTOSCAN.MASTER_TO_CLIENT);
             MasterServer _ms = m_sysCtrl.GetMasterServerFromObjlist();
 
             string strMacAddr = "";

@@ -2,11 +2,8 @@ using System;
 
 
 using CommonLib;
-using CommonLib.IManager;
-using CommonLib.Command;
 using CommonLib.Control;
 
-using DllMstrSysMan.Log;
 using System.Net.Sockets;
 using CommonLib.Units;
 

@@ -1,13 +1,8 @@
 using CommonLib;
-using CommonLib.IManager;
 using CommonLib.Control;
 using CommonLib.Units;
 
-using DllMstrSysMan.Event;
-using DllMstrSysMan.Log;
-using DllMstrSysMan.Network;
 
-using CommonUtil.GenesisInvoker;
 
 namespace DllMstrSysMan
 {

@@ -1,6 +1,4 @@
 using CommonLib;
-using CommonLib.IManager;
-using CommonLib.Command;
 using CommonLib.Units;
 
 namespace DllMstrSysMan

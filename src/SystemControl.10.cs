@@ -13,18 +13,13 @@ using PipLibrary;
 
 using MSLib;
 using MSLib.MSInfo;
-using MSLib.Streaming;
-using MSLib.Config;
-using MSLib.Sensor;
 
 using CommonLib;
 using CommonLib.Units;
-using CommonLib.Camera;
 using CommonLib.Control;
 using CommonUtil;
 using System.Management;
 using System.Text.RegularExpressions;
-using CommonLib.Streaming;
 
 #endregion Using Directives
 

@@ -1,6 +1,5 @@
 using CommonLib;
 using CommonLib.Control;
-using CommonLib.Def;
 using CommonLib.Units;
 using CommonUtil;
 using MSLib;

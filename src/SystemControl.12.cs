@@ -5,11 +5,8 @@ using System.Collections.Generic;
 using MSLib;
 using MSLib.MSInfo;
 using CommonLib;
-using CommonLib.Model.Db;
-using CommonLib.Model.Setting;
 using CommonLib.Units;
 using CommonLib.Control;
-using CommonLib.Control.PipLib;
 using System.Runtime.CompilerServices;
 
 namespace DllMstrSysMan

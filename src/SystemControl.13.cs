@@ -5,15 +5,12 @@ using System.Collections.Generic;
 using System.Management;
 using CommonLib;
 using CommonLib.Control;
-using CommonLib.IPCamInfo;
 using CommonLib.Units;
 using CommonUtil;
 using MSLib;
 using MSLib.Utility;
 using MSLib.MSInfo;
-using MSLib.HTTP;
 using System.Security.Cryptography;
-using CabLib;
 using PipLibrary;
 
 namespace DllMstrSysMan

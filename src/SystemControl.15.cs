@@ -4,12 +4,10 @@ using System.Collections.Generic;
 
 using CommonLib;
 using CommonLib.Control;
-using CommonLib.Config;
 
 using MSLib;
 using MSLib.Utility;
 
-using NUtil;
 
 using CResCode = CommonLib.RES_CODE;
 using CAction = CommonLib.ACTION_TYPE;
@@ -22,7 +20,6 @@ using System.Management;
 
 using System.Net.NetworkInformation;
 using CommonLib.Units;
-using CommonLib.Common.Control;
 
 namespace DllMstrSysMan
 {

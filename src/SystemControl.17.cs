@@ -4,11 +4,8 @@ using System.Linq;
 
 using CommonLib;
 using CommonLib.Control;
-using CommonLib.Common;
 using CommonLib.Units;
-using CommonLib.Support;
 using CommonUtil;
-using CommonUtil.Utilities;
 
 using WebCam = CommonLib.Units.Camera;
 

@@ -6,16 +6,12 @@ using System.Net.Sockets;
 using System.Management;
 using CommonLib;
 using CommonLib.Control;
-using CommonLib.Info;
-using CommonLib.Packet;
 using CommonLib.Units;
-using CommonLib.Util;
 using MSLib;
 using MSLib.MSInfo;
 using CommonUtil;
 using PipLibrary;
 using System.Collections.Concurrent;
-using CabLibrary;
 
 namespace DllMstrSysMan	// main data control & logical engine
 {

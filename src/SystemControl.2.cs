@@ -4,24 +4,13 @@ using System.Net.Sockets;
 using System.Management;
 
 using CommonLib;
-using CommonLib.COMMON;
 using CommonLib.Control;
 using CommonLib.Units;
-using CommonLib.XmlClass;
-using CommonLib.Network;
-using CommonLib.Recording;
-using CommonLib.Print;
-using CommonLib.AVDLL;
 
 
 using CommonUtil;
-using CommonUtil.Network;
-using CommonUtil.Image;
-using CommonUtil.Control;
-using CommonUtil.COMMON;
 
 using MSLib;
-using MSLib.Init;
 
 
 

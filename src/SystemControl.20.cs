@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using CommonLib;
-using CommonLib.IManager;
 using CommonLib.Control;
 using CommonLib.Units;
 

@@ -14,8 +14,6 @@ using CommonLib;
 using CommonLib.Units;
 using CommonLib.Control;
 using CommonUtil;
-using ManagedCBThread;
-using TimeZone4Win;
 using MSLib; 
 using MSLib.MSInfo;
 

@@ -6,10 +6,6 @@ using System.Net.NetworkInformation;
 using CommonLib;
 using CommonLib.Units;
 using CommonLib.Control;
-using CommonLib.Device;
-using CommonLib.Event;
-using CommonLib.Security;
-using CommonLib.Request;
 
 namespace DllMstrSysMan
 {

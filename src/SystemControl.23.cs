@@ -6,13 +6,8 @@ using System.Threading;
 using System.Diagnostics;
 
 using CommonLib;
-using CommonLib.Command;
-using CommonLib.Data;
-using CommonLib.Def;
-using CommonLib.IManager;
 using CommonLib.Control;
 using CommonLib.Units;
-using CommonLib.Util;
 
 using CommonUtil;
 using System.Management;

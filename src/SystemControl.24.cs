@@ -8,13 +8,10 @@ using Microsoft.Win32;
 
 using CommonLib;
 using CommonLib.Units;
-using CommonLib.RemoteCli;
-using CommonLib.ASRecord;
 using CommonLib.Control;
 using CommonUtil;
 
 using PipLibrary;
-using CabLib;
 
 
 namespace DllMstrSysMan {

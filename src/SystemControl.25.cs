@@ -1,14 +1,12 @@
 using CommonLib;
 using CommonLib.Units;
 using CommonLib.Control;
-using CommonLib.IManager;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using PipeLibrary;
 namespace DllMstrSysMan
 {
     internal partial class SystemControl
@@ -293,7 +291,7 @@ namespace DllMstrSysMan
             // The requestor is pushed so the license manager can tie the answer to this manager's
             // sequence ID.
             reqObj.PushRequestor(m_MstrSysManager.ManType, m_MstrSysManager.GetNextSeqID());
-            if (m_ILicenseMan.Request(reqObj) != RET_TYPE.SUCCESS)
+            if (m_ILicenseMan.Request(reqObj) != (int)RET_TYPE.SUCCESS)
             {
                 OutputDebugString(LOG_TYPE.LOG_ERROR, "CheckLicense", "Fail to request to license manager!", null);
                 result = RET_TYPE.FAIL;

@@ -4,7 +4,6 @@ namespace DllMstrSysMan
     using System.Collections.Generic;
     using CommonLib;
     using CommonLib.Control;
-    using CommonLib.IManager;
     using CommonLib.Units;
 
     /// <summary>

@@ -7,18 +7,12 @@ using System.Runtime.InteropServices;
 
 using CommonLib;
 using CommonLib.Units;
-using CommonLib.ELV;
-using CommonLib.IPAutoScan;
 using CommonLib.Control;
-using CommonLib.Structure;
 
 using MSLib.MSInfo;
-
-using DllMstrSysMan.Event;
 using DllMstrSysMan.Network;
-using DllMstrSysMan.Log;
 
-using CommonUtil.GenesisInvoker;
+
 
 namespace DllMstrSysMan
 {

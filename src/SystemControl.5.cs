@@ -28,7 +28,7 @@ namespace DllMstrSysMan
             if (deviceReq == null)
             {
                 reqObj.m_nResCode = RES_CODE.INVALIED_DEVICE_ID;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             // The family is the device and its child units; each member is reset and saved one at
@@ -52,7 +52,7 @@ namespace DllMstrSysMan
                     if (UpdateUnitToDB(deviceFamilyList[i]) != 0)
                     {
                         reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
                 }
 
@@ -63,7 +63,7 @@ namespace DllMstrSysMan
                     if (UpdateUnitToDB(deviceFamilyList[i]) != 0)
                     {
                         reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
 
                     NVRUtil.OutputDebugString(OUTPUT_LEVEL.NORMAL, this,
@@ -81,7 +81,7 @@ namespace DllMstrSysMan
                             // failure path as well as on the notify failure and on success.
                             m_hDeviceDisconnectDoneEvent.Set();
                         }
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
                 }
 
@@ -97,7 +97,7 @@ namespace DllMstrSysMan
                     {
                         m_hDeviceDisconnectDoneEvent.Set();
                     }
-                    return -1;
+                    return (RET_TYPE)(-1);
                 }
             }
 
@@ -142,7 +142,7 @@ namespace DllMstrSysMan
 
         private CommonLib.RET_TYPE CreateUnit(CommonLib.RequestObj reqObj)
         {
-            RET_TYPE ret = -1;
+            RET_TYPE ret = (RET_TYPE)(-1);
 
             // Schedule, holiday, archiving and network-disk requests are answered synchronously.
             // Storage and device registration are not.
@@ -180,7 +180,7 @@ namespace DllMstrSysMan
 
         private RET_TYPE OnCreateUnit(CommonLib.RequestObj reqObj)
         {
-            RET_TYPE ret = -1;
+            RET_TYPE ret = (RET_TYPE)(-1);
 
             switch (reqObj.m_nSubCommand)
             {
@@ -208,7 +208,7 @@ namespace DllMstrSysMan
 
         private RET_TYPE DeleteGarbageUnit(RequestObj reqObj)
         {
-            RET_TYPE ret = -1;
+            RET_TYPE ret = (RET_TYPE)(-1);
             if (reqObj.m_lstData.Count > 0)
             {
                 Type type = reqObj.m_lstData[0].GetType();
@@ -228,7 +228,7 @@ namespace DllMstrSysMan
                 }
                 else
                 {
-                    ret = 1;
+                    ret = (RET_TYPE)1;
                 }
             }
 
@@ -253,12 +253,12 @@ namespace DllMstrSysMan
                 {
                     if (DeleteUnitFromDB(pDevice) != 0)
                     {
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
 
                     if (DeleteUnitFromObjlist(pDevice) != 0)
                     {
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
                 }
             }
@@ -281,12 +281,12 @@ namespace DllMstrSysMan
                 {
                     if (DeleteUnitFromDB(pDevice) != 0)
                     {
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
 
                     if (DeleteUnitFromObjlist(pDevice) != 0)
                     {
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
                 }
             }
@@ -299,13 +299,13 @@ namespace DllMstrSysMan
             StorageServer pStorage = reqObj.m_lstData[0] as StorageServer;
             if (pStorage == null)
             {
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             if (CheckStorageDuplication(pStorage) != 0)
             {
                 reqObj.m_nResCode = RES_CODE.ERR_REDUNDANT_STORAGE;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             // This expects the master to have at least one NIC entry.
@@ -318,7 +318,7 @@ namespace DllMstrSysMan
             if (CreateUnitToDB(ref pUnit) != 0)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             // The local storage keeps its current server mode. Every other storage is set to
@@ -331,7 +331,7 @@ namespace DllMstrSysMan
             if (InsertUnitToObjlist(pUnit) != 0)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             reqObj.m_nStorageUID = pStorage.m_nUID;
@@ -340,7 +340,7 @@ namespace DllMstrSysMan
                 // If the remote request fails, the DB row written above is deleted so the next
                 // registration does not find a stale row.
                 DeleteUnitFromDB(pUnit);
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             return 0;
@@ -363,7 +363,7 @@ namespace DllMstrSysMan
                             && stg.m_NetworkInfo.m_nStorageRemotePort == storage.m_NetworkInfo.m_nStorageRemotePort
                             && stg.m_nStatus != (int)UNIT_STATUS.UNIT_REMOVED)
                         {
-                            return -1;
+                            return (RET_TYPE)(-1);
                         }
                     }
                 }
@@ -377,7 +377,7 @@ namespace DllMstrSysMan
             Unit pUnit = reqObj.m_lstData[0] as Unit;
             if (pUnit == null)
             {
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             bool bSetDefaultDiskSetting = false;
@@ -387,7 +387,7 @@ namespace DllMstrSysMan
             StorageServer pStorage = pUnit as StorageServer;
             if (pStorage == null)
             {
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             AddAnyAddressToStorageSysNic(pStorage);
@@ -413,24 +413,24 @@ namespace DllMstrSysMan
                 if (UpdateUnitToObjlist(pUnit) != 0)
                 {
                     reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                    return -1;
+                    return (RET_TYPE)(-1);
                 }
             }
 
             if (UpdateUnitToDB(pUnit) != 0)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             if (SendEventWithResponse(reqObj, pUnit, EVENT_TYPE.STORAGE_ADDED) != 0)
             {
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             if (SendUnitListInfoToStorage(pUnit, bSetDefaultDiskSetting) != 0)
             {
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             if (bSetDefaultDiskSetting)
@@ -448,7 +448,7 @@ namespace DllMstrSysMan
                 SyncMasterNic1InfoFromStorageNicInfo(pMaster, pStorage);
                 if (UpdateUnitToDB(pMaster) != 0)
                 {
-                    return -1;
+                    return (RET_TYPE)(-1);
                 }
 
                 StartHeartBeatTimer();
@@ -483,7 +483,7 @@ namespace DllMstrSysMan
             Device device = reqObj.m_lstData[0] as Device;
             if (device == null)
             {
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             List<Unit> storageList = new List<Unit>();
@@ -491,7 +491,7 @@ namespace DllMstrSysMan
             if (storageList.Count == 0)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_INVALED_STORAGE_ID;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             // Only the first storage in the list is checked. Its ACTIVE bit must be set, and other
@@ -499,7 +499,7 @@ namespace DllMstrSysMan
             if ((storageList[0].m_nStatus & (int)UNIT_STATUS.ACTIVE) != (int)UNIT_STATUS.ACTIVE)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_INVALED_STORAGE_ID;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             // The capacity check, duplicate check and temporary-entry cleanup run under one lock,
@@ -511,13 +511,13 @@ namespace DllMstrSysMan
                     if (CheckDeviceFullBeforeRegister() != 0)
                     {
                         reqObj.m_nResCode = RES_CODE.MAX_DEVICE;
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
 
                     if (CheckDeviceDuplication(device) != 0)
                     {
                         reqObj.m_nResCode = RES_CODE.ERR_REDUNDANT_DEVICE;
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
 
                     // New registrations start as temporary devices. A modify-register keeps the
@@ -531,13 +531,13 @@ namespace DllMstrSysMan
                 if (DeleteSameTempDevice(device) != 0)
                 {
                     reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                    return -1;
+                    return (RET_TYPE)(-1);
                 }
 
                 if (DeleteSameTempDeviceWithMAC(device) != 0)
                 {
                     reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                    return -1;
+                    return (RET_TYPE)(-1);
                 }
             }
 
@@ -545,20 +545,20 @@ namespace DllMstrSysMan
             if (CreateUnitToDB(ref pUnit) != 0)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             if (InsertUnitToObjlist(pUnit) != 0)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             reqObj.m_nStorageUID = device.m_nParentPID;
             if (RequestToRemoting(reqObj) != 0)
             {
                 DeleteUnitFromDB(pUnit);
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             return 0;
@@ -581,7 +581,7 @@ namespace DllMstrSysMan
                         dev.m_nDevicePort == device.m_nDevicePort &&
                         dev.m_nStatus != (int)UNIT_STATUS.UNIT_REMOVED)
                     {
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
                 }
                 else if (device.m_nAddressType == (int)Device.ADDRESS_TYPE.NQDDNS)
@@ -589,7 +589,7 @@ namespace DllMstrSysMan
                     if (dev.m_strDDNSID == device.m_strDDNSID &&
                         dev.m_nStatus != (int)UNIT_STATUS.UNIT_REMOVED)
                     {
-                        return -1;
+                        return (RET_TYPE)(-1);
                     }
                 }
             }
@@ -623,7 +623,7 @@ namespace DllMstrSysMan
             // the list, the next registration is refused.
             if (deviceList.Count >= iMaxDevice)
             {
-                return -1;
+                return (RET_TYPE)(-1);
             }
 
             return 0;

@@ -8,21 +8,12 @@ using System.IO;
 using System.IO.Ports;
 
 using CommonLib;
-using CommonLib.Event;
-using CommonLib.Common;
-using CommonLib.Common.EasyMacro;
-using CommonLib.Common.Log;
 using CommonLib.Control;
 
 using CommonLib.Units;
 
-using CommonUtil.Convert;
-using CommonUtil.Control;
-using CommonUtil.ServiceLib.WCF;
 
 using PipLibrary;
-using CabLib;
-using CommonLib.Service;
 
 using System.Management;
 
@@ -30,9 +21,7 @@ namespace DllMstrSysMan
 {
     partial class SystemControl
     {
-        MstrSysManager m_MstrSysManager = null;
 
-        object lockObjList;
 
         RET_TYPE OnCreateDevice(RequestObj reqObj)
         {

@@ -4,7 +4,6 @@ namespace DllMstrSysMan
     using CommonLib.Control;
     using CommonLib.Units;
     using CommonUtil;
-    using CommonUtil.Adapter;
     using MSLib;
     using MSLib.MSInfo;
     using MSLib.Utility;

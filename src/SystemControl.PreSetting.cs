@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using CommonLib;
 using CommonLib.Units;
-using CommonLib.Handler;
 using CommonLib.Control;
-using PipLib;
-using CabLib;
 using System.Diagnostics;
 
 namespace DllMstrSysMan

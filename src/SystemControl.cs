@@ -1,15 +1,7 @@
-using CabLib;
 using CommonLib;
 using CommonLib.Control;
-using CommonLib.Cryptography;
-using CommonLib.IManager;
-using CommonLib.Network;
-using CommonLib.PipeLibrary;
 using CommonLib.Units;
-using MSLib.Log;
 using MSLib.MSInfo;
-using MSUtil;
-using SearchLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,7 +46,6 @@ namespace DllMstrSysMan
         private static extern uint GetTickCount();
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         private static extern int GetTimeZoneInformation(out TimeZoneInformation lpTimeZoneInformation);
-        private object lockObjList;
         /// <summary>
         /// Sends a CONNECT_STORAGE request for each storage in the object list, stopping at the
         /// first one that fails. Storages before the failure have already been contacted.

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using CommonLib;
-using CommonLib.Log;
-using CommonLib.Object;
 using CommonLib.Units;
 using CommonLib.Control;
 using MSLib;
-using MSLib.Container;
 
 namespace DllMstrSysMan
 {

@@ -1,9 +1,6 @@
-using CabLib;
 using CommonLib;
 using CommonLib.Control;
-using CommonLib.Control.List;
 using CommonLib.Units;
-using NVR.Schedules;
 using System;
 using System.Collections.Generic;
 namespace DllMstrSysMan
@@ -449,7 +446,7 @@ namespace DllMstrSysMan
                     NVRUtil.ConvertstrOIDTbyteOID(ref camera.m_byteRemoteOID, strValue);
                 }
 
-                string strRemoteName = iniFile.IniReadValue(section1, "RemoteName");
+                strRemoteName = iniFile.IniReadValue(section1, "RemoteName");
                 if (strRemoteName != "fail")
                 {
                     camera.m_strRemoteName = strRemoteName;

@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+
+namespace CommonLib.Units
+{
+    public class AlarmIn : global::CommonLib.Units.Unit
+    {
+        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public int m_nParam;
+        public int m_nPreset;
+        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public AlarmIn Copy()
+        {
+            return (AlarmIn)ObjectCopier.DeepCopy(this);
+        }
+    }
+
+    public class AlarmOut : global::CommonLib.Units.Unit
+    {
+        public int m_bActivated;
+        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public int m_nActivationIndex;
+        public int m_nEventStatus;
+        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public AlarmOut Copy()
+        {
+            return (AlarmOut)ObjectCopier.DeepCopy(this);
+        }
+    }
+
+    public class ArchivingSchedule : global::CommonLib.Units.Unit
+    {
+        public List<uint> m_ArchivingCameraUIDList = new List<uint>();
+        public List<global::CommonLib.Units.ArchivingTask> m_ArchivingTaskList = new List<global::CommonLib.Units.ArchivingTask>();
+    }
+
+    public class ArchivingTask : global::CommonLib.Units.Unit
+    {
+        public int m_Priority;
+        public int m_nUID;
+        public ArchivingTask Copy()
+        {
+            return (ArchivingTask)ObjectCopier.DeepCopy(this);
+        }
+    }
+
+    public class Camera : global::CommonLib.Units.Unit
+    {
+        public global::CommonLib.ArchiveInfo m_Archive = new global::CommonLib.ArchiveInfo();
+        public global::CommonLib.VIDEO_SOURCE m_LiveVideoSource;
+        public global::CommonLib.VIDEO_SOURCE m_LiveVideoSource2;
+        public global::CommonLib.VIDEO_SOURCE m_MobileVideoSource;
+        public int m_NormalCamFrameRate;
+        public global::CommonLib.CAMERA_QUALITY m_NormalCamQuality;
+        public global::CommonLib.CAMERA_RESOLUTION m_NormalCamResolution;
+        public global::CommonLib.RecordInfo m_Record = new global::CommonLib.RecordInfo();
+        public int m_nRecordFailStatus;
+        public global::CommonLib.VIDEO_SOURCE m_RecordVideoSource;
+        public global::CommonLib.VIDEO_SOURCE m_RecordVideoSource2;
+        public int m_bActivated;
+        public int m_bAudioOn;
+        public int m_bAudioRecOn;
+        public int m_bAutoRecoveryBackupOn;
+        public int m_bCovert;
+        public int m_bRecEncryptOn;
+        public int m_bUseVA;
+        public int m_bVideoOn;
+        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteRemoteOID;
+        public List<uint> m_lstLinkedAlarmInUID = new List<uint>();
+        public int m_nActivationIndex;
+        public int m_nCurrentMonitoringLiveVSource;
+        public int m_nEventDuration;
+        public int m_nEventRecordingProfileOn;
+        public int m_nFrameRateCap;
+        public uint m_nLiveVideoSource2UID;
+        public uint m_nLiveVideoSourceUID;
+        public uint m_nMobileVideoSourceUID;
+        public int m_nPlayCap;
+        public int m_nPtzCap;
+        public int m_nQualityCap;
+        public uint m_nRecordVideoSource2UID;
+        public uint m_nRecordVideoSourceUID;
+        public int m_nResolutionCap;
+        public int m_nSpeedCap;
+        public int m_nSpeedSlowCap;
+        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public int m_nVideoSourceCount;
+        public string m_strRemoteModel;
+        public string m_strRemoteName;
+        public Camera Copy()
+        {
+            return (Camera)ObjectCopier.DeepCopy(this);
+        }
+        public void SetRecordFailStatus(global::CommonLib.RECORD_SUB_FAIL status)
+        {
+            m_nRecordFailStatus = (int)status;
+        }
+
+        public void SetRecordFailStatus(int status)
+        {
+            m_nRecordFailStatus = status;
+        }
+    }
+
+    public class Device : global::CommonLib.Units.Unit
+    {
+        public enum ADDRESS_TYPE
+        {
+            IP = 0,
+            NQDDNS = 1
+        }
+        public bool m_bReconnect;
+        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public int m_nActivateCameraCount;
+        public int m_nAddressType;
+        public int m_nDevicePort;
+        public uint m_nDeviceProtocolType;
+        public int m_nEnc;
+        public int m_nHttpPort;
+        public int m_nProtocolType;
+        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public string m_strAddress;
+        public string m_strDDNSID;
+        public string m_strDisplayName;
+        public string m_strIPAddress;
+        public string m_strMACAddress;
+        public string m_strModelName;
+        public string m_strPassword;
+        public string m_strRemoteName;
+        public string m_strUserID;
+        public string m_strVendorName;
+        public string m_strVersion;
+        public Device Copy()
+        {
+            return (Device)ObjectCopier.DeepCopy(this);
+        }
+        public bool IsIPCam2()
+        {
+            return global::CommonLib.UnitUtil.IsIPCam2(this);
+        }
+        public bool IsONVIF()
+        {
+            return global::CommonLib.UnitUtil.IsONVIF(this);
+        }
+    }
+
+    public class StorageServer : global::CommonLib.Server
+    {
+        public global::CommonLib.NTPInfo m_NTPInfo = new global::CommonLib.NTPInfo();
+        public global::CommonLib.NetworkInfo m_NetworkInfo = new global::CommonLib.NetworkInfo();
+        public global::CommonLib.RecordInfo m_RecordInfo = new global::CommonLib.RecordInfo();
+        public global::CommonLib.DRIVE_INDEX m_RemovedAllocateDisk;
+        public global::CommonLib.DRIVE_INDEX m_RemovedArchiveDisk;
+        public global::CommonLib.DRIVE_INDEX m_RemovedRestoreDisk;
+        public uint[] m_arrActivatedAlarmOutUID;
+        public int[] m_arrActivatedCamRecHour;
+        public uint[] m_arrActivatedCamUID;
+        public List<global::CommonLib.RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<global::CommonLib.RaidDriveGroupInfo>();
+        public int m_nParentPID;
+        public global::CommonLib.SERVER_MODE m_nServerMode;
+        public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();
+        public string m_strLicenseKeyInfo;
+        public string m_strMasterMAC;
+        public string m_strModel;
+        public string m_strPassword;
+        public string m_strUserID;
+        public StorageServer Copy()
+        {
+            return (StorageServer)ObjectCopier.DeepCopy(this);
+        }
+    }
+
+    public class Unit : global::CommonLib.BaseObj
+    {
+        public int m_nDepthL;
+        public int m_nDepthP;
+        public global::CommonLib.EVENT_TYPE m_nEventType;
+        public uint m_nParentLID;
+        public uint m_nParentPID;
+        public int m_nStatus;
+        public uint m_nUID;
+        public string m_strDescription;
+        public string m_strName;
+        public void AddUnitStatus(long status)
+        {
+            m_nStatus |= (int)status;
+        }
+
+        public void AddUnitStatus(global::CommonLib.UNIT_STATUS status)
+        {
+            m_nStatus |= (int)status;
+        }
+        public void SetUnitStatus(global::CommonLib.UNIT_STATUS status)
+        {
+            m_nStatus = (int)status;
+        }
+
+        public void SetUnitStatus(long status)
+        {
+            m_nStatus = (int)status;
+        }
+
+        public void SetUnitStatus(int status)
+        {
+            m_nStatus = status;
+        }
+        public void SubtractUnitStatus(long status)
+        {
+            m_nStatus &= ~(int)status;
+        }
+    }
+
+    public class Video : global::CommonLib.Units.Unit
+    {
+        public global::CommonLib.VideoGetInfo m_VideoGetInfo = new global::CommonLib.VideoGetInfo();
+        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public int m_nFrameRateCap;
+        public int m_nQualityCap;
+        public int m_nResolutionCap;
+        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public Video Copy()
+        {
+            return (Video)ObjectCopier.DeepCopy(this);
+        }
+    }
+}
+
+namespace CommonLib.Units
+{
+    public class IPAutoScan
+    {
+        /// <summary>A device's answer to an auto-scan, fixed-size text fields.</summary>
+        public class DataPacket
+        {
+            public byte[] m_abytDeviceType = new byte[32];
+            public byte[] m_abytName = new byte[64];
+            public byte[] m_abytMacAddress = new byte[32];
+            public byte[] m_abytIP = new byte[32];
+            public byte[] m_abytURL = new byte[128];
+            public byte[] m_abytNIC = new byte[64];
+            public int m_nControlPort;
+            public int m_nRemotePort;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in for the host server process: loads the plug-in and joins it with the stand-in managers.
+using System.IO;
+
+using CommonLib;
+using DllMstrSysMan;
+using MSLib.MSInfo;
+
+namespace Host
+{
+    /// <summary>
+    /// Joins MstrSysManager (a singleton) with fresh stand-in managers. A new HostRunner re-binds the
+    /// plug-in's inputs to its own managers, so each one starts from a fresh database.
+    /// </summary>
+    public class HostRunner
+    {
+        #region Member Variable
+        public readonly MstrSysManager m_SysMan;
+        public readonly DBManager m_DBMan = new DBManager();
+        public readonly RemoteManager m_RemoteMan = new RemoteManager();
+        public readonly LicenseManager m_LicenseMan = new LicenseManager();
+        public readonly HealthCheckManager m_HealthChkMan = new HealthCheckManager();
+        public readonly ClientManager m_ClientMan = new ClientManager();
+        #endregion
+
+        public HostRunner()
+        {
+            m_SysMan = MstrSysManager.GetInstance();
+
+            m_DBMan.AcceptInput(m_SysMan.GetInput(MAN_TYPE.MAN_DATABASE));
+            m_RemoteMan.AcceptInput(m_SysMan.GetInput(MAN_TYPE.MAN_REMOTE));
+            m_LicenseMan.AcceptInput(m_SysMan.GetInput(MAN_TYPE.MAN_LICENSE));
+            m_HealthChkMan.AcceptInput(m_SysMan.GetInput(MAN_TYPE.MAN_HEALTH_CHECK));
+
+            m_SysMan.AcceptInput(m_ClientMan.m_Input);
+        }
+
+        #region Public Operation
+        /// <summary>Sets the plug-in's data folder and creates it with config\export and config\import.</summary>
+        public static void SetDataPath(string strPath)
+        {
+            Directory.CreateDirectory(Path.Combine(strPath, "config", "export"));
+            Directory.CreateDirectory(Path.Combine(strPath, "config", "import"));
+            MSInfoManager.Path = Path.GetFullPath(strPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+        }
+
+        public int Start()
+        {
+            return m_SysMan.StartService();
+        }
+
+        public int Stop()
+        {
+            return m_SysMan.StopService();
+        }
+        #endregion
+    }
+}
