@@ -16,9 +16,9 @@ namespace CommonLib.Control
         public DateTime m_nStartTime;
         public DateTime m_nTime;
         public global::CommonLib.LOG_TYPE m_nType;
-        public string m_strDescription;
+        public string m_strDescription = "";
         public string m_strUser;
-        public string m_strWhat;
+        public string m_strWhat = "";
     }
 
     public class NVRUtil

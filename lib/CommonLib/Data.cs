@@ -93,6 +93,11 @@ namespace CommonLib
 
     public class Holiday : global::CommonLib.Units.Unit
     {
+        public Holiday()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.HOLIDAY;
+        }
+
         public int m_nCycleCount;
         public global::CommonLib.HOLIDAY_CYCLE_TYPE m_nCycleType;
         public int m_nRangeCount;
@@ -116,6 +121,11 @@ namespace CommonLib
 
     public class MasterServer : global::CommonLib.Server
     {
+        public MasterServer()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.MASTER_UNIT;
+        }
+
         public global::CommonLib.NetworkInfo m_NetworkInfo = new global::CommonLib.NetworkInfo();
         public bool m_bClientConnect;
         public global::CommonLib.SERVER_MODE m_nServerMode;
@@ -314,6 +324,11 @@ namespace CommonLib
 
     public class ScheduleRecord : global::CommonLib.Units.Unit
     {
+        public ScheduleRecord()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.SCHEDULE_UNIT;
+        }
+
         public List<List<global::CommonLib.ScheduleLine>> m_aScheduleLineList = new List<List<global::CommonLib.ScheduleLine>>();
         public List<uint> m_lstCameraUID = new List<uint>();
         public int m_nRevisionNumber;
@@ -384,6 +399,11 @@ namespace CommonLib
 
     public class User : global::CommonLib.Units.Unit
     {
+        public User()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.USER_UNIT;
+        }
+
         public bool m_bSaveLoginLog;
         public global::CommonLib.LOGIN_MODE m_loginMode;
         public List<string> m_lstMACAddress = new List<string>();

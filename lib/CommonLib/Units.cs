@@ -5,6 +5,11 @@ namespace CommonLib.Units
 {
     public class AlarmIn : global::CommonLib.Units.Unit
     {
+        public AlarmIn()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.ALARM_IN;
+        }
+
         public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
         public int m_nParam;
         public int m_nPreset;
@@ -17,6 +22,11 @@ namespace CommonLib.Units
 
     public class AlarmOut : global::CommonLib.Units.Unit
     {
+        public AlarmOut()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.ALARM_OUT;
+        }
+
         public int m_bActivated;
         public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
         public int m_nActivationIndex;
@@ -30,6 +40,11 @@ namespace CommonLib.Units
 
     public class ArchivingSchedule : global::CommonLib.Units.Unit
     {
+        public ArchivingSchedule()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.ARCHIVING_SCHEDULE;
+        }
+
         public List<uint> m_ArchivingCameraUIDList = new List<uint>();
         public List<global::CommonLib.Units.ArchivingTask> m_ArchivingTaskList = new List<global::CommonLib.Units.ArchivingTask>();
     }
@@ -46,6 +61,11 @@ namespace CommonLib.Units
 
     public class Camera : global::CommonLib.Units.Unit
     {
+        public Camera()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.CAMERA_UNIT;
+        }
+
         public global::CommonLib.ArchiveInfo m_Archive = new global::CommonLib.ArchiveInfo();
         public global::CommonLib.VIDEO_SOURCE m_LiveVideoSource;
         public global::CommonLib.VIDEO_SOURCE m_LiveVideoSource2;
@@ -105,6 +125,11 @@ namespace CommonLib.Units
 
     public class Device : global::CommonLib.Units.Unit
     {
+        public Device()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.DEVICE;
+        }
+
         public enum ADDRESS_TYPE
         {
             IP = 0,
@@ -147,6 +172,11 @@ namespace CommonLib.Units
 
     public class StorageServer : global::CommonLib.Server
     {
+        public StorageServer()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.STORAGE_UNIT;
+        }
+
         public global::CommonLib.NTPInfo m_NTPInfo = new global::CommonLib.NTPInfo();
         public global::CommonLib.NetworkInfo m_NetworkInfo = new global::CommonLib.NetworkInfo();
         public global::CommonLib.RecordInfo m_RecordInfo = new global::CommonLib.RecordInfo();
@@ -180,8 +210,8 @@ namespace CommonLib.Units
         public uint m_nParentPID;
         public int m_nStatus;
         public uint m_nUID;
-        public string m_strDescription;
-        public string m_strName;
+        public string m_strDescription = "";
+        public string m_strName = "";
         public void AddUnitStatus(long status)
         {
             m_nStatus |= (int)status;
@@ -213,6 +243,11 @@ namespace CommonLib.Units
 
     public class Video : global::CommonLib.Units.Unit
     {
+        public Video()
+        {
+            m_nType = global::CommonLib.UNIT_TYPE.VIDEO;
+        }
+
         public global::CommonLib.VideoGetInfo m_VideoGetInfo = new global::CommonLib.VideoGetInfo();
         public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
         public int m_nFrameRateCap;
