@@ -15,7 +15,7 @@ namespace CommonLib.Control
         public DateTime m_nEndTime;
         public DateTime m_nStartTime;
         public DateTime m_nTime;
-        public global::CommonLib.LOG_TYPE m_nType;
+        public new global::CommonLib.LOG_TYPE m_nType;
         public string m_strDescription = "";
         public string m_strUser;
         public string m_strWhat = "";

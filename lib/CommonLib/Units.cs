@@ -52,7 +52,6 @@ namespace CommonLib.Units
     public class ArchivingTask : global::CommonLib.Units.Unit
     {
         public int m_Priority;
-        public int m_nUID;
         public ArchivingTask Copy()
         {
             return (ArchivingTask)ObjectCopier.DeepCopy(this);
@@ -187,7 +186,6 @@ namespace CommonLib.Units
         public int[] m_arrActivatedCamRecHour;
         public uint[] m_arrActivatedCamUID;
         public List<global::CommonLib.RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<global::CommonLib.RaidDriveGroupInfo>();
-        public int m_nParentPID;
         public global::CommonLib.SERVER_MODE m_nServerMode;
         public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();
         public string m_strLicenseKeyInfo;

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+
+using CommonLib;
+using CommonLib.Control;
+using CommonLib.Units;
+using Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DllMstrSysMan.Tests
+{
+    /// <summary>
+    /// Each test starts the plug-in through the host stand-in on a fresh data folder and a fresh
+    /// database, and stops it at the end.
+    /// </summary>
+    public abstract class HostTest : IDisposable
+    {
+        protected const int TIMEOUT_MS = 5000;
+        protected readonly string m_strDataPath;
+        protected readonly HostRunner m_Host;
+
+        protected HostTest()
+        {
+            m_strDataPath = Path.Combine(Path.GetTempPath(), "DllMstrSysMan.Tests", Guid.NewGuid().ToString("N"));
+            HostRunner.SetDataPath(m_strDataPath);
+            m_Host = new HostRunner();
+        }
+
+        protected ClientManager Client { get { return m_Host.m_ClientMan; } }
+
+        /// <summary>Starts the service and waits until the local storage has answered its registration.</summary>
+        protected void Start()
+        {
+            Assert.Equal(0, m_Host.Start());
+            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.STORAGE_ADDED || e.m_nCommand == EVENT_TYPE.CONNECT_STORAGE, TIMEOUT_MS));
+        }
+
+        /// <summary>The test's own licence event: the licence stand-in always refuses.</summary>
+        protected void ValidLicense(int nChannel)
+        {
+            EventObj eventObj = new EventObj();
+            eventObj.m_nCommand = EVENT_TYPE.LICENSE_VALID;
+            eventObj.m_lstData.Add(new License { m_nChannel = nChannel, m_strKeyID = "TEST" });
+            m_Host.m_RemoteMan.SendEvent(eventObj);
+        }
+
+        protected RequestObj Send(REQ_TYPE nCommand, SUB_REQ_TYPE nSubCommand, params BaseObj[] data)
+        {
+            RequestObj reqObj = new RequestObj();
+            reqObj.m_nCommand = nCommand;
+            reqObj.m_nSubCommand = nSubCommand;
+            reqObj.m_lstData.AddRange(data);
+            return Client.Send(reqObj, TIMEOUT_MS);
+        }
+
+        public void Dispose()
+        {
+            m_Host.Stop();
+            try
+            {
+                Directory.Delete(m_strDataPath, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
