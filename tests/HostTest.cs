@@ -46,6 +46,18 @@ namespace DllMstrSysMan.Tests
             m_Host.m_RemoteMan.SendEvent(eventObj);
         }
 
+        /// <summary>Logs in as the default admin (MGCS login) behind the test's own licence event.</summary>
+        protected RequestObj Login(string strPassword = DBManager.DEFAULT_ADMIN_PASSWORD)
+        {
+            ValidLicense(64);
+            User user = new User { m_strName = "admin", m_strPassword = MSLib.Utility.Encrypt.EncryptString(strPassword), m_loginMode = LOGIN_MODE.LOGIN_MODE_MGCS_LOGIN, m_strIPAddress = "127.0.0.1", m_strClientIPAddress = "127.0.0.1" };
+            RequestObj reqObj = new RequestObj();
+            reqObj.m_nCommand = REQ_TYPE.LOGIN;
+            reqObj.m_nParam = NVRUtil.COM_MAJOR_VERSION;
+            reqObj.m_lstData.Add(new ClientLoginInfo { m_User = user, m_strClientOID = "CLIENT-1" });
+            return Client.Send(reqObj, TIMEOUT_MS);
+        }
+
         protected RequestObj Send(REQ_TYPE nCommand, SUB_REQ_TYPE nSubCommand, params BaseObj[] data)
         {
             RequestObj reqObj = new RequestObj();

@@ -19,5 +19,6 @@ namespace DllMstrSysMan.Tests
             StorageServer storage = Assert.IsType<StorageServer>(m_Host.m_DBMan.GetUnit(DEF_NETWORK.LOCAL_STORAGE_UID));
             Assert.Contains(m_Host.m_RemoteMan.GetRequests(), r => r.m_nCommand == REQ_TYPE.CREATE && r.m_nSubCommand == SUB_REQ_TYPE.REGISTER_STORAGE);
         }
+
     }
 }
