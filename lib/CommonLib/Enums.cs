@@ -312,7 +312,8 @@ namespace CommonLib
 
     public enum LICENSE_TYPE
     {
-        ZERO_OPEN = 0,
+        // a zero-client licence's channel: negated to the limit (25.cs:391), shown as 16 (24.cs:165)
+        ZERO_OPEN = -16,
         TRIAL_FAILURE = 1
     }
 

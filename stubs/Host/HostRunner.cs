@@ -24,6 +24,8 @@ namespace Host
 
         public HostRunner()
         {
+            // The machine's .NET 4 install key (24.cs:256): Mono's registry lacks it.
+            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Client", "Install", 1);
             m_SysMan = MstrSysManager.GetInstance();
 
             m_DBMan.AcceptInput(m_SysMan.GetInput(MAN_TYPE.MAN_DATABASE));
@@ -41,6 +43,8 @@ namespace Host
             Directory.CreateDirectory(Path.Combine(strPath, "config", "export"));
             Directory.CreateDirectory(Path.Combine(strPath, "config", "import"));
             MSInfoManager.Path = Path.GetFullPath(strPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            // %SystemDrive% (the licence marker file, 25.cs:319): the data folder, not the file system's root.
+            System.Environment.SetEnvironmentVariable("SystemDrive", Path.GetFullPath(strPath));
         }
 
         public int Start()
