@@ -433,7 +433,7 @@ namespace CommonLib
         public List<global::CommonLib.CodecInfo> m_lstCodecInfo = new List<global::CommonLib.CodecInfo>();
         public int m_nCodecCount;
         public uint m_nUID;
-        public string m_strProfileToken;
+        public string m_strProfileToken = "";     // empty until a profile is reported (20.cs:79)
     }
 
     public class tagUnitOID

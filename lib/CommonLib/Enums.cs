@@ -1148,7 +1148,8 @@ namespace CommonLib
         CONNECTION_NONE = NONE,
         STATUS_NONE = NONE,
         STATUS_NORMAL = NONE,
-        UNDEFIND = NONE,
+        // a status not known yet: kept at start (20.cs:676), refused on connect (4.cs:439)
+        UNDEFIND = -1,
         UNIT_STATUS_NORMAL = NONE,
         // a connected storage gets AddUnitStatus(1)
         CONNECTION_USED = 1,
