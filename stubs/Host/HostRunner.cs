@@ -45,6 +45,8 @@ namespace Host
 
         public int Start()
         {
+            // The host machine has .NET Framework 4, which login checks (24.cs:256); Mono keeps its own registry.
+            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Client", "Install", 1);
             return m_SysMan.StartService();
         }
 
