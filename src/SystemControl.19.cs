@@ -474,6 +474,7 @@ namespace DllMstrSysMan	// main data control & logical engine
                 case SUB_REQ_TYPE.GET_MASTERSERVER:
                 case SUB_REQ_TYPE.GET_ARCHIVING_SCHEDULE:
                 case SUB_REQ_TYPE.GET_ARCHIVING_SCHEDULE_ARRAY: // 모두 MasterServer 정보
+                    reqObj.m_bSyncResponse = true;
                     ret = GetStorageServer(reqObj);
                     break;
                 case SUB_REQ_TYPE.GET_ADMIN_USER:
@@ -481,6 +482,7 @@ namespace DllMstrSysMan	// main data control & logical engine
                         ret = GetAdminUserInfo(reqObj);
                     break;
                 case SUB_REQ_TYPE.GET_CLIENT_INFO:
+                    reqObj.m_bSyncResponse = true;
                     ret = GetClienInfo(reqObj);
                     break;
                 case SUB_REQ_TYPE.GET_SSL:

@@ -970,6 +970,7 @@ namespace DllMstrSysMan
                 // All device kinds share one device create query, while cameras and other units
                 // each have their own.
                 case UNIT_TYPE.ENCODER:
+                case UNIT_TYPE.DEVICE_TEMP:
                 case UNIT_TYPE.CAMERA_AXIS:
                 case UNIT_TYPE.CAMERA_MEDIASERVER:
                 case UNIT_TYPE.CAMERA_ONVIF:
@@ -979,6 +980,9 @@ namespace DllMstrSysMan
                 case UNIT_TYPE.CAMERA:
                     reqDB.m_nQryMode = QUERY_MODE.CREATE_CAMERA;
                     break;
+                case UNIT_TYPE.VIDEO:
+                case UNIT_TYPE.ALARM_IN:
+                case UNIT_TYPE.ALARM_OUT:
                 case UNIT_TYPE.IO_PORT:
                     reqDB.m_nQryMode = QUERY_MODE.CREATE_IO;
                     break;
@@ -1005,6 +1009,11 @@ namespace DllMstrSysMan
                     break;
                 case UNIT_TYPE.NVR_USER_GROUP:
                     reqDB.m_nQryMode = QUERY_MODE.CREATE_NIV_USER_GROUP;
+                    break;
+                case UNIT_TYPE.SCHEDULE:
+                case UNIT_TYPE.HOLIDAY:
+                case UNIT_TYPE.ARCHIVING_SCHEDULE:
+                    reqDB.m_nQryMode = QUERY_MODE.CREATE_SCHEDULE;
                     break;
                 // Unknown unit types fail without a DB request.
                 default:

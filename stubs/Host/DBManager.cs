@@ -171,6 +171,7 @@ namespace Host
                 case QUERY_MODE.CREATE_ACTION:
                 case QUERY_MODE.CREATE_NVR_USER:
                 case QUERY_MODE.CREATE_NIV_USER_GROUP:
+                case QUERY_MODE.CREATE_SCHEDULE:
                     unit.m_nUID = m_nNextUID++;
                     m_lstUnit.Add((Unit)CopyOf(unit));
                     SaveDisks(unit);

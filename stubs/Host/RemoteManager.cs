@@ -44,7 +44,7 @@ namespace Host
                 Monitor.PulseAll(m_lstRequest);
             }
 
-            if (m_bAutoReply && !m_setNoReply.Contains(reqObj.m_nCommand))
+            if (m_bAutoReply && (!m_setNoReply.Contains(reqObj.m_nCommand) || reqObj.m_nSubCommand == SUB_REQ_TYPE.ADD_HOLIDAY))
             {
                 // Copied now: the caller goes on with its own object.
                 RequestObj resObj = reqObj.Copy();
@@ -68,9 +68,28 @@ namespace Host
 
             resObj.m_nResCode = nResCode;
 
-            if (resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE && resObj.m_lstData.Count > 0)
+            bool bCreated = resObj.m_nCommand == REQ_TYPE.CREATE && nResCode == RES_CODE.SUCCESS;
+            if ((resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE || bCreated && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_STORAGE) && resObj.m_lstData.Count > 0)
             {
                 ((Unit)resObj.m_lstData[0]).AddUnitStatus(STATUS.CONNECTED);
+            }
+            else if (bCreated && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_DEVICE)
+            {
+                AddDeviceUnits(resObj);
+            }
+            else if (resObj.m_nCommand == REQ_TYPE.GET_OBJECT && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_HOLIDAY)
+            {
+                // The storage keeps the holidays it was given, "dummy" standing for none (6.cs:674),
+                // and answers with them as the master's new holiday list (7.cs:112).
+                resObj.m_nCommand = REQ_TYPE.CREATE;
+                resObj.m_nSubCommand = SUB_REQ_TYPE.SET_HOLIDAY;
+                resObj.m_lstData.RemoveAll(h => ((Unit)h).m_strName == "dummy");
+            }
+            else if (resObj.m_nCommand == REQ_TYPE.DIRECT_CTRL && resObj.m_nSubCommand == SUB_REQ_TYPE.SUB_CREATE)
+            {
+                // A device's new units are answered as the camera setting (21.cs:590).
+                resObj.m_nCommand = REQ_TYPE.UPDATE;
+                resObj.m_nSubCommand = SUB_REQ_TYPE.CAMERA_SETTING;
             }
             else if (resObj.m_nCommand == REQ_TYPE.CFG_INIT)
             {
@@ -82,6 +101,33 @@ namespace Host
             }
 
             return OnResponse(resObj);
+        }
+
+        /// <summary>
+        /// A registered device as the storage finds it: a plain device with, per channel, a camera
+        /// and its two streams (OID byte 7 the channel, byte 8 the stream), then one alarm in and out.
+        /// </summary>
+        private static void AddDeviceUnits(RequestObj resObj)
+        {
+            // Its own copy, as one that came over the wire.
+            Device device = ((Device)resObj.m_lstData[0]).Copy();
+            device.m_nType = UNIT_TYPE.PRIMARY_DEVICE;
+            resObj.m_lstData[0] = device;
+            for (byte nChannel = 0; nChannel < 2; nChannel++)
+            {
+                Camera camera = new Camera { m_strName = device.m_strName + "-" + (nChannel + 1) };
+                camera.m_byteOID[7] = nChannel;
+                resObj.m_lstData.Add(camera);
+                foreach (byte nStream in new byte[] { 2, 0xa })
+                {
+                    Video video = new Video { m_nStatus = 1 };
+                    video.m_byteOID[7] = nChannel;
+                    video.m_byteOID[8] = nStream;
+                    resObj.m_lstData.Add(video);
+                }
+            }
+            resObj.m_lstData.Add(new AlarmIn());
+            resObj.m_lstData.Add(new AlarmOut());
         }
 
         public int SendEvent(EventObj eventObj)
