@@ -10,7 +10,8 @@ namespace Host
 {
     /// <summary>
     /// Request returns 0 and logs the request; the reply comes later on a worker thread, as a copy
-    /// of the request with SUCCESS, through the sink's OnResponse. Fire-and-forget commands get no reply.
+    /// of the request with SUCCESS, through the sink's OnResponse. Fire-and-forget commands get no reply
+    /// (a holiday list excepted); Reply fills in what the storage adds.
     /// </summary>
     public class RemoteManager : IManInputSink
     {
