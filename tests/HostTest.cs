@@ -30,11 +30,13 @@ namespace DllMstrSysMan.Tests
 
         protected ClientManager Client { get { return m_Host.m_ClientMan; } }
 
-        /// <summary>Starts the service and waits until the local storage has answered its registration.</summary>
+        /// <summary>Starts the service and waits until the local storage's answer has been handled.</summary>
         protected void Start()
         {
             Assert.Equal(0, m_Host.Start());
             Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.STORAGE_ADDED || e.m_nCommand == EVENT_TYPE.CONNECT_STORAGE, TIMEOUT_MS));
+            // The answer is handled to its end (the local storage's timers start last).
+            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
         }
 
         /// <summary>The test's own licence event: the licence stand-in always refuses.</summary>

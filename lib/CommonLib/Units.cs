@@ -182,9 +182,9 @@ namespace CommonLib.Units
         public global::CommonLib.DRIVE_INDEX m_RemovedAllocateDisk;
         public global::CommonLib.DRIVE_INDEX m_RemovedArchiveDisk;
         public global::CommonLib.DRIVE_INDEX m_RemovedRestoreDisk;
-        public uint[] m_arrActivatedAlarmOutUID;
+        public uint[] m_arrActivatedAlarmOutUID = new uint[512];
         public int[] m_arrActivatedCamRecHour;
-        public uint[] m_arrActivatedCamUID;
+        public uint[] m_arrActivatedCamUID = new uint[512];
         public List<global::CommonLib.RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<global::CommonLib.RaidDriveGroupInfo>();
         public global::CommonLib.SERVER_MODE m_nServerMode;
         public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();

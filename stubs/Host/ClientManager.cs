@@ -154,7 +154,8 @@ namespace Host
         {
             lock (m_lstEvent)
             {
-                m_lstEvent.Add(eventObj);
+                // Kept as received: the system may reuse its event object (RestartService does).
+                m_lstEvent.Add((EventObj)ObjectCopier.DeepCopy(eventObj));
                 Monitor.PulseAll(m_lstEvent);
             }
             return 0;

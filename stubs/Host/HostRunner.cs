@@ -41,6 +41,8 @@ namespace Host
             Directory.CreateDirectory(Path.Combine(strPath, "config", "export"));
             Directory.CreateDirectory(Path.Combine(strPath, "config", "import"));
             MSInfoManager.Path = Path.GetFullPath(strPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            // Auto-search answers go to this machine, never to the network's broadcast address.
+            MSInfoManager.IniWriteValue(MSInfoManager.CommonSession, "AutoScanReplyAddress", "127.0.0.1");
         }
 
         public int Start()
@@ -50,6 +52,8 @@ namespace Host
 
         public int Stop()
         {
+            // The storage replies on their way are handled first, so none starts anything after the stop.
+            m_RemoteMan.WaitForReplies(5000);
             return m_SysMan.StopService();
         }
         #endregion

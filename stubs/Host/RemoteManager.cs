@@ -25,6 +25,12 @@ namespace Host
 
         private readonly List<RequestObj> m_lstRequest = new List<RequestObj>();
 
+        // Replies queued and not yet handled.
+        private int m_nReplyPending;
+
+        // The local storage's own name (the product name an imported configuration must carry, 12.cs:635).
+        public const string DEFAULT_STORAGE_NAME = "Recording Server";
+
         // false: nothing is answered by itself; a test answers with Reply.
         public bool m_bAutoReply = true;
         #endregion
@@ -40,7 +46,8 @@ namespace Host
         {
             lock (m_lstRequest)
             {
-                m_lstRequest.Add(reqObj);
+                // Kept as sent: the caller may change its object afterwards (RestartService reuses one).
+                m_lstRequest.Add(reqObj.Copy());
                 Monitor.PulseAll(m_lstRequest);
             }
 
@@ -48,7 +55,12 @@ namespace Host
             {
                 // Copied now: the caller goes on with its own object.
                 RequestObj resObj = reqObj.Copy();
-                ThreadPool.QueueUserWorkItem(state => Reply(resObj, RES_CODE.SUCCESS));
+                Interlocked.Increment(ref m_nReplyPending);
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    Reply(resObj, RES_CODE.SUCCESS);
+                    Interlocked.Decrement(ref m_nReplyPending);
+                });
             }
             return 0;
         }
@@ -72,6 +84,13 @@ namespace Host
             {
                 ((Unit)resObj.m_lstData[0]).AddUnitStatus(STATUS.CONNECTED);
             }
+            else if (resObj.m_nCommand == REQ_TYPE.CREATE && resObj.m_nSubCommand == SUB_REQ_TYPE.REGISTER_STORAGE && resObj.m_lstData.Count > 0)
+            {
+                // The storage answers its registration as itself: connected, under its own name.
+                Unit storage = (Unit)resObj.m_lstData[0];
+                storage.SetUnitStatus(STATUS.CONNECTED);
+                storage.m_strName = string.IsNullOrEmpty(storage.m_strName) ? DEFAULT_STORAGE_NAME : storage.m_strName;
+            }
             else if (resObj.m_nCommand == REQ_TYPE.CFG_INIT)
             {
                 resObj.m_nCommand = REQ_TYPE.INIT_CONFIG;
@@ -82,6 +101,12 @@ namespace Host
             }
 
             return OnResponse(resObj);
+        }
+
+        /// <summary>Waits up to nTimeoutMs until every reply on its way has been handled.</summary>
+        public bool WaitForReplies(int nTimeoutMs)
+        {
+            return SpinWait.SpinUntil(() => Volatile.Read(ref m_nReplyPending) == 0, nTimeoutMs);
         }
 
         public int SendEvent(EventObj eventObj)

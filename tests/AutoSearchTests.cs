@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+
+using CommonLib;
+using CommonLib.Control;
+using CommonLib.Units;
+using Host;
+using Xunit;
+
+namespace DllMstrSysMan.Tests
+{
+    /// <summary>J28: the auto-search answer to a discovery datagram.</summary>
+    public class AutoSearchTests : HostTest
+    {
+        [Fact]
+        public void DiscoveryDatagramBringsBackThisServersAddress()
+        {
+            Start();
+            List<string> lstAddress = new List<string>();
+            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                foreach (UnicastIPAddressInformation info in nic.GetIPProperties().UnicastAddresses)
+                {
+                    lstAddress.Add(info.Address.ToString());
+                }
+            }
+            MasterServer master = (MasterServer)m_Host.m_DBMan.GetUnit(8);
+
+            // Two scans in a row: each one is answered.
+            for (int i = 0; i < 2; i++)
+            {
+                List<DataPacketEx> lstPacket = Discover(TIMEOUT_MS);
+
+                Assert.NotEmpty(lstPacket);
+                foreach (DataPacketEx packet in lstPacket)
+                {
+                    Assert.Equal(RemoteManager.DEFAULT_STORAGE_NAME, Text(packet.m_abytName));
+                    Assert.Equal(NVRUtil.GetModelName(), Text(packet.m_abytModel));
+                    Assert.Equal(master.m_NetworkInfo.m_nMasterControlPort, packet.m_nPort);
+                    Assert.Contains(Text(packet.m_abytIPAddress), lstAddress);
+                }
+            }
+        }
+
+        [Fact]
+        public void MasterWithAKnownNicIsAnsweredWithThatNicOnly()
+        {
+            m_Host.m_RemoteMan.m_bAutoReply = false;
+            Assert.Equal(0, m_Host.Start());
+            RequestObj resObj = m_Host.m_RemoteMan.WaitForRequest(r => r.m_nSubCommand == SUB_REQ_TYPE.REGISTER_STORAGE, TIMEOUT_MS).Copy();
+            // The local storage answers with its NIC; the master takes it as its first NIC.
+            ((StorageServer)resObj.m_lstData[0]).m_NetworkInfo.m_lstNicInfo[0] = new NicInfo { m_strMACAddress = "02:00:00:00:00:01", m_strIPAddress = "127.0.0.1", m_strNIC = "lo" };
+            m_Host.m_RemoteMan.Reply(resObj, RES_CODE.SUCCESS);
+
+            DataPacketEx packet = Assert.Single(Discover(TIMEOUT_MS));
+
+            Assert.Equal("02:00:00:00:00:01", Text(packet.m_abytMacAddress));
+            Assert.Equal("127.0.0.1", Text(packet.m_abytIPAddress));
+        }
+
+        [Fact]
+        public void NoAnswerAfterStop()
+        {
+            Start();
+            Assert.NotEmpty(Discover(TIMEOUT_MS));
+
+            m_Host.Stop();
+
+            Assert.Empty(Discover(1000));
+        }
+
+        #region Helpers
+        /// <summary>
+        /// Sends a datagram from 127.0.0.1 and returns the answers got on 127.0.0.1: those that come
+        /// together, the first within nTimeoutMs. Until then the datagram is sent again every 250 ms:
+        /// another process's listener on the same port may have taken it.
+        /// </summary>
+        private static List<DataPacketEx> Discover(int nTimeoutMs)
+        {
+            List<DataPacketEx> lstPacket = new List<DataPacketEx>();
+            IPEndPoint server = new IPEndPoint(IPAddress.Loopback, AUTOSCAN.CLIENT_TO_MASTER);
+            DateTime tEnd = DateTime.Now.AddMilliseconds(nTimeoutMs);
+            using (UdpClient rx = new UdpClient(new IPEndPoint(IPAddress.Loopback, AUTOSCAN.MASTER_TO_CLIENT)))
+            using (UdpClient tx = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                rx.Client.ReceiveTimeout = 250;
+                tx.Send(new byte[] { 0x01 }, 1, server);
+                while (true)
+                {
+                    byte[] abytPacket;
+                    try
+                    {
+                        IPEndPoint from = null;
+                        abytPacket = rx.Receive(ref from);
+                    }
+                    catch (SocketException)
+                    {
+                        if (lstPacket.Count > 0 || DateTime.Now >= tEnd)
+                        {
+                            break;
+                        }
+                        tx.Send(new byte[] { 0x01 }, 1, server);
+                        continue;
+                    }
+
+                    Assert.Equal(Marshal.SizeOf(typeof(DataPacketEx)), abytPacket.Length);
+                    DataPacketEx packet = new DataPacketEx();
+                    GCHandle handle = GCHandle.Alloc(abytPacket, GCHandleType.Pinned);
+                    Marshal.PtrToStructure(handle.AddrOfPinnedObject(), packet);
+                    handle.Free();
+                    lstPacket.Add(packet);
+                }
+            }
+            return lstPacket;
+        }
+
+        private static string Text(byte[] abytField)
+        {
+            return Encoding.Default.GetString(abytField).TrimEnd('\0');
+        }
+        #endregion
+    }
+}
