@@ -45,6 +45,8 @@ namespace Host
             MSInfoManager.Path = Path.GetFullPath(strPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             // %SystemDrive% (the licence marker file, 25.cs:319): the data folder, not the file system's root.
             System.Environment.SetEnvironmentVariable("SystemDrive", Path.GetFullPath(strPath));
+            // Auto-search answers go to this machine, never to the network's broadcast address.
+            MSInfoManager.IniWriteValue(MSInfoManager.CommonSession, "AutoScanReplyAddress", "127.0.0.1");
         }
 
         public int Start()
@@ -54,6 +56,8 @@ namespace Host
 
         public int Stop()
         {
+            // The storage replies on their way are handled first, so none starts anything after the stop.
+            m_RemoteMan.WaitForReplies(5000);
             return m_SysMan.StopService();
         }
         #endregion

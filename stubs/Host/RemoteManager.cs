@@ -26,6 +26,12 @@ namespace Host
 
         private readonly List<RequestObj> m_lstRequest = new List<RequestObj>();
 
+        // Replies queued and not yet handled.
+        private int m_nReplyPending;
+
+        // The local storage's own name (the product name an imported configuration must carry, 12.cs:635).
+        public const string DEFAULT_STORAGE_NAME = "Recording Server";
+
         // false: nothing is answered by itself; a test answers with Reply.
         public bool m_bAutoReply = true;
         #endregion
@@ -41,7 +47,8 @@ namespace Host
         {
             lock (m_lstRequest)
             {
-                m_lstRequest.Add(reqObj);
+                // Kept as sent: the caller may change its object afterwards (RestartService reuses one).
+                m_lstRequest.Add(reqObj.Copy());
                 Monitor.PulseAll(m_lstRequest);
             }
 
@@ -49,7 +56,12 @@ namespace Host
             {
                 // Copied now: the caller goes on with its own object.
                 RequestObj resObj = reqObj.Copy();
-                ThreadPool.QueueUserWorkItem(state => Reply(resObj, RES_CODE.SUCCESS));
+                Interlocked.Increment(ref m_nReplyPending);
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    Reply(resObj, RES_CODE.SUCCESS);
+                    Interlocked.Decrement(ref m_nReplyPending);
+                });
             }
             return 0;
         }
@@ -70,9 +82,16 @@ namespace Host
             resObj.m_nResCode = nResCode;
 
             bool bCreated = resObj.m_nCommand == REQ_TYPE.CREATE && nResCode == RES_CODE.SUCCESS;
-            if ((resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE || bCreated && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_STORAGE) && resObj.m_lstData.Count > 0)
+            if (resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE && resObj.m_lstData.Count > 0)
             {
                 ((Unit)resObj.m_lstData[0]).AddUnitStatus(STATUS.CONNECTED);
+            }
+            else if (bCreated && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_STORAGE && resObj.m_lstData.Count > 0)
+            {
+                // The storage answers its registration as itself: connected, under its own name.
+                Unit storage = (Unit)resObj.m_lstData[0];
+                storage.SetUnitStatus(STATUS.CONNECTED);
+                storage.m_strName = string.IsNullOrEmpty(storage.m_strName) ? DEFAULT_STORAGE_NAME : storage.m_strName;
             }
             else if (bCreated && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_DEVICE)
             {
@@ -129,6 +148,12 @@ namespace Host
             }
             resObj.m_lstData.Add(new AlarmIn());
             resObj.m_lstData.Add(new AlarmOut());
+        }
+
+        /// <summary>Waits up to nTimeoutMs until every reply on its way has been handled.</summary>
+        public bool WaitForReplies(int nTimeoutMs)
+        {
+            return SpinWait.SpinUntil(() => Volatile.Read(ref m_nReplyPending) == 0, nTimeoutMs);
         }
 
         public int SendEvent(EventObj eventObj)
