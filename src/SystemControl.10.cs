@@ -563,11 +563,13 @@ namespace DllMstrSysMan
                 ConfgImport configImport = reqObj.m_lstData[0] as ConfgImport;
                 StorageServer objStorage = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
 
-                // This is the only early exit inside the lock that leaves bStartService false and
-                // m_bCfgImport true, so later import requests return at the top without doing
-                // anything.
                 if (configImport == null || objStorage == null)
+                {
+                    bStartService = true;
+                    m_bCfgImport = false;
+                    reqObj.m_nResCode = RES_CODE.FAIL_CREATE_PROCESS;
                     return RET_TYPE.RET_ERROR;
+                }
 
                 configImport.m_byteOID = objStorage.m_byteOID;
 

@@ -82,7 +82,7 @@ namespace DllMstrSysMan
                 ArrayList fileList = new ArrayList();
                 string strConfigTargetFile = cfgExport.m_strFileName.Substring(cfgExport.m_strFileName.LastIndexOf("\\") + 1);
                 string strConfigFile = MSLib.MSInfo.MSInfoManager.Path;
-                strConfigFile = @"config\export\";
+                strConfigFile += @"config\export\";
                 if (!Directory.Exists(strConfigFile))
                 {
                     Directory.CreateDirectory(strConfigFile);

@@ -324,6 +324,8 @@ namespace DllMstrSysMan
                     SystemInitialize info = reqObj.m_lstData[0] as SystemInitialize;
                     if (info == null)
                     {
+                        this.bStartService = true;
+                        this.m_bCfgInit = false;
                         return RET_TYPE.RET_ERR;
                     }
                     if ((info.m_InitType & SYSTEM_INIT_TYPE.E_INIT_RECORDING) == SYSTEM_INIT_TYPE.E_INIT_RECORDING)

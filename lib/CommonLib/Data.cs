@@ -130,7 +130,7 @@ namespace CommonLib
         public bool m_bClientConnect;
         public global::CommonLib.SERVER_MODE m_nServerMode;
         public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();
-        public string m_strClientOID;
+        public string m_strClientOID = "";
     }
 
     public class ModelCap : global::CommonLib.BaseObj
@@ -410,10 +410,10 @@ namespace CommonLib
         public global::CommonLib.USER_CAP m_nFuncPermission;
         public int m_nMaxCamera;
         public string m_strClientIPAddress;
-        public string m_strEmail;
+        public string m_strEmail = "";
         public string m_strIPAddress;
         public string m_strPassword;
-        public string m_strPhone;
+        public string m_strPhone = "";
         public User Copy()
         {
             return (User)ObjectCopier.DeepCopy(this);

@@ -85,7 +85,7 @@ namespace CommonLib.Units
         public int m_bUseVA;
         public int m_bVideoOn;
         public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
-        public byte[] m_byteRemoteOID;
+        public byte[] m_byteRemoteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
         public List<uint> m_lstLinkedAlarmInUID = new List<uint>();
         public int m_nActivationIndex;
         public int m_nCurrentMonitoringLiveVSource;
@@ -182,9 +182,9 @@ namespace CommonLib.Units
         public global::CommonLib.DRIVE_INDEX m_RemovedAllocateDisk;
         public global::CommonLib.DRIVE_INDEX m_RemovedArchiveDisk;
         public global::CommonLib.DRIVE_INDEX m_RemovedRestoreDisk;
-        public uint[] m_arrActivatedAlarmOutUID;
+        public uint[] m_arrActivatedAlarmOutUID = new uint[512];     // 512 slots: 17.cs:727
         public int[] m_arrActivatedCamRecHour;
-        public uint[] m_arrActivatedCamUID;
+        public uint[] m_arrActivatedCamUID = new uint[512];     // 512 slots: 25.cs:738
         public List<global::CommonLib.RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<global::CommonLib.RaidDriveGroupInfo>();
         public global::CommonLib.SERVER_MODE m_nServerMode;
         public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();

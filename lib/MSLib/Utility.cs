@@ -32,6 +32,9 @@ namespace MSLib.Utility
 
         public static string DecryptString(string strCipher)
         {
+            // A unit that never had a password (a user group, 9.cs:298) decrypts to an empty one.
+            if (string.IsNullOrEmpty(strCipher))
+                return "";
             using (SymmetricAlgorithm aes = CreateAes())
             {
                 byte[] data = Convert.FromBase64String(strCipher);

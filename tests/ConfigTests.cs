@@ -1,0 +1,302 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+
+using CommonLib;
+using CommonLib.Units;
+using Xunit;
+
+namespace DllMstrSysMan.Tests
+{
+    /// <summary>J15 export, J16 import, J17 reset of the configuration.</summary>
+    public class ConfigTests : HostTest
+    {
+        private const string CAB_NAME = "nvr_export_cfg.cab";
+        private const string NTP_ADDRESS = "ntp.test";
+        private static readonly byte[] DEVICE_OID = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+        private static readonly byte[] CAMERA_OID = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 10 };
+
+        #region Helpers
+        /// <summary>
+        /// A server that has run before: its local storage is named as the product (the settings
+        /// are only imported from such a cab, 12.cs:635) and has its own NTP server, and one encoder
+        /// with one camera is registered. Started and logged in.
+        /// </summary>
+        private void StartWithDevice()
+        {
+            Start();
+            Restart(() =>
+            {
+                StorageServer storage = StoredStorage().Copy();
+                storage.m_strName = "Recording Server";
+                storage.m_NTPInfo.m_strAddress = NTP_ADDRESS;
+                Store(QUERY_MODE.UPDATE_SERVER, storage);
+
+                Device device = new Device
+                {
+                    m_nType = UNIT_TYPE.ENCODER, m_strName = "Gate", m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID, m_byteOID = DEVICE_OID,
+                    m_strVendorName = "Vendor", m_strModelName = "Model", m_strDisplayName = "Model", m_strVersion = "1.0", m_strMACAddress = "00:11:22:33:44:55",
+                    m_strAddress = "127.0.0.2", m_strIPAddress = "127.0.0.2", m_nDevicePort = 80, m_nHttpPort = 80, m_strUserID = "root",
+                    m_strPassword = MSLib.Utility.Encrypt.EncryptString("secret"), m_strDDNSID = "", m_strRemoteName = "Gate"
+                };
+                Store(QUERY_MODE.CREATE_DEVICE, device);
+                Store(QUERY_MODE.CREATE_CAMERA, new Camera { m_strName = "Gate-1", m_nParentPID = device.m_nUID, m_byteOID = CAMERA_OID, m_bActivated = 1, m_nActivationIndex = 1, m_strRemoteName = "", m_strRemoteModel = "" });
+            });
+        }
+
+        private void Store(QUERY_MODE nQryMode, Unit unit)
+        {
+            Assert.Equal(0, m_Host.m_DBMan.Request(new RequestDBObj { m_nQryMode = nQryMode, m_qryObj = unit }));
+        }
+
+        /// <summary>Stops the service, changes the stored data while it is stopped, starts it again and logs in.</summary>
+        private void Restart(Action changeStore)
+        {
+            m_Host.Stop();
+            changeStore();
+            Client.ClearEvents();
+            Start();
+            Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
+        }
+
+        /// <summary>Exports and puts the cab where import reads it, as a client uploading it would.</summary>
+        private void ExportForImport()
+        {
+            RequestObj resObj = Send(REQ_TYPE.EXPORT_CONFIG, 0, new CfgExport { m_strFileName = CAB_NAME });
+            File.Move(((CfgExport)resObj.m_lstData[0]).m_strFileName2, ImportPath(CAB_NAME));
+        }
+
+        private string ImportPath(string strFile)
+        {
+            return Path.Combine(m_strDataPath, "config", "import", strFile);
+        }
+
+        private RequestObj Import(BaseObj data)
+        {
+            m_Host.m_RemoteMan.ClearRequests();
+            return Send(REQ_TYPE.IMPORT_CONFIG, 0, data);
+        }
+
+        /// <summary>Waits until the service has restarted (the storage link and the clients started again).</summary>
+        private void WaitForRestart()
+        {
+            Assert.NotNull(m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.START_LAST_SERVICE, 2 * TIMEOUT_MS));
+            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.START_SERVICE, TIMEOUT_MS));
+        }
+
+        private Unit FindInDB(byte[] byteOID)
+        {
+            return m_Host.m_DBMan.GetUnits().Find(u => byteOID.SequenceEqual((u as Device)?.m_byteOID ?? (u as Camera)?.m_byteOID ?? new byte[0]));
+        }
+
+        private StorageServer StoredStorage()
+        {
+            return (StorageServer)m_Host.m_DBMan.GetUnit(DEF_NETWORK.LOCAL_STORAGE_UID);
+        }
+        #endregion
+
+        #region J15 Export
+        [Fact]
+        public void ExportWritesOneCabIntoTheExportFolder()
+        {
+            StartWithDevice();
+
+            // The client names the file with its own folder; only the name is kept.
+            RequestObj resObj = Send(REQ_TYPE.EXPORT_CONFIG, 0, new CfgExport { m_strFileName = @"C:\Backup\" + CAB_NAME });
+
+            Assert.Equal(0, Client.m_nLastResult);
+            string strCab = ((CfgExport)resObj.m_lstData[0]).m_strFileName2;
+            Assert.Equal(Path.Combine(m_strDataPath, "config", "export", CAB_NAME), strCab.Replace('\\', Path.DirectorySeparatorChar));
+            Assert.Equal(new[] { CAB_NAME }, Directory.GetFiles(Path.GetDirectoryName(strCab)).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void ExportWithoutExportInfoWritesNothing()
+        {
+            Start();
+            Login();
+
+            Send(REQ_TYPE.EXPORT_CONFIG, 0, new ConfgImport { m_strFileName = CAB_NAME });
+
+            Assert.NotEqual(0, Client.m_nLastResult);
+            Assert.Empty(Directory.GetFiles(Path.Combine(m_strDataPath, "config", "export")));
+        }
+        #endregion
+
+        #region J16 Import
+        [Fact]
+        public void ImportOnAFreshServerRecreatesTheExportedDeviceAndSettings()
+        {
+            StartWithDevice();
+            ExportForImport();
+            Restart(m_Host.m_DBMan.Reset);
+
+            RequestObj resObj = Import(new ConfgImport { m_strFileName = CAB_NAME, m_CfgImportType = CFG_IMPORT_TYPE.IMPORT_CFG_LICENSE });
+
+            Assert.Equal(RES_CODE.SUCCESS, resObj.m_nResCode);
+            Assert.Equal(new long[] { 5, 25, 50, 75, 100 }, Client.GetResponses(resObj.m_nSeqID).Select(r => r.m_nParam));
+            Assert.NotNull(m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.SET && r.m_nSubCommand == SUB_REQ_TYPE.SUB_CONFIG_IMPORT, TIMEOUT_MS));
+            WaitForRestart();
+            Device device = Assert.IsType<Device>(FindInDB(DEVICE_OID));
+            Assert.Equal("Gate", device.m_strName);
+            Assert.Equal("secret", MSLib.Utility.Encrypt.DecryptString(device.m_strPassword));
+            Assert.Equal(device.m_nUID, FindInDB(CAMERA_OID).m_nParentPID);
+            Assert.Equal(NTP_ADDRESS, StoredStorage().m_NTPInfo.m_strAddress);
+            Assert.Equal(new[] { CAB_NAME }, Directory.GetFiles(Path.GetDirectoryName(ImportPath(CAB_NAME))).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void TestDbRecoversTheExportedSetup()
+        {
+            StartWithDevice();
+            ExportForImport();
+            Restart(m_Host.m_DBMan.Reset);
+
+            m_Host.m_SysMan.TestDB();
+
+            WaitForRestart();
+            Assert.NotNull(FindInDB(DEVICE_OID));
+            Assert.Equal(NTP_ADDRESS, StoredStorage().m_NTPInfo.m_strAddress);
+        }
+
+        [Fact]
+        public void ImportRefusesACabOutsideTheImportFolder()
+        {
+            StartWithDevice();
+            Send(REQ_TYPE.EXPORT_CONFIG, 0, new CfgExport { m_strFileName = CAB_NAME });
+
+            RequestObj resObj = Import(new ConfgImport { m_strFileName = @"..\export\" + CAB_NAME, m_CfgImportType = CFG_IMPORT_TYPE.IMPORT_CFG_LICENSE });
+
+            Assert.Equal(RES_CODE.FAIL_CREATE_PROCESS, resObj.m_nResCode);
+            Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(ImportPath(CAB_NAME))));
+        }
+
+        [Fact]
+        public void ImportOfAMissingCabFailsAndTheServerStaysReady()
+        {
+            Start();
+            Login();
+
+            RequestObj resObj = Import(new ConfgImport { m_strFileName = CAB_NAME, m_CfgImportType = CFG_IMPORT_TYPE.IMPORT_CFG_LICENSE });
+
+            Assert.Equal(RES_CODE.FAIL_CREATE_PROCESS, resObj.m_nResCode);
+            Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
+        }
+
+        [Fact]
+        public void ImportWithoutImportInfoFailsAndTheServerStaysReady()
+        {
+            Start();
+            Login();
+
+            RequestObj resObj = Import(new CfgExport { m_strFileName = CAB_NAME });
+
+            Assert.Equal(RES_CODE.FAIL_CREATE_PROCESS, resObj.m_nResCode);
+            Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
+        }
+        #endregion
+
+        #region J17 Reset
+        [Fact]
+        public void ResetRemovesDevicesAndRestoresDefaultSettings()
+        {
+            StartWithDevice();
+
+            RequestObj resObj = Send(REQ_TYPE.INIT_CONFIG, 0, new SystemInitialize { m_InitType = SYSTEM_INIT_TYPE.E_INIT_HARDWARE | SYSTEM_INIT_TYPE.E_INIT_NETWORK | SYSTEM_INIT_TYPE.E_INIT_RECORDING | SYSTEM_INIT_TYPE.E_INIT_SYSTEM });
+
+            Assert.Equal(RES_CODE.SUCCESS, resObj.m_nResCode);
+            Assert.NotNull(m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.CFG_INIT && r.m_nSubCommand == SUB_REQ_TYPE.CFG_INIT_STORAGE, TIMEOUT_MS));
+            WaitForRestart();
+            Assert.Null(FindInDB(DEVICE_OID));
+            Assert.Null(FindInDB(CAMERA_OID));
+            Assert.Equal("", StoredStorage().m_NTPInfo.m_strAddress);
+            Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
+        }
+
+        [Fact]
+        public void InitializeDbResetsEveryPart()
+        {
+            StartWithDevice();
+
+            m_Host.m_SysMan.InitializeDB();
+
+            WaitForRestart();
+            Assert.Null(FindInDB(DEVICE_OID));
+            Assert.Equal("", StoredStorage().m_NTPInfo.m_strAddress);
+        }
+
+        [Fact]
+        public void ResetWithoutInitInfoLeavesTheServerReady()
+        {
+            Start();
+            Login();
+
+            // One thread runs the resets in turn: the second is answered once the first is done.
+            Send(REQ_TYPE.INIT_CONFIG, 0, new CfgExport());
+            Assert.Equal(RES_CODE.SUCCESS, Send(REQ_TYPE.INIT_CONFIG, 0, new CfgExport()).m_nResCode);
+
+            Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
+        }
+        #endregion
+    }
+
+    /// <summary>The settings files and their archive, as export and import use them.</summary>
+    public class ConfigFileTests : IDisposable
+    {
+        private readonly string m_strPath = Path.Combine(Path.GetTempPath(), "DllMstrSysMan.Tests", Guid.NewGuid().ToString("N"));
+
+        public ConfigFileTests()
+        {
+            // CabFile stages its archives in the data folder's config\export and config\import.
+            Host.HostRunner.SetDataPath(m_strPath);
+        }
+
+        [Fact]
+        public void IniValueWithOuterSpacesRoundTrips()
+        {
+            IniFile iniFile = new IniFile(Path.Combine(m_strPath, "System.ini"));
+
+            iniFile.IniWriteValue("DEFAULT USER", "Description", "  Lobby desk ");
+            iniFile.IniWriteValue("DEFAULT USER", "Phone", " 0123");
+
+            Assert.Equal("  Lobby desk ", iniFile.IniReadValue("DEFAULT USER", "Description"));
+            Assert.Equal(" 0123", iniFile.IniReadValue("DEFAULT USER", "Phone"));
+        }
+
+        [Fact]
+        public void IniMissingKeyReadsAsFail()
+        {
+            IniFile iniFile = new IniFile(Path.Combine(m_strPath, "System.ini"));
+            iniFile.IniWriteValue("SETTING", "Language", "English");
+
+            Assert.Equal("fail", iniFile.IniReadValue("SETTING", "NTPClientAddress"));
+            Assert.Equal("fail", iniFile.IniReadValue("NETWORK", "Language"));
+        }
+
+        [Fact]
+        public void CabOnlyExtractsWithItsOwnKey()
+        {
+            string strIni = Path.Combine(m_strPath, "CabInfo.ini");
+            File.WriteAllText(strIni, "[PRODUCT]\r\nProductName=Recording Server\r\n");
+            ArrayList fileList = new ArrayList { new[] { strIni, "CabInfo.ini" } };
+            string strOwnCab = Path.Combine(m_strPath, "own.cab");
+            new CabFile().CompressToCab(strOwnCab, fileList);
+            string strOtherCab = Path.Combine(m_strPath, "other.cab");
+            CabLib.Compress compress = new CabLib.Compress();
+            compress.SetEncryptionKey("another key");
+            compress.CompressFileList(fileList, strOtherCab, true, int.MaxValue);
+            File.Delete(strIni);
+
+            Assert.False(new CabFile().ExtractFromCab(strOtherCab, m_strPath));
+            Assert.False(File.Exists(strIni));
+            Assert.True(new CabFile().ExtractFromCab(strOwnCab, m_strPath));
+            Assert.True(File.Exists(strIni));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(m_strPath, true);
+        }
+    }
+}
