@@ -410,10 +410,10 @@ namespace CommonLib
         public global::CommonLib.USER_CAP m_nFuncPermission;
         public int m_nMaxCamera;
         public string m_strClientIPAddress;
-        public string m_strEmail;
+        public string m_strEmail = "";
         public string m_strIPAddress;
         public string m_strPassword;
-        public string m_strPhone;
+        public string m_strPhone = "";
         public User Copy()
         {
             return (User)ObjectCopier.DeepCopy(this);

@@ -85,7 +85,7 @@ namespace CommonLib.Units
         public int m_bUseVA;
         public int m_bVideoOn;
         public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
-        public byte[] m_byteRemoteOID;
+        public byte[] m_byteRemoteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
         public List<uint> m_lstLinkedAlarmInUID = new List<uint>();
         public int m_nActivationIndex;
         public int m_nCurrentMonitoringLiveVSource;
