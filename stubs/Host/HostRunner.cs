@@ -3,6 +3,7 @@ using System.IO;
 
 using CommonLib;
 using DllMstrSysMan;
+using Microsoft.Win32;
 using MSLib.MSInfo;
 
 namespace Host
@@ -24,6 +25,8 @@ namespace Host
 
         public HostRunner()
         {
+            // The host machine has .NET Framework 4, as login checks (24.cs:256); Mono keeps its own registry.
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Client", "Install", 1);
             m_SysMan = MstrSysManager.GetInstance();
 
             m_DBMan.AcceptInput(m_SysMan.GetInput(MAN_TYPE.MAN_DATABASE));
