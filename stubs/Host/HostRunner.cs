@@ -53,6 +53,8 @@ namespace Host
 
         public int Stop()
         {
+            // Replies still on their way would reach the next start of the (singleton) plug-in.
+            m_RemoteMan.WaitForIdle(5000);
             return m_SysMan.StopService();
         }
         #endregion

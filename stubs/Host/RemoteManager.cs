@@ -25,6 +25,9 @@ namespace Host
 
         private readonly List<RequestObj> m_lstRequest = new List<RequestObj>();
 
+        // Replies queued and not yet handled; handling one may queue more.
+        private int m_nPendingReply;
+
         // false: nothing is answered by itself; a test answers with Reply.
         public bool m_bAutoReply = true;
         #endregion
@@ -48,7 +51,18 @@ namespace Host
             {
                 // Copied now: the caller goes on with its own object.
                 RequestObj resObj = reqObj.Copy();
-                ThreadPool.QueueUserWorkItem(state => Reply(resObj, RES_CODE.SUCCESS));
+                Interlocked.Increment(ref m_nPendingReply);
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    try
+                    {
+                        Reply(resObj, RES_CODE.SUCCESS);
+                    }
+                    finally
+                    {
+                        Interlocked.Decrement(ref m_nPendingReply);
+                    }
+                });
             }
             return 0;
         }
@@ -82,6 +96,21 @@ namespace Host
             }
 
             return OnResponse(resObj);
+        }
+
+        /// <summary>Waits up to nTimeoutMs until every queued reply, and those it led to, is handled.</summary>
+        public bool WaitForIdle(int nTimeoutMs)
+        {
+            DateTime tEnd = DateTime.Now.AddMilliseconds(nTimeoutMs);
+            while (Volatile.Read(ref m_nPendingReply) > 0)
+            {
+                if (DateTime.Now >= tEnd)
+                {
+                    return false;
+                }
+                Thread.Sleep(1);
+            }
+            return true;
         }
 
         public int SendEvent(EventObj eventObj)
