@@ -3,6 +3,7 @@ using System.IO;
 
 using CommonLib;
 using DllMstrSysMan;
+using Microsoft.Win32;
 using MSLib.MSInfo;
 
 namespace Host

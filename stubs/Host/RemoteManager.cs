@@ -59,8 +59,14 @@ namespace Host
                 Interlocked.Increment(ref m_nReplyPending);
                 ThreadPool.QueueUserWorkItem(state =>
                 {
-                    Reply(resObj, RES_CODE.SUCCESS);
-                    Interlocked.Decrement(ref m_nReplyPending);
+                    try
+                    {
+                        Reply(resObj, RES_CODE.SUCCESS);
+                    }
+                    finally
+                    {
+                        Interlocked.Decrement(ref m_nReplyPending);
+                    }
                 });
             }
             return 0;
