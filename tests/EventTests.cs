@@ -123,9 +123,11 @@ namespace DllMstrSysMan.Tests
             Assert.Equal((int)(UNIT_STATUS.RECORD_CONT | UNIT_STATUS.RECORD_MOT), camera.m_nStatus & (int)(UNIT_STATUS.RECORD_CONT | UNIT_STATUS.RECORD_MOT));
 
             SendEvent(EVENT_TYPE.RECORD_STOP, 0, m_Camera.m_nUID, (int)RECORD_TYPE.MOTION);
+            camera = (Camera)Events(EVENT_TYPE.UPDATE_OBJECT)[1].m_lstData[0];
             Assert.Equal((int)UNIT_STATUS.RECORD_CONT, camera.m_nStatus & (int)(UNIT_STATUS.RECORD_CONT | UNIT_STATUS.RECORD_MOT));
 
             SendEvent(EVENT_TYPE.RECORD_COMPLETE, 0, m_Camera.m_nUID, (int)RECORD_SUB_FAIL.UNKNOWN_FAIL);
+            camera = (Camera)Events(EVENT_TYPE.UPDATE_OBJECT)[2].m_lstData[0];
             Assert.Equal((int)RECORD_SUB_FAIL.UNKNOWN_FAIL, camera.m_nRecordFailStatus);
 
             List<EventObj> updates = Events(EVENT_TYPE.UPDATE_OBJECT);
