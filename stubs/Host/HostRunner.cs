@@ -24,6 +24,8 @@ namespace Host
 
         public HostRunner()
         {
+            // The machine's .NET 4 install key (24.cs:256): Mono's registry lacks it.
+            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Client", "Install", 1);
             m_SysMan = MstrSysManager.GetInstance();
 
             m_DBMan.AcceptInput(m_SysMan.GetInput(MAN_TYPE.MAN_DATABASE));
