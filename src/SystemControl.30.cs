@@ -20,16 +20,6 @@ namespace DllMstrSysMan
         private const int TIME_ZONE_ID_INVALID = -1;
 
         /// <summary>
-        /// The server's time zone as sent to clients. m_nTimeZoneID is the GetTimeZoneInformation
-        /// result: 0 unknown, 1 standard time, 2 daylight time now.
-        /// </summary>
-        public class TimeZoneData : BaseObj
-        {
-            public TimeZoneInformation m_TimeZoneInformation;
-            public int m_nTimeZoneID;
-        }
-
-        /// <summary>
         /// Appends the time zone to the reply data without clearing it, since the login reply
         /// carries it after the user (24.cs:198).
         /// </summary>
@@ -45,8 +35,12 @@ namespace DllMstrSysMan
             }
 
             TimeZoneData timeZone = new TimeZoneData();
-            timeZone.m_TimeZoneInformation = tzi;
             timeZone.m_nTimeZoneID = nTimeZoneID;
+            timeZone.m_nBias = tzi.bias;
+            timeZone.m_strStandardName = tzi.standardName;
+            timeZone.m_nStandardBias = tzi.standardBias;
+            timeZone.m_strDaylightName = tzi.daylightName;
+            timeZone.m_nDaylightBias = tzi.daylightBias;
             reqObj.m_lstData.Add(timeZone);
 
             return RET_TYPE.RET_SUCCESS;

@@ -588,10 +588,10 @@ namespace DllMstrSysMan
                 requestObj3.m_nStorageUID = unit.m_nUID;
                 foreach (Unit current3 in list3)
                 {
-                    // m_nParentPID is set on the object-list camera objects themselves, so they
-                    // end up parented to whichever storage connected last.
-                    current3.m_nParentPID = unit.m_nUID;
-                    requestObj3.m_lstData.Add(current3);
+                    // A copy goes to the storage: the listed camera keeps its device as parent.
+                    Camera camera3 = ((Camera)current3).Copy();
+                    camera3.m_nParentPID = unit.m_nUID;
+                    requestObj3.m_lstData.Add(camera3);
                 }
                 if (this.RequestToRemoting(requestObj3) != RET_TYPE.SUCCESS)
                 {

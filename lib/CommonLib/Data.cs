@@ -384,6 +384,20 @@ namespace CommonLib
         public global::CommonLib.SYSTEM_INIT_TYPE m_InitType;
     }
 
+    /// <summary>
+    /// The server's time zone (GET_TIMEZONE_INFO, login reply). Biases are minutes, UTC = local +
+    /// bias; m_nTimeZoneID is GetTimeZoneInformation's result: 0 unknown, 1 standard, 2 daylight now.
+    /// </summary>
+    public class TimeZoneData : global::CommonLib.BaseObj
+    {
+        public int m_nTimeZoneID;
+        public int m_nBias;
+        public string m_strStandardName;
+        public int m_nStandardBias;
+        public string m_strDaylightName;
+        public int m_nDaylightBias;
+    }
+
     public class UnitUtil
     {
         /// <summary>A device spoken to over the maker's own protocol (DeviceProtocolType = DPT_SVNP).</summary>

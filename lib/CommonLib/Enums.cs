@@ -115,7 +115,7 @@ namespace CommonLib
         STORAGE_DISK_RESTORE = RESTORE_DATACOPY
     }
 
-    [Flags]
+    // not [Flags]: Mono would name DRI_E "DRI_NONE, ..., DRI_E", and drive names go to clients (22.cs:485)
     public enum DRIVE_INDEX
     {
         NONE = 0,
@@ -172,7 +172,9 @@ namespace CommonLib
 
     public enum EVENT_ID_MEDIA_SERVER
     {
-        BOOT_SUCCEED = 1,
+        // marks what was reported (23.cs:474): none of the IDs read as events (1, 2, 11, 12)
+        BOOT_SUCCEED = 3,
+        // read back as SERVICE_BOOT_STOP (23.cs:505)
         MEDIA_SERVICE_STOP = 2
     }
 

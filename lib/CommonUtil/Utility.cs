@@ -6,7 +6,9 @@ namespace CommonUtil
 {
     public class Utility
     {
-        public const string EVENT_SOURCE = "DllMstrSysMan";
+        // The source and log CheckWindowsEventToClient reads back (23.cs:466-474).
+        public const string EVENT_SOURCE = "Recording Server";
+        public const string EVENT_LOG = "System";
 
         /// <summary>The Windows language id (LCID) of a culture name such as "en-US"; 0 when unknown.</summary>
         public static int ConvertToLangID(string strLanguage)
@@ -21,9 +23,13 @@ namespace CommonUtil
             }
         }
 
-        /// <summary>Writes the event to the Application event log.</summary>
+        /// <summary>Writes the event to the System event log (under Mono, see MONO_EVENTLOG_TYPE).</summary>
         public static void WriteWindowEventLog(CommonLib.EVENT_ID_MEDIA_SERVER eventID)
         {
+            if (!EventLog.SourceExists(EVENT_SOURCE))
+            {
+                EventLog.CreateEventSource(EVENT_SOURCE, EVENT_LOG);
+            }
             EventLog.WriteEntry(EVENT_SOURCE, eventID.ToString(), EventLogEntryType.Information, (int)eventID);
         }
     }

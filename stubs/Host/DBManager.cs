@@ -83,6 +83,18 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// Puts a unit in the store as it is (a test's database). CREATE_* hands out UIDs from 8
+        /// up (master 8, local storage 9), so a unit added before the start takes a UID far above.
+        /// </summary>
+        public void AddUnit(Unit unit)
+        {
+            lock (m_lockDB)
+            {
+                m_lstUnit.Add((Unit)CopyOf(unit));
+            }
+        }
+
         public List<Unit> GetUnits()
         {
             lock (m_lockDB)

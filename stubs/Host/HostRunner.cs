@@ -43,6 +43,8 @@ namespace Host
             Directory.CreateDirectory(Path.Combine(strPath, "config", "export"));
             Directory.CreateDirectory(Path.Combine(strPath, "config", "import"));
             MSInfoManager.Path = Path.GetFullPath(strPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            // %SystemDrive% (the licence marker file, 25.cs:319): the data folder, not the file system's root.
+            System.Environment.SetEnvironmentVariable("SystemDrive", Path.GetFullPath(strPath));
         }
 
         public int Start()

@@ -27,6 +27,9 @@ namespace Host
 
         // false: nothing is answered by itself; a test answers with Reply.
         public bool m_bAutoReply = true;
+
+        // The disks a storage reports in its REGISTER_STORAGE and CONNECT_STORAGE replies.
+        public readonly List<DiskInfo> m_lstDiskInfo = new List<DiskInfo>();
         #endregion
 
         public RemoteManager()
@@ -67,6 +70,16 @@ namespace Host
             }
 
             resObj.m_nResCode = nResCode;
+
+            if ((resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE || (resObj.m_nCommand == REQ_TYPE.CREATE && resObj.m_nSubCommand == SUB_REQ_TYPE.REGISTER_STORAGE))
+                && m_lstDiskInfo.Count > 0)
+            {
+                // A copy: the request's storage is the system's own object.
+                StorageServer storage = ((StorageServer)resObj.m_lstData[0]).Copy();
+                storage.m_lstDiskInfo = (List<DiskInfo>)ObjectCopier.DeepCopy(m_lstDiskInfo);
+                storage.m_lstDiskInfo.ForEach(d => d.m_nStorageUID = storage.m_nUID);
+                resObj.m_lstData[0] = storage;
+            }
 
             if (resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE && resObj.m_lstData.Count > 0)
             {
