@@ -69,8 +69,6 @@ namespace Host
                 resObj.PushRequestor(type, nSeqID);
             }
 
-            resObj.m_nResCode = nResCode;
-
             if ((resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE || (resObj.m_nCommand == REQ_TYPE.CREATE && resObj.m_nSubCommand == SUB_REQ_TYPE.REGISTER_STORAGE))
                 && m_lstDiskInfo.Count > 0)
             {
@@ -80,6 +78,8 @@ namespace Host
                 storage.m_lstDiskInfo.ForEach(d => d.m_nStorageUID = storage.m_nUID);
                 resObj.m_lstData[0] = storage;
             }
+
+            resObj.m_nResCode = nResCode;
 
             if (resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE && resObj.m_lstData.Count > 0)
             {
