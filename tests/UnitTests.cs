@@ -245,6 +245,7 @@ namespace DllMstrSysMan.Tests
             Assert.Equal(REQ_TYPE.CREATE, task.Result.m_nCommand);
             Assert.Equal(RES_CODE.CONNECT_FAIL, task.Result.m_nResCode);
             WaitRemoved(nDeviceUID);
+            Assert.True(Remote.WaitForReplies(TIMEOUT_MS));
             Assert.Equal(nUnitCount, m_Host.m_DBMan.GetUnits().Count);
         }
         #endregion
