@@ -130,7 +130,7 @@ namespace CommonLib
         public bool m_bClientConnect;
         public global::CommonLib.SERVER_MODE m_nServerMode;
         public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();
-        public string m_strClientOID;
+        public string m_strClientOID = "";
     }
 
     public class ModelCap : global::CommonLib.BaseObj

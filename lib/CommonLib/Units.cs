@@ -184,7 +184,7 @@ namespace CommonLib.Units
         public global::CommonLib.DRIVE_INDEX m_RemovedRestoreDisk;
         public uint[] m_arrActivatedAlarmOutUID;
         public int[] m_arrActivatedCamRecHour;
-        public uint[] m_arrActivatedCamUID;
+        public uint[] m_arrActivatedCamUID = new uint[512];     // 512 slots: 25.cs:738
         public List<global::CommonLib.RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<global::CommonLib.RaidDriveGroupInfo>();
         public global::CommonLib.SERVER_MODE m_nServerMode;
         public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();
