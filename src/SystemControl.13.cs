@@ -217,6 +217,7 @@ namespace DllMstrSysMan
 
 						if( unit != null && unit.m_nType == CommonLib.UNIT_TYPE.UNIT_MASTER_SERVER) {
 							OutputDebugString (LOG_ERROR, "UpdateUnit", string.Format ("{0} {1}", reqObj.m_nCommand, reqObj.m_nSubCommand));
+							reqObj.m_bSyncResponse = true;		// answered with the updated master
 							nRet = UpdateMaster (reqObj);
 						}
 						else {

@@ -31,9 +31,12 @@ namespace DllMstrSysMan
                 case UNIT_TYPE.CAMERA_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_CAMERA; break;
                 case UNIT_TYPE.SCHEDULE_BACKUP_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SCHDULE_BACKUP; break;
                 case UNIT_TYPE.SCHEDULE_REMOTE_BACKUP_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SCHDULE_REMOTEBACKUP; break;
+                case UNIT_TYPE.ALARM_IN:
+                case UNIT_TYPE.ALARM_OUT:
                 case UNIT_TYPE.ALARM_CONTROL_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_ALARM_CONTROL; break;
                 case UNIT_TYPE.USER_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_USER; break;
                 case UNIT_TYPE.ADMINISTRATOR_GROUP: reqObj.m_nQryMode = QUERY_MODE.UPDATE_ADMINGROUP; break;
+                case UNIT_TYPE.ARCHIVING_SCHEDULE:
                 case UNIT_TYPE.SCHEDULE_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SCHDULE; break;
                 case UNIT_TYPE.EVENT_POLICY_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_EVENT_POLICY; break;
                 case UNIT_TYPE.SITE_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SITE_EXT_INFO; break;

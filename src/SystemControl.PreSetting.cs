@@ -241,8 +241,9 @@ namespace DllMstrSysMan
 
         private RET_TYPE OnUpdateDevice(RequestObj resObj)
         {
-            // A duplicate OID fails without touching the object list.
-            if (resObj.m_nResCode == RES_CODE.FAIL_DUPLICATE_DEVICE_OID)
+            // A duplicate OID, and a MAC change refused in UpdateDeviceChange, fail without
+            // touching the object list.
+            if (resObj.m_nResCode == RES_CODE.FAIL_DUPLICATE_DEVICE_OID || resObj.m_nResCode == RES_CODE.FAIL_TO_UPDATE_DEVICE_MAC_DUPLICATE || resObj.m_nResCode == RES_CODE.UNLICENSED_ERROR)
                 return RET_TYPE.RET_ERROR;
 
             // On a camera-count limit failure, the device's cameras are appended to the response

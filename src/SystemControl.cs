@@ -588,10 +588,10 @@ namespace DllMstrSysMan
                 requestObj3.m_nStorageUID = unit.m_nUID;
                 foreach (Unit current3 in list3)
                 {
-                    // m_nParentPID is set on the object-list camera objects themselves, so they
-                    // end up parented to whichever storage connected last.
-                    current3.m_nParentPID = unit.m_nUID;
-                    requestObj3.m_lstData.Add(current3);
+                    // The storage gets a copy parented to it; the listed camera keeps its device.
+                    Camera camera = ((Camera)current3).Copy();
+                    camera.m_nParentPID = unit.m_nUID;
+                    requestObj3.m_lstData.Add(camera);
                 }
                 if (this.RequestToRemoting(requestObj3) != RET_TYPE.SUCCESS)
                 {

@@ -257,6 +257,7 @@ namespace DllMstrSysMan
             // alarm UIDs are mapped to new ones by looking up the new family by slot index, and
             // that lookup only finds units that are already in the object list.
             UpdateNewCameraAfterCreateUIDS(aNewDeviceFamily, aOldDeviceFamily, ref sendToStorageReqObj); // update m_nVideoSourceUIDs, m_lstLinkedAlarmInUIDs
+            RequestToRemoting(sendToStorageReqObj);
 
             OutputDebugString(5, null, string.Format("!!!! <CD-4> Update new Device linked objs UID[{0}] Name[{1}] reqSeqID[{2}] !!!!", aNewDevice.m_nUID, aNewDevice.m_strName, reqObj.m_nSeqID), null);
             UpdateUnitToDB(userAdmin);

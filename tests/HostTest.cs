@@ -69,6 +69,8 @@ namespace DllMstrSysMan.Tests
 
         public void Dispose()
         {
+            // Storage answers still on their way would reach the next test's service.
+            m_Host.m_RemoteMan.WaitForIdle(TIMEOUT_MS);
             m_Host.Stop();
             try
             {

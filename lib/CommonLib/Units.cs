@@ -182,7 +182,7 @@ namespace CommonLib.Units
         public global::CommonLib.DRIVE_INDEX m_RemovedAllocateDisk;
         public global::CommonLib.DRIVE_INDEX m_RemovedArchiveDisk;
         public global::CommonLib.DRIVE_INDEX m_RemovedRestoreDisk;
-        public uint[] m_arrActivatedAlarmOutUID;
+        public uint[] m_arrActivatedAlarmOutUID = new uint[512];     // 512 slots: 17.cs:727
         public int[] m_arrActivatedCamRecHour;
         public uint[] m_arrActivatedCamUID = new uint[512];     // 512 slots: 25.cs:738
         public List<global::CommonLib.RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<global::CommonLib.RaidDriveGroupInfo>();

@@ -144,7 +144,8 @@ namespace Host
         {
             lock (m_lstResponse)
             {
-                m_lstResponse.Add(resObj);
+                // Kept as it was sent: the system may go on changing the object afterwards.
+                m_lstResponse.Add(resObj.Copy());
                 Monitor.PulseAll(m_lstResponse);
             }
             return 0;

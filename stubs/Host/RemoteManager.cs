@@ -25,6 +25,9 @@ namespace Host
 
         private readonly List<RequestObj> m_lstRequest = new List<RequestObj>();
 
+        // Replies queued and not yet handed on (guarded by m_lstRequest).
+        private int m_nPendingReply;
+
         // false: nothing is answered by itself; a test answers with Reply.
         public bool m_bAutoReply = true;
         #endregion
@@ -48,7 +51,25 @@ namespace Host
             {
                 // Copied now: the caller goes on with its own object.
                 RequestObj resObj = reqObj.Copy();
-                ThreadPool.QueueUserWorkItem(state => Reply(resObj, RES_CODE.SUCCESS));
+                lock (m_lstRequest)
+                {
+                    m_nPendingReply++;
+                }
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    try
+                    {
+                        Reply(resObj, RES_CODE.SUCCESS);
+                    }
+                    finally
+                    {
+                        lock (m_lstRequest)
+                        {
+                            m_nPendingReply--;
+                            Monitor.PulseAll(m_lstRequest);
+                        }
+                    }
+                });
             }
             return 0;
         }
@@ -102,6 +123,25 @@ namespace Host
             lock (m_lstRequest)
             {
                 m_lstRequest.Clear();
+            }
+        }
+
+        /// <summary>Waits up to nTimeoutMs until every queued reply, and all it led to, is handled; false if not.</summary>
+        public bool WaitForIdle(int nTimeoutMs)
+        {
+            DateTime tEnd = DateTime.Now.AddMilliseconds(nTimeoutMs);
+            lock (m_lstRequest)
+            {
+                while (m_nPendingReply > 0)
+                {
+                    int nLeft = (int)(tEnd - DateTime.Now).TotalMilliseconds;
+                    if (nLeft <= 0)
+                    {
+                        return false;
+                    }
+                    Monitor.Wait(m_lstRequest, nLeft);
+                }
+                return true;
             }
         }
 
