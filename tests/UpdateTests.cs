@@ -47,8 +47,7 @@ namespace DllMstrSysMan.Tests
         [Fact]
         public void StorageSettingsAreSavedAndAnswered()
         {
-            Start();
-            Login();
+            StartAndLogin();
 
             RequestObj res = Update(SUB_REQ_TYPE.SUB_UPDATE_STORAGE, new StorageServer { m_nUID = LOCAL, m_strName = "NVR-1" });
             Assert.Equal(SUB_REQ_TYPE.SUB_UPDATE_STORAGE_BASIC, res.m_nSubCommand);
@@ -86,8 +85,7 @@ namespace DllMstrSysMan.Tests
         [Fact]
         public void NetworkUpdateAsksToForceUnlessForced()
         {
-            Start();
-            Login();
+            StartAndLogin();
             m_Host.m_RemoteMan.m_bAutoReply = false;
 
             StorageServer storage = new StorageServer { m_nUID = LOCAL };
@@ -113,9 +111,7 @@ namespace DllMstrSysMan.Tests
         [Fact]
         public void NetworkUpdateToPortInUseIsRefused()
         {
-            Start();
-            Login();
-            m_Host.m_RemoteMan.ClearRequests();
+            StartAndLogin();
             int nMediaPort = DBUnit<StorageServer>(LOCAL).m_NetworkInfo.m_nStorageMediaPort;
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -249,12 +245,11 @@ namespace DllMstrSysMan.Tests
 
             Assert.Equal(LOCAL, Sent(REQ_TYPE.REQ_REMOVE_CHILD, SUB_REQ_TYPE.UPDATE_DEVICE).m_nStorageUID);
             Assert.Equal(m_Storage2.m_nUID, Sent(REQ_TYPE.REQ_ADD_CHILD, SUB_REQ_TYPE.UPDATE_DEVICE).m_nStorageUID);
-            res = Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, new Unit { m_nType = UNIT_TYPE.DEVICE });
-            Assert.Equal(m_Storage2.m_nUID, res.m_lstData.Cast<Unit>().Single(u => u.m_nUID == m_Device.m_nUID).m_nParentPID);
+            Assert.Equal(m_Storage2.m_nUID, GetDevice(m_Device.m_nUID).m_nParentPID);
         }
 
         [Fact]
-        public void MacChangeRegistersNewDeviceWithTheOldSettings()
+        public async Task MacChangeRegistersNewDeviceWithTheOldSettings()
         {
             StartWithDevice(() =>
             {
@@ -276,7 +271,7 @@ namespace DllMstrSysMan.Tests
             m_Host.m_RemoteMan.m_bAutoReply = true;
             m_Host.m_RemoteMan.Reply(reply, RES_CODE.SUCCESS);
 
-            RequestObj res = pending.Result;
+            RequestObj res = await pending;
             Assert.Equal(REQ_TYPE.EVENT_RESPONSE, res.m_nCommand);
             Assert.Equal(SUB_REQ_TYPE.CONNECT_MAC_DEVICE, res.m_nSubCommand);
             Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
@@ -306,6 +301,8 @@ namespace DllMstrSysMan.Tests
             Assert.Equal(RES_CODE.INVALID_RIGHT, res.m_nResCode);
             uint nNewDevice = ((Unit)Sent(REQ_TYPE.MAC_ADDRESS_CHANGE, SUB_REQ_TYPE.UPDATE).m_lstData[0]).m_nUID;
             Assert.Equal(nNewDevice, ((Unit)Sent(REQ_TYPE.RESPONSE, SUB_REQ_TYPE.DELETE_DEVICE).m_lstData[0]).m_nUID);
+            Assert.True(m_Host.m_RemoteMan.WaitForIdle(TIMEOUT_MS));
+            Assert.Null(m_Host.m_DBMan.GetUnit(nNewDevice));
         }
 
         [Fact]
@@ -424,7 +421,7 @@ namespace DllMstrSysMan.Tests
                 m_Cam1.m_Archive.m_ArchiveDisk = DRIVE_INDEX.DRI_E;
             });
 
-            // F is too small to be a recording disk (not DS_ALLOCATED).
+            // F is not one of the storage's recording disks (not DS_ALLOCATED).
             Camera camera = m_Cam1.Copy();
             camera.m_Record.m_RecDisk = DRIVE_INDEX.DRI_F;
             RequestObj res = Update(SUB_REQ_TYPE.SUB_UPDATE_CAMERA_DISK, camera);
@@ -587,7 +584,7 @@ namespace DllMstrSysMan.Tests
         /// also holds disks D, E (normal), F (1 GiB free) and network disk Z, device "gate" with
         /// cameras cam1 (with its video) and cam2, alarm in and out, device "yard", an archiving
         /// schedule and, if asked, a second storage; setup may change the units before they are
-        /// stored. Logs in and clears what the client and the storage got.
+        /// stored.
         /// </summary>
         private void StartWithDevice(Action setup = null, bool bSecondStorage = false)
         {
@@ -619,13 +616,18 @@ namespace DllMstrSysMan.Tests
                 DB(QUERY_MODE.CREATE_STORAGE, m_Storage2);
             }
 
+            StartAndLogin();
+        }
+
+        /// <summary>
+        /// Starts and logs in, then waits for the storage's answers to the start (the connect of a
+        /// device with active cameras among them) and clears what the client and the storage got.
+        /// </summary>
+        private void StartAndLogin()
+        {
             Start();
             Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
-            if (m_Cam1.m_bActivated != 0 || m_Cam2.m_bActivated != 0)
-            {
-                // The device with active cameras is connected again; its answer must not come late.
-                Assert.NotNull(m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.DATA_UPDATE_OBJECT, TIMEOUT_MS));
-            }
+            Assert.True(m_Host.m_RemoteMan.WaitForIdle(TIMEOUT_MS));
             Client.ClearEvents();
             m_Host.m_RemoteMan.ClearRequests();
         }
