@@ -177,13 +177,7 @@ namespace DllMstrSysMan
                 if (camera == null || camera.m_Record.m_nAutoRemoveDay <= 0)
                     continue;
 
-                // The camera's storage is its nearest storage up the physical parents.
-                Unit parent = GetParentPFromObjlist(camera.m_nUID);
-                while (parent != null && !(parent is StorageServer))
-                {
-                    parent = GetParentPFromObjlist(parent.m_nUID);
-                }
-                StorageServer storage = parent as StorageServer;
+                StorageServer storage = GetStorageOfUnit(camera.m_nUID);
                 if (storage == null || storage.m_RecordInfo.m_nUseAutoRemoveFile == (int)USE_TYPE.USE_DISABLE)
                     continue;
 

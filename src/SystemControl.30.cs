@@ -515,6 +515,17 @@ namespace DllMstrSysMan
         #endregion
 
         #region Record Data
+        /// <summary>The unit's storage: the nearest storage up its physical parents, or null.</summary>
+        private StorageServer GetStorageOfUnit(uint nUID)
+        {
+            Unit parent = GetParentPFromObjlist(nUID);
+            while (parent != null && !(parent is StorageServer))
+            {
+                parent = GetParentPFromObjlist(parent.m_nUID);
+            }
+            return parent as StorageServer;
+        }
+
         /// <summary>
         /// Asks the camera's storage (nearest storage up its physical parents) to delete its
         /// recordings: deleteInfo's type, camera and m_nParam (days to keep, 0 = all) are sent on
@@ -522,11 +533,7 @@ namespace DllMstrSysMan
         /// </summary>
         private RET_TYPE DeleteRecordData(RecordDeleteInfo deleteInfo)
         {
-            Unit parent = GetParentPFromObjlist(deleteInfo.m_nCameraUID);
-            while (parent != null && !(parent is StorageServer))
-            {
-                parent = GetParentPFromObjlist(parent.m_nUID);
-            }
+            StorageServer parent = GetStorageOfUnit(deleteInfo.m_nCameraUID);
             if (parent == null)
             {
                 return RET_TYPE.RESPONSE_FAILURE;

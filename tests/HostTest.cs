@@ -66,7 +66,10 @@ namespace DllMstrSysMan.Tests
             reqObj.m_nCommand = nCommand;
             reqObj.m_nSubCommand = nSubCommand;
             reqObj.m_lstData.AddRange(data);
-            return Client.Send(reqObj, TIMEOUT_MS);
+            RequestObj resObj = Client.Send(reqObj, TIMEOUT_MS);
+            // What the answer set off at the storage is settled before the test looks.
+            m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS);
+            return resObj;
         }
 
         public void Dispose()

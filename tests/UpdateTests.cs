@@ -277,6 +277,7 @@ namespace DllMstrSysMan.Tests
             Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
 
             uint nNewDevice = ((Unit)sent.m_lstData[0]).m_nUID;
+            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
             Camera camera = m_Host.m_DBMan.GetUnits().OfType<Camera>().Single(c => c.m_strName == "new1");
             Assert.Equal(nNewDevice, camera.m_nParentPID);
             Assert.Equal(1, camera.m_nActivationIndex);
