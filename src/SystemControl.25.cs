@@ -1013,7 +1013,7 @@ namespace DllMstrSysMan
                 case UNIT_TYPE.SCHEDULE:
                 case UNIT_TYPE.HOLIDAY:
                 case UNIT_TYPE.ARCHIVING_SCHEDULE:
-                    reqDB.m_nQryMode = QUERY_MODE.CREATE_SCHEDULE;
+                    reqDB.m_nQryMode = QUERY_MODE.INSERT_UNIT;
                     break;
                 // Unknown unit types fail without a DB request.
                 default:

@@ -524,8 +524,6 @@ namespace CommonLib
         UPDATE_SRV_EXT = 50,
         UPDATE_USER = 51,
         UPDATE_USER_MAP = 52,
-        // the schedule table's create, beside GET_SCHEDULE and UPDATE_SCHDULE
-        CREATE_SCHEDULE = 53,
         // combined with QRY_EXCEPTSTORAGE (DeleteGarbageStorage)
         QRY_READ = 0x10000,
         QRY_EXCEPTSTORAGE = 0x20000

@@ -183,14 +183,20 @@ namespace Host
                 case QUERY_MODE.CREATE_ACTION:
                 case QUERY_MODE.CREATE_NVR_USER:
                 case QUERY_MODE.CREATE_NIV_USER_GROUP:
-                case QUERY_MODE.CREATE_SCHEDULE:
                     unit.m_nUID = m_nNextUID++;
                     m_lstUnit.Add((Unit)CopyOf(unit));
                     SaveDisks(unit);
                     return 0;
 
+                // A network disk row (7.cs:59), or a unit with no create of its own (schedules, holidays).
                 case QUERY_MODE.INSERT_UNIT:
-                    m_lstDisk.Add((DiskInfo)CopyOf(disk));
+                    if (disk != null)
+                    {
+                        m_lstDisk.Add((DiskInfo)CopyOf(disk));
+                        return 0;
+                    }
+                    unit.m_nUID = m_nNextUID++;
+                    m_lstUnit.Add((Unit)CopyOf(unit));
                     return 0;
 
                 // Replace by UID; like an SQL UPDATE, no row is no error.
