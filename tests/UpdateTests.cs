@@ -8,7 +8,6 @@ using CommonLib;
 using CommonLib.Control;
 using CommonLib.Units;
 using Host;
-using Microsoft.Win32;
 using MSLib.MSInfo;
 using MSLib.Utility;
 using Xunit;
@@ -36,12 +35,6 @@ namespace DllMstrSysMan.Tests
         private readonly ArchivingSchedule m_Archiving = new ArchivingSchedule { m_strName = "nightly" };
         private readonly StorageServer m_Storage2 = new StorageServer { m_strName = "annex" };
         #endregion
-
-        public UpdateTests()
-        {
-            // The .NET 4 install mark the login looks for (24.cs:256); Mono's registry lacks it.
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Client", "Install", 1);
-        }
 
         #region J8 Storage
         [Fact]
