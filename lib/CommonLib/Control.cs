@@ -1,21 +1,22 @@
 using System;
 using System.Collections.Generic;
+using MSLib.MSInfo;
 
 namespace CommonLib.Control
 {
-    public class License : global::CommonLib.BaseObj
+    public class License : BaseObj
     {
         public int m_nChannel;
-        public global::CommonLib.LICENSE_TYPE m_nLicenseType;
+        public LICENSE_TYPE m_nLicenseType;
         public string m_strKeyID;
     }
 
-    public class Log : global::CommonLib.BaseObj
+    public class Log : BaseObj
     {
         public DateTime m_nEndTime;
         public DateTime m_nStartTime;
         public DateTime m_nTime;
-        public new global::CommonLib.LOG_TYPE m_nType;
+        public new LOG_TYPE m_nType;
         public string m_strDescription = "";
         public string m_strUser;
         public string m_strWhat = "";
@@ -44,7 +45,7 @@ namespace CommonLib.Control
             {
                 try
                 {
-                    string strDir = System.IO.Path.Combine(global::MSLib.MSInfo.MSInfoManager.Path, "log");
+                    string strDir = System.IO.Path.Combine(MSInfoManager.Path, "log");
                     System.IO.Directory.CreateDirectory(strDir);
                     System.IO.File.AppendAllText(System.IO.Path.Combine(strDir, strFile),
                         string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}{3}", DateTime.Now, m_strServiceName, strMsg.TrimEnd('\n'), Environment.NewLine));
@@ -96,7 +97,7 @@ namespace CommonLib.Control
         {
             if (byteOID == null || byteOID.Length < strOID.Length / 2)
             {
-                byteOID = new byte[Math.Max(global::CommonLib.DEF_UNIT.OID_LENGTH, strOID.Length / 2)];
+                byteOID = new byte[Math.Max(DEF_UNIT.OID_LENGTH, strOID.Length / 2)];
             }
             for (int i = 0; i < strOID.Length / 2; i++)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CommonLib.Units;
 
 namespace CommonLib
 {
@@ -9,41 +10,41 @@ namespace CommonLib
         public const int MASTER_TO_CLIENT = 29101;
     }
 
-    public class BackupManual : global::CommonLib.BaseObj
+    public class BackupManual : BaseObj
     {
         public List<uint> m_lstCameraUID = new List<uint>();
         public DateTime m_tRangeEndTime;
         public DateTime m_tRangeStartTime;
     }
 
-    public class CameraVideoInfo : global::CommonLib.BaseObj
+    public class CameraVideoInfo : BaseObj
     {
         public uint m_nUID;
     }
 
-    public class CameraVideoProfileInfo : global::CommonLib.BaseObj
+    public class CameraVideoProfileInfo : BaseObj
     {
-        public global::CommonLib.Units.Camera m_Camera;
-        public global::CommonLib.NIW_VIDEO_PROFILE m_nVideoProfile;
+        public Camera m_Camera;
+        public NIW_VIDEO_PROFILE m_nVideoProfile;
     }
 
-    public class CfgExport : global::CommonLib.BaseObj
+    public class CfgExport : BaseObj
     {
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
         public string m_strFileName;
         public string m_strFileName2;
     }
 
-    public class ClientLoginInfo : global::CommonLib.BaseObj
+    public class ClientLoginInfo : BaseObj
     {
-        public global::CommonLib.User m_User;
+        public User m_User;
         public string m_strClientOID;
     }
 
-    public class ConfgImport : global::CommonLib.BaseObj
+    public class ConfgImport : BaseObj
     {
         public int m_CfgImportType;
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
         public string m_strFileName;
     }
 
@@ -78,10 +79,10 @@ namespace CommonLib
         public ushort m_nHTTPPort;
     }
 
-    public class DiskInfo : global::CommonLib.BaseObj
+    public class DiskInfo : BaseObj
     {
-        public global::CommonLib.DISK_STATUS m_nDiskStatus;
-        public global::CommonLib.DRIVE_TYPE m_nDriveType;
+        public DISK_STATUS m_nDiskStatus;
+        public DRIVE_TYPE m_nDriveType;
         public int m_nFormatStatus;
         public ulong m_nFreeSpace;
         public uint m_nStorageUID;
@@ -91,17 +92,17 @@ namespace CommonLib
         public string m_strName;
     }
 
-    public class Holiday : global::CommonLib.Units.Unit
+    public class Holiday : Unit
     {
         public Holiday()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.HOLIDAY;
+            m_nType = UNIT_TYPE.HOLIDAY;
         }
 
         public int m_nCycleCount;
-        public global::CommonLib.HOLIDAY_CYCLE_TYPE m_nCycleType;
+        public HOLIDAY_CYCLE_TYPE m_nCycleType;
         public int m_nRangeCount;
-        public global::CommonLib.HOLIDAY_RANGE_TYPE m_nRangeType;
+        public HOLIDAY_RANGE_TYPE m_nRangeType;
         public string m_strRule;
         public DateTime m_tDate;
         public DateTime m_tRangeEnd;
@@ -119,26 +120,26 @@ namespace CommonLib
         public uint time;
     }
 
-    public class MasterServer : global::CommonLib.Server
+    public class MasterServer : Server
     {
         public MasterServer()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.MASTER_UNIT;
+            m_nType = UNIT_TYPE.MASTER_UNIT;
         }
 
-        public global::CommonLib.NetworkInfo m_NetworkInfo = new global::CommonLib.NetworkInfo();
+        public NetworkInfo m_NetworkInfo = new NetworkInfo();
         public bool m_bClientConnect;
-        public global::CommonLib.SERVER_MODE m_nServerMode;
-        public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();
+        public SERVER_MODE m_nServerMode;
+        public RegInfo m_regInfo = new RegInfo();
         public string m_strClientOID = "";
     }
 
-    public class ModelCap : global::CommonLib.BaseObj
+    public class ModelCap : BaseObj
     {
 
     }
 
-    public class NetworkDiskInfo : global::CommonLib.DiskInfo
+    public class NetworkDiskInfo : DiskInfo
     {
         public string nas_id;
         public string nas_path;
@@ -159,7 +160,7 @@ namespace CommonLib
     public class NiwPipe
     {
         /// <summary>Writes the data to the local named pipe; FAIL when no one listens within a second.</summary>
-        public static global::CommonLib.PipeErrCode Send(string strPipeName, byte[] data)
+        public static PipeErrCode Send(string strPipeName, byte[] data)
         {
             try
             {
@@ -169,11 +170,11 @@ namespace CommonLib
                     pipe.Write(data, 0, data.Length);
                     pipe.Flush();
                 }
-                return global::CommonLib.PipeErrCode.SUCCESS;
+                return PipeErrCode.SUCCESS;
             }
             catch (Exception)
             {
-                return global::CommonLib.PipeErrCode.FAIL;
+                return PipeErrCode.FAIL;
             }
         }
     }
@@ -219,31 +220,31 @@ namespace CommonLib
         public const int ON = 1;
     }
 
-    public class RaidDriveGroupInfo : global::CommonLib.BaseObj
+    public class RaidDriveGroupInfo : BaseObj
     {
 
     }
 
-    public class RecordDeleteInfo : global::CommonLib.RequestObj
+    public class RecordDeleteInfo : RequestObj
     {
         public byte[] m_byteCameraOID;
-        public global::CommonLib.RECORD_DELETE_TYPE m_deleteType;
+        public RECORD_DELETE_TYPE m_deleteType;
         public uint m_nCameraUID;
     }
 
-    public class RecordInfo : global::CommonLib.BaseObj
+    public class RecordInfo : BaseObj
     {
-        public global::CommonLib.DRIVE_INDEX m_CurrRecDisk;
+        public DRIVE_INDEX m_CurrRecDisk;
         public int m_EventMaxRecFPS;
-        public global::CommonLib.REC_FRAME_TYPE m_EventMaxRecFrameType;
+        public REC_FRAME_TYPE m_EventMaxRecFrameType;
         public int m_EventRecFPS;
-        public global::CommonLib.REC_FRAME_TYPE m_EventRecFrameType;
+        public REC_FRAME_TYPE m_EventRecFrameType;
         public int m_NormalMaxRecFPS;
-        public global::CommonLib.REC_FRAME_TYPE m_NormalMaxRecFrameType;
+        public REC_FRAME_TYPE m_NormalMaxRecFrameType;
         public int m_NormalRecFPS;
-        public global::CommonLib.REC_FRAME_TYPE m_NormalRecFrameType;
-        public global::CommonLib.DRIVE_INDEX m_RecDisk;
-        public global::CommonLib.DRIVE_INDEX m_RemovedRecDisk;
+        public REC_FRAME_TYPE m_NormalRecFrameType;
+        public DRIVE_INDEX m_RecDisk;
+        public DRIVE_INDEX m_RemovedRecDisk;
         public bool m_bDelRecFile;
         public uint m_nAlarmPostRecTime;
         public uint m_nAlarmPreRecTime;
@@ -259,8 +260,8 @@ namespace CommonLib
         public int m_nMinFreeSpace;
         public uint m_nMotionPostRecTime;
         public uint m_nMotionPreRecTime;
-        public global::CommonLib.RECORD_ENCRYPT_ALGORITHM m_nRecEncryptAlgorithm;
-        public global::CommonLib.RECORD_ENCRYPT_TYPE m_nRecEncryptType;
+        public RECORD_ENCRYPT_ALGORITHM m_nRecEncryptAlgorithm;
+        public RECORD_ENCRYPT_TYPE m_nRecEncryptType;
         public int m_nRecType;
         public uint m_nRemovedScheduleUID;
         public uint m_nScheduleUID;
@@ -294,12 +295,12 @@ namespace CommonLib
             m_nVlossPostRecTime = 10;
             m_nMinFreeSpace = 1024;
             m_nFileSize = 256;
-            m_nRecEncryptType = default(global::CommonLib.RECORD_ENCRYPT_TYPE);
+            m_nRecEncryptType = default(RECORD_ENCRYPT_TYPE);
             m_strRecEncryptKey = "";
         }
     }
 
-    public class SSLConfig : global::CommonLib.BaseObj
+    public class SSLConfig : BaseObj
     {
         public uint use_ssl;
     }
@@ -312,7 +313,7 @@ namespace CommonLib
 
     public class ScheduleLine
     {
-        public global::CommonLib.SCHEDULE_TYPE m_ScheduleType;
+        public SCHEDULE_TYPE m_ScheduleType;
         public int m_bUseHoliday;
         public int m_nDayOfWeek;
         public int m_nEndHour;
@@ -322,28 +323,28 @@ namespace CommonLib
         public int m_nStartMin;
     }
 
-    public class ScheduleRecord : global::CommonLib.Units.Unit
+    public class ScheduleRecord : Unit
     {
         public ScheduleRecord()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.SCHEDULE_UNIT;
+            m_nType = UNIT_TYPE.SCHEDULE_UNIT;
         }
 
-        public List<List<global::CommonLib.ScheduleLine>> m_aScheduleLineList = new List<List<global::CommonLib.ScheduleLine>>();
+        public List<List<ScheduleLine>> m_aScheduleLineList = new List<List<ScheduleLine>>();
         public List<uint> m_lstCameraUID = new List<uint>();
         public int m_nRevisionNumber;
         public string m_strGUID;
     }
 
-    public class Server : global::CommonLib.Units.Unit
+    public class Server : Unit
     {
-        public global::CommonLib.SystemCfg m_SystemCfg = new global::CommonLib.SystemCfg();
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
-        public List<global::CommonLib.DiskInfo> m_lstDiskInfo = new List<global::CommonLib.DiskInfo>();
+        public SystemCfg m_SystemCfg = new SystemCfg();
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
+        public List<DiskInfo> m_lstDiskInfo = new List<DiskInfo>();
         public List<string> m_lstPeerAddress = new List<string> { "127.0.0.1" };
     }
 
-    public class SessionInfo : global::CommonLib.BaseObj
+    public class SessionInfo : BaseObj
     {
         public List<uint> m_lstSessionID = new List<uint>();
     }
@@ -351,9 +352,9 @@ namespace CommonLib
     public class SystemCfg
     {
         public int m_bUseSysRestart;
-        public List<global::CommonLib.NicInfo> m_lstNicInfo = new List<global::CommonLib.NicInfo>();
+        public List<NicInfo> m_lstNicInfo = new List<NicInfo>();
         public int m_nEventDiscardDuration;
-        public global::CommonLib.LANGUAGE_TYPE m_nLanguage;
+        public LANGUAGE_TYPE m_nLanguage;
         public int m_nSysRestartDuration;
         public DateTime m_tSysRestartTime;
         public SystemCfg()
@@ -368,27 +369,27 @@ namespace CommonLib
             m_nSysRestartDuration = 0;
             m_tSysRestartTime = DateTime.MinValue;
             m_nEventDiscardDuration = DEF_NETWORK.DEFAULT_EVENT_DISCARD_DURATION;
-            m_nLanguage = default(global::CommonLib.LANGUAGE_TYPE);
+            m_nLanguage = default(LANGUAGE_TYPE);
             m_lstNicInfo.Clear();
             m_lstNicInfo.Add(new NicInfo { m_strMACAddress = NetworkInfo.EMPTY_MAC });
         }
     }
 
-    public class SystemInformation : global::CommonLib.BaseObj
+    public class SystemInformation : BaseObj
     {
 
     }
 
-    public class SystemInitialize : global::CommonLib.BaseObj
+    public class SystemInitialize : BaseObj
     {
-        public global::CommonLib.SYSTEM_INIT_TYPE m_InitType;
+        public SYSTEM_INIT_TYPE m_InitType;
     }
 
     /// <summary>
     /// The server's time zone (GET_TIMEZONE_INFO, login reply). Biases are minutes, UTC = local +
     /// bias; m_nTimeZoneID is GetTimeZoneInformation's result: 0 unknown, 1 standard, 2 daylight now.
     /// </summary>
-    public class TimeZoneData : global::CommonLib.BaseObj
+    public class TimeZoneData : BaseObj
     {
         public int m_nTimeZoneID;
         public int m_nBias;
@@ -401,27 +402,27 @@ namespace CommonLib
     public class UnitUtil
     {
         /// <summary>A device spoken to over the maker's own protocol (DeviceProtocolType = DPT_SVNP).</summary>
-        public static bool IsIPCam2(global::CommonLib.Units.Device device)
+        public static bool IsIPCam2(Device device)
         {
-            return device.m_nDeviceProtocolType == (uint)global::CommonLib.DEVICE_PROTOCOL_TYPE.DPT_SVNP;
+            return device.m_nDeviceProtocolType == (uint)DEVICE_PROTOCOL_TYPE.DPT_SVNP;
         }
-        public static bool IsONVIF(global::CommonLib.Units.Device device)
+        public static bool IsONVIF(Device device)
         {
             return device.m_strModelName == "ONVIF";
         }
     }
 
-    public class User : global::CommonLib.Units.Unit
+    public class User : Unit
     {
         public User()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.USER_UNIT;
+            m_nType = UNIT_TYPE.USER_UNIT;
         }
 
         public bool m_bSaveLoginLog;
-        public global::CommonLib.LOGIN_MODE m_loginMode;
+        public LOGIN_MODE m_loginMode;
         public List<string> m_lstMACAddress = new List<string>();
-        public global::CommonLib.USER_CAP m_nFuncPermission;
+        public USER_CAP m_nFuncPermission;
         public int m_nMaxCamera;
         public string m_strClientIPAddress;
         public string m_strEmail = "";
@@ -432,19 +433,19 @@ namespace CommonLib
         {
             return (User)ObjectCopier.DeepCopy(this);
         }
-        public static global::CommonLib.USER_CAP GetAdminPermission()
+        public static USER_CAP GetAdminPermission()
         {
-            return global::CommonLib.USER_CAP.L_USER_ADMIN | global::CommonLib.USER_CAP.L_CAM_IV_VIEW;
+            return USER_CAP.L_USER_ADMIN | USER_CAP.L_CAM_IV_VIEW;
         }
-        public static global::CommonLib.USER_CAP GetDefaultPermission()
+        public static USER_CAP GetDefaultPermission()
         {
-            return global::CommonLib.USER_CAP.L_CAM_IV_VIEW;
+            return USER_CAP.L_CAM_IV_VIEW;
         }
     }
 
-    public class VideoGetInfo : global::CommonLib.BaseObj
+    public class VideoGetInfo : BaseObj
     {
-        public List<global::CommonLib.CodecInfo> m_lstCodecInfo = new List<global::CommonLib.CodecInfo>();
+        public List<CodecInfo> m_lstCodecInfo = new List<CodecInfo>();
         public int m_nCodecCount;
         public uint m_nUID;
         public string m_strProfileToken = "";     // empty until a profile is reported (20.cs:79)

@@ -3,53 +3,53 @@ using System.Collections.Generic;
 
 namespace CommonLib.Units
 {
-    public class AlarmIn : global::CommonLib.Units.Unit
+    public class AlarmIn : Unit
     {
         public AlarmIn()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.ALARM_IN;
+            m_nType = UNIT_TYPE.ALARM_IN;
         }
 
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
         public int m_nParam;
         public int m_nPreset;
-        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public UNIT_CAP m_nUnitCap;
         public AlarmIn Copy()
         {
             return (AlarmIn)ObjectCopier.DeepCopy(this);
         }
     }
 
-    public class AlarmOut : global::CommonLib.Units.Unit
+    public class AlarmOut : Unit
     {
         public AlarmOut()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.ALARM_OUT;
+            m_nType = UNIT_TYPE.ALARM_OUT;
         }
 
         public int m_bActivated;
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
         public int m_nActivationIndex;
         public int m_nEventStatus;
-        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public UNIT_CAP m_nUnitCap;
         public AlarmOut Copy()
         {
             return (AlarmOut)ObjectCopier.DeepCopy(this);
         }
     }
 
-    public class ArchivingSchedule : global::CommonLib.Units.Unit
+    public class ArchivingSchedule : Unit
     {
         public ArchivingSchedule()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.ARCHIVING_SCHEDULE;
+            m_nType = UNIT_TYPE.ARCHIVING_SCHEDULE;
         }
 
         public List<uint> m_ArchivingCameraUIDList = new List<uint>();
-        public List<global::CommonLib.Units.ArchivingTask> m_ArchivingTaskList = new List<global::CommonLib.Units.ArchivingTask>();
+        public List<ArchivingTask> m_ArchivingTaskList = new List<ArchivingTask>();
     }
 
-    public class ArchivingTask : global::CommonLib.Units.Unit
+    public class ArchivingTask : Unit
     {
         public int m_Priority;
         public ArchivingTask Copy()
@@ -58,24 +58,24 @@ namespace CommonLib.Units
         }
     }
 
-    public class Camera : global::CommonLib.Units.Unit
+    public class Camera : Unit
     {
         public Camera()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.CAMERA_UNIT;
+            m_nType = UNIT_TYPE.CAMERA_UNIT;
         }
 
-        public global::CommonLib.ArchiveInfo m_Archive = new global::CommonLib.ArchiveInfo();
-        public global::CommonLib.VIDEO_SOURCE m_LiveVideoSource;
-        public global::CommonLib.VIDEO_SOURCE m_LiveVideoSource2;
-        public global::CommonLib.VIDEO_SOURCE m_MobileVideoSource;
+        public ArchiveInfo m_Archive = new ArchiveInfo();
+        public VIDEO_SOURCE m_LiveVideoSource;
+        public VIDEO_SOURCE m_LiveVideoSource2;
+        public VIDEO_SOURCE m_MobileVideoSource;
         public int m_NormalCamFrameRate;
-        public global::CommonLib.CAMERA_QUALITY m_NormalCamQuality;
-        public global::CommonLib.CAMERA_RESOLUTION m_NormalCamResolution;
-        public global::CommonLib.RecordInfo m_Record = new global::CommonLib.RecordInfo();
+        public CAMERA_QUALITY m_NormalCamQuality;
+        public CAMERA_RESOLUTION m_NormalCamResolution;
+        public RecordInfo m_Record = new RecordInfo();
         public int m_nRecordFailStatus;
-        public global::CommonLib.VIDEO_SOURCE m_RecordVideoSource;
-        public global::CommonLib.VIDEO_SOURCE m_RecordVideoSource2;
+        public VIDEO_SOURCE m_RecordVideoSource;
+        public VIDEO_SOURCE m_RecordVideoSource2;
         public int m_bActivated;
         public int m_bAudioOn;
         public int m_bAudioRecOn;
@@ -84,8 +84,8 @@ namespace CommonLib.Units
         public int m_bRecEncryptOn;
         public int m_bUseVA;
         public int m_bVideoOn;
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
-        public byte[] m_byteRemoteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteRemoteOID = new byte[DEF_UNIT.OID_LENGTH];
         public List<uint> m_lstLinkedAlarmInUID = new List<uint>();
         public int m_nActivationIndex;
         public int m_nCurrentMonitoringLiveVSource;
@@ -103,7 +103,7 @@ namespace CommonLib.Units
         public int m_nResolutionCap;
         public int m_nSpeedCap;
         public int m_nSpeedSlowCap;
-        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public UNIT_CAP m_nUnitCap;
         public int m_nVideoSourceCount;
         public string m_strRemoteModel;
         public string m_strRemoteName;
@@ -111,7 +111,7 @@ namespace CommonLib.Units
         {
             return (Camera)ObjectCopier.DeepCopy(this);
         }
-        public void SetRecordFailStatus(global::CommonLib.RECORD_SUB_FAIL status)
+        public void SetRecordFailStatus(RECORD_SUB_FAIL status)
         {
             m_nRecordFailStatus = (int)status;
         }
@@ -122,11 +122,11 @@ namespace CommonLib.Units
         }
     }
 
-    public class Device : global::CommonLib.Units.Unit
+    public class Device : Unit
     {
         public Device()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.DEVICE;
+            m_nType = UNIT_TYPE.DEVICE;
         }
 
         public enum ADDRESS_TYPE
@@ -135,7 +135,7 @@ namespace CommonLib.Units
             NQDDNS = 1
         }
         public bool m_bReconnect;
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
         public int m_nActivateCameraCount;
         public int m_nAddressType;
         public int m_nDevicePort;
@@ -143,7 +143,7 @@ namespace CommonLib.Units
         public int m_nEnc;
         public int m_nHttpPort;
         public int m_nProtocolType;
-        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public UNIT_CAP m_nUnitCap;
         public string m_strAddress;
         public string m_strDDNSID;
         public string m_strDisplayName;
@@ -161,33 +161,33 @@ namespace CommonLib.Units
         }
         public bool IsIPCam2()
         {
-            return global::CommonLib.UnitUtil.IsIPCam2(this);
+            return UnitUtil.IsIPCam2(this);
         }
         public bool IsONVIF()
         {
-            return global::CommonLib.UnitUtil.IsONVIF(this);
+            return UnitUtil.IsONVIF(this);
         }
     }
 
-    public class StorageServer : global::CommonLib.Server
+    public class StorageServer : Server
     {
         public StorageServer()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.STORAGE_UNIT;
+            m_nType = UNIT_TYPE.STORAGE_UNIT;
         }
 
-        public global::CommonLib.NTPInfo m_NTPInfo = new global::CommonLib.NTPInfo();
-        public global::CommonLib.NetworkInfo m_NetworkInfo = new global::CommonLib.NetworkInfo();
-        public global::CommonLib.RecordInfo m_RecordInfo = new global::CommonLib.RecordInfo();
-        public global::CommonLib.DRIVE_INDEX m_RemovedAllocateDisk;
-        public global::CommonLib.DRIVE_INDEX m_RemovedArchiveDisk;
-        public global::CommonLib.DRIVE_INDEX m_RemovedRestoreDisk;
+        public NTPInfo m_NTPInfo = new NTPInfo();
+        public NetworkInfo m_NetworkInfo = new NetworkInfo();
+        public RecordInfo m_RecordInfo = new RecordInfo();
+        public DRIVE_INDEX m_RemovedAllocateDisk;
+        public DRIVE_INDEX m_RemovedArchiveDisk;
+        public DRIVE_INDEX m_RemovedRestoreDisk;
         public uint[] m_arrActivatedAlarmOutUID = new uint[512];     // 512 slots: 17.cs:727
         public int[] m_arrActivatedCamRecHour;
         public uint[] m_arrActivatedCamUID = new uint[512];     // 512 slots: 25.cs:738
-        public List<global::CommonLib.RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<global::CommonLib.RaidDriveGroupInfo>();
-        public global::CommonLib.SERVER_MODE m_nServerMode;
-        public global::CommonLib.RegInfo m_regInfo = new global::CommonLib.RegInfo();
+        public List<RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<RaidDriveGroupInfo>();
+        public SERVER_MODE m_nServerMode;
+        public RegInfo m_regInfo = new RegInfo();
         public string m_strLicenseKeyInfo;
         public string m_strMasterMAC;
         public string m_strModel;
@@ -199,11 +199,11 @@ namespace CommonLib.Units
         }
     }
 
-    public class Unit : global::CommonLib.BaseObj
+    public class Unit : BaseObj
     {
         public int m_nDepthL;
         public int m_nDepthP;
-        public global::CommonLib.EVENT_TYPE m_nEventType;
+        public EVENT_TYPE m_nEventType;
         public uint m_nParentLID;
         public uint m_nParentPID;
         public int m_nStatus;
@@ -215,11 +215,11 @@ namespace CommonLib.Units
             m_nStatus |= (int)status;
         }
 
-        public void AddUnitStatus(global::CommonLib.UNIT_STATUS status)
+        public void AddUnitStatus(UNIT_STATUS status)
         {
             m_nStatus |= (int)status;
         }
-        public void SetUnitStatus(global::CommonLib.UNIT_STATUS status)
+        public void SetUnitStatus(UNIT_STATUS status)
         {
             m_nStatus = (int)status;
         }
@@ -239,19 +239,19 @@ namespace CommonLib.Units
         }
     }
 
-    public class Video : global::CommonLib.Units.Unit
+    public class Video : Unit
     {
         public Video()
         {
-            m_nType = global::CommonLib.UNIT_TYPE.VIDEO;
+            m_nType = UNIT_TYPE.VIDEO;
         }
 
-        public global::CommonLib.VideoGetInfo m_VideoGetInfo = new global::CommonLib.VideoGetInfo();
-        public byte[] m_byteOID = new byte[global::CommonLib.DEF_UNIT.OID_LENGTH];
+        public VideoGetInfo m_VideoGetInfo = new VideoGetInfo();
+        public byte[] m_byteOID = new byte[DEF_UNIT.OID_LENGTH];
         public int m_nFrameRateCap;
         public int m_nQualityCap;
         public int m_nResolutionCap;
-        public global::CommonLib.UNIT_CAP m_nUnitCap;
+        public UNIT_CAP m_nUnitCap;
         public Video Copy()
         {
             return (Video)ObjectCopier.DeepCopy(this);
