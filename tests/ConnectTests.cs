@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using CommonLib;
 using CommonLib.Units;
@@ -113,6 +114,34 @@ namespace DllMstrSysMan.Tests
                 RequestObj reqObj = m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.SYS_CONNECT_DEV && ((Unit)r.m_lstData[0]).m_nUID == device.m_nUID, TIMEOUT_MS);
                 Assert.NotNull(reqObj);
                 AssertFamily(reqObj, device);
+            }
+        }
+
+        [Fact]
+        public void ConnectStorageKeepsEachRegisteredDevicesOwnUnits()
+        {
+            StartAndLogin();
+            // Registered through the storage, which answers each device with its own units.
+            for (int i = 1; i <= 2; i++)
+            {
+                Device device = new Device { m_strName = "D" + i, m_strDisplayName = "D" + i, m_strModelName = "IPCAM", m_strAddress = "127.0.0.1" + i, m_nDevicePort = 80, m_nAddressType = 1, m_strMACAddress = "00:00:00:00:00:3" + i, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID };
+                Assert.Equal(RES_CODE.SUCCESS, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_DEVICE, device).m_nResCode);
+            }
+
+            SendNoWait(REQ_TYPE.CONNECT_STORAGE);
+            Assert.NotNull(m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.SYS_CONNECT_DEV && ((Unit)r.m_lstData[0]).m_strName == "D2", TIMEOUT_MS));
+            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
+
+            List<BaseObj> lstTree = Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST_TREE).m_lstData;
+            foreach (string strName in new[] { "D1", "D2" })
+            {
+                uint nDeviceUID = ((Unit)lstTree.Find(u => ((Unit)u).m_strName == strName)).m_nUID;
+                List<BaseObj> lstChild = lstTree.FindAll(u => ((Unit)u).m_nParentPID == nDeviceUID);
+                List<Camera> lstCamera = lstChild.OfType<Camera>().ToList();
+                Assert.Equal(new[] { strName + "-1", strName + "-2" }, lstCamera.Select(c => c.m_strName).OrderBy(n => n));
+                Assert.Single(lstChild.OfType<AlarmIn>());
+                Assert.Single(lstChild.OfType<AlarmOut>());
+                Assert.All(lstCamera, c => Assert.Equal(2, lstTree.Count(u => ((Unit)u).m_nParentPID == c.m_nUID)));
             }
         }
 
@@ -276,7 +305,7 @@ namespace DllMstrSysMan.Tests
             Assert.True(resObj.m_bSyncResponse);
             RequestObj reqObj = WaitForRemote(REQ_TYPE.REMOTE_AUTOSCAN_DEVICE);
             Assert.Equal(DEF_NETWORK.LOCAL_STORAGE_UID, reqObj.m_nStorageUID);
-            Assert.Same(condition, Assert.Single(reqObj.m_lstData));
+            Assert.Equal(condition.m_strAddress, Assert.IsType<Device>(Assert.Single(reqObj.m_lstData)).m_strAddress);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 
 using CommonLib;
+using CommonLib.Control;
 using CommonLib.Units;
 
 namespace Host
@@ -48,17 +49,19 @@ namespace Host
         #region Public Operation
         public override int Request(RequestObj reqObj)
         {
+            // Read first: a test that waits for this request may turn auto-reply on again.
+            bool bAutoReply = m_bAutoReply;
             lock (m_lstRequest)
             {
                 // Kept as sent: the caller may change its object afterwards (RestartService reuses one).
-                m_lstRequest.Add(reqObj.Copy());
+                m_lstRequest.Add(WireCopy(reqObj));
                 Monitor.PulseAll(m_lstRequest);
             }
 
-            if (m_bAutoReply && (!m_setNoReply.Contains(reqObj.m_nCommand) || reqObj.m_nSubCommand == SUB_REQ_TYPE.ADD_HOLIDAY))
+            if (bAutoReply && (!m_setNoReply.Contains(reqObj.m_nCommand) || reqObj.m_nSubCommand == SUB_REQ_TYPE.ADD_HOLIDAY))
             {
                 // Copied now: the caller goes on with its own object.
-                RequestObj resObj = reqObj.Copy();
+                RequestObj resObj = WireCopy(reqObj);
                 Interlocked.Increment(ref m_nReplyPending);
                 ThreadPool.QueueUserWorkItem(state =>
                 {
@@ -91,11 +94,9 @@ namespace Host
             if ((resObj.m_nCommand == REQ_TYPE.CONNECT_STORAGE || (resObj.m_nCommand == REQ_TYPE.CREATE && resObj.m_nSubCommand == SUB_REQ_TYPE.REGISTER_STORAGE))
                 && m_lstDiskInfo.Count > 0)
             {
-                // A copy: the request's storage is the system's own object.
-                StorageServer storage = ((StorageServer)resObj.m_lstData[0]).Copy();
+                StorageServer storage = (StorageServer)resObj.m_lstData[0];
                 storage.m_lstDiskInfo = (List<DiskInfo>)ObjectCopier.DeepCopy(m_lstDiskInfo);
                 storage.m_lstDiskInfo.ForEach(d => d.m_nStorageUID = storage.m_nUID);
-                resObj.m_lstData[0] = storage;
             }
 
             resObj.m_nResCode = nResCode;
@@ -112,7 +113,7 @@ namespace Host
                 storage.SetUnitStatus(STATUS.CONNECTED);
                 storage.m_strName = string.IsNullOrEmpty(storage.m_strName) ? DEFAULT_STORAGE_NAME : storage.m_strName;
             }
-            else if (bCreated && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_DEVICE)
+            else if (bCreated && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_DEVICE && resObj.m_lstData.Count == 1)
             {
                 AddDeviceUnits(resObj);
             }
@@ -144,29 +145,40 @@ namespace Host
 
         /// <summary>
         /// A registered device as the storage finds it: a plain device with, per channel, a camera
-        /// and its two streams (OID byte 7 the channel, byte 8 the stream), then one alarm in and out.
+        /// and its two streams, then one alarm in and out. Every OID is the device's own: byte 0 the
+        /// kind (1 device, 2 camera, 3 video, 4 alarm in, 5 alarm out), bytes 1-6 the device's MAC,
+        /// byte 7 the channel, byte 8 the stream (alarms: index 1).
         /// </summary>
         private static void AddDeviceUnits(RequestObj resObj)
         {
-            // Its own copy, as one that came over the wire.
-            Device device = ((Device)resObj.m_lstData[0]).Copy();
+            Device device = (Device)resObj.m_lstData[0];
             device.m_nType = UNIT_TYPE.PRIMARY_DEVICE;
-            resObj.m_lstData[0] = device;
+            device.m_byteOID = OIDOf(device, 1, 0, 0);
             for (byte nChannel = 0; nChannel < 2; nChannel++)
             {
-                Camera camera = new Camera { m_strName = device.m_strName + "-" + (nChannel + 1) };
-                camera.m_byteOID[7] = nChannel;
-                resObj.m_lstData.Add(camera);
+                resObj.m_lstData.Add(new Camera { m_strName = device.m_strName + "-" + (nChannel + 1), m_byteOID = OIDOf(device, 2, nChannel, 0) });
                 foreach (byte nStream in new byte[] { 2, 0xa })
                 {
-                    Video video = new Video { m_nStatus = 1 };
-                    video.m_byteOID[7] = nChannel;
-                    video.m_byteOID[8] = nStream;
-                    resObj.m_lstData.Add(video);
+                    resObj.m_lstData.Add(new Video { m_nStatus = 1, m_byteOID = OIDOf(device, 3, nChannel, nStream) });
                 }
             }
-            resObj.m_lstData.Add(new AlarmIn());
-            resObj.m_lstData.Add(new AlarmOut());
+            resObj.m_lstData.Add(new AlarmIn { m_byteOID = OIDOf(device, 4, 0, 1) });
+            resObj.m_lstData.Add(new AlarmOut { m_byteOID = OIDOf(device, 5, 0, 1) });
+        }
+
+        private static byte[] OIDOf(Device device, int nKind, int nChannel, int nIndex)
+        {
+            byte[] byteOID = null;
+            NVRUtil.ConvertstrOIDTbyteOID(ref byteOID, string.Format("{0:X2}{1}{2:X2}{3:X2}00", nKind, device.m_strMACAddress.Replace(":", "").ToUpper(), nChannel, nIndex));
+            return byteOID;
+        }
+
+        /// <summary>A request as it arrives over the network: its data deep-copied.</summary>
+        private static RequestObj WireCopy(RequestObj reqObj)
+        {
+            RequestObj copy = reqObj.Copy();
+            copy.m_lstData = (List<BaseObj>)ObjectCopier.DeepCopy(reqObj.m_lstData);
+            return copy;
         }
 
         /// <summary>Waits up to nTimeoutMs until every reply on its way has been handled.</summary>
