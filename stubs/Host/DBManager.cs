@@ -1,7 +1,6 @@
 // Stand-in for the host server's database manager: units and disk rows kept in memory.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 using CommonLib;
 using CommonLib.Units;
@@ -336,19 +335,10 @@ namespace Host
             return QUERY_MODE.GET_SCHEDULE;
         }
 
-        /// <summary>The object's own Copy() when its class has one giving the same type, else the object.</summary>
+        /// <summary>A deep copy of the row, whatever its class.</summary>
         private static BaseObj CopyOf(BaseObj obj)
         {
-            for (Type type = obj.GetType(); type != typeof(object); type = type.BaseType)
-            {
-                MethodInfo copy = type.GetMethod("Copy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (copy != null)
-                {
-                    BaseObj objCopy = copy.Invoke(obj, null) as BaseObj;
-                    return objCopy != null && objCopy.GetType() == obj.GetType() ? objCopy : obj;
-                }
-            }
-            return obj;
+            return (BaseObj)ObjectCopier.DeepCopy(obj);
         }
         #endregion
     }
