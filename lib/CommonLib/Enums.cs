@@ -626,7 +626,6 @@ namespace CommonLib
         // import: TestDB asks for it, the storage is sent SET/SUB_CONFIG_IMPORT and its reply lands under IMPORT_CONFIG
         IMPORT_CONFIG = 29,
         REQ_RECOVERY_EXPORTED_SETUP = IMPORT_CONFIG,
-        SET = IMPORT_CONFIG,
         // reset: queued as INIT_CONFIG, run by ProcRequestWait, sent to storage as CFG_INIT and answered as INIT_CONFIG
         INIT_CONFIG = 30,
         CFG_INIT = INIT_CONFIG,
@@ -679,7 +678,9 @@ namespace CommonLib
         // the re-add half of a device move is answered under UPDATE/SET_DEVICE
         UPDATE = 73,
         REQ_ADD_CHILD = UPDATE,
-        UPDATE_OBJECT = 74
+        UPDATE_OBJECT = 74,
+        // its own command: a device reconnect (23.cs:59) as well as the import sent to the storage
+        SET = 75
     }
 
     public enum RES_CODE
