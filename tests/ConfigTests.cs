@@ -38,10 +38,10 @@ namespace DllMstrSysMan.Tests
                     m_nType = UNIT_TYPE.ENCODER, m_strName = "Gate", m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID, m_byteOID = DEVICE_OID,
                     m_strVendorName = "Vendor", m_strModelName = "Model", m_strDisplayName = "Model", m_strVersion = "1.0", m_strMACAddress = "00:11:22:33:44:55",
                     m_strAddress = "127.0.0.2", m_strIPAddress = "127.0.0.2", m_nDevicePort = 80, m_nHttpPort = 80, m_strUserID = "root",
-                    m_strPassword = MSLib.Utility.Encrypt.EncryptString("secret"), m_strDDNSID = "", m_strRemoteName = "Gate"
+                    m_strPassword = MSLib.Utility.Encrypt.EncryptString("secret"), m_strRemoteName = "Gate"
                 };
                 Store(QUERY_MODE.CREATE_DEVICE, device);
-                Store(QUERY_MODE.CREATE_CAMERA, new Camera { m_strName = "Gate-1", m_nParentPID = device.m_nUID, m_byteOID = CAMERA_OID, m_bActivated = 1, m_nActivationIndex = 1, m_strRemoteName = "", m_strRemoteModel = "" });
+                Store(QUERY_MODE.CREATE_CAMERA, new Camera { m_strName = "Gate-1", m_nParentPID = device.m_nUID, m_byteOID = CAMERA_OID, m_bActivated = 1, m_nActivationIndex = 1 });
             });
         }
 
@@ -100,7 +100,13 @@ namespace DllMstrSysMan.Tests
         [Fact]
         public void ExportWritesOneCabIntoTheExportFolder()
         {
-            StartWithDevice();
+            Start();
+            Login();
+            // Registered and created with no more than a client must give: no display name, no GUID.
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_DEVICE, new Device { m_strName = "Door", m_strAddress = "127.0.0.3", m_nDevicePort = 80, m_nAddressType = 1, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID });
+            ScheduleRecord schedule = new ScheduleRecord { m_strName = "Day", m_nParentLID = DEF_NETWORK.ROOT_SCHEDULE_UID };
+            for (int i = 0; i < 8; i++) schedule.m_aScheduleLineList.Add(new System.Collections.Generic.List<ScheduleLine>());
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, schedule);
 
             // The client names the file with its own folder; only the name is kept.
             RequestObj resObj = Send(REQ_TYPE.EXPORT_CONFIG, 0, new CfgExport { m_strFileName = @"C:\Backup\" + CAB_NAME });
@@ -109,6 +115,9 @@ namespace DllMstrSysMan.Tests
             string strCab = ((CfgExport)resObj.m_lstData[0]).m_strFileName2;
             Assert.Equal(Path.Combine(m_strDataPath, "config", "export", CAB_NAME), strCab.Replace('\\', Path.DirectorySeparatorChar));
             Assert.Equal(new[] { CAB_NAME }, Directory.GetFiles(Path.GetDirectoryName(strCab)).Select(Path.GetFileName));
+            Assert.True(new CabFile().ExtractFromCab(strCab, m_strDataPath));
+            Assert.Equal("Door", new IniFile(Path.Combine(m_strDataPath, "Hardware.ini")).IniReadValue("DEVICE 1", "Name"));
+            Assert.Equal("Day", new IniFile(Path.Combine(m_strDataPath, "Recording.ini")).IniReadValue("SCHEDULE 1", "Name"));
         }
 
         [Fact]

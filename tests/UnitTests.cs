@@ -29,7 +29,8 @@ namespace DllMstrSysMan.Tests
 
         private static Device NewDevice(string strName, string strAddress, string strMAC)
         {
-            return new Device { m_strName = strName, m_strDisplayName = strName, m_strModelName = "IPCAM", m_strAddress = strAddress, m_nDevicePort = 80, m_nAddressType = 1, m_strMACAddress = strMAC, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID };
+            // No display name: a client need not give one.
+            return new Device { m_strName = strName, m_strModelName = "IPCAM", m_strAddress = strAddress, m_nDevicePort = 80, m_nAddressType = 1, m_strMACAddress = strMAC, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID };
         }
 
         private static ScheduleRecord NewSchedule(string strName, uint nParentLID = 2)

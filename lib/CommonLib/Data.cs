@@ -89,7 +89,7 @@ namespace CommonLib
         public long m_nTotalSpace;
         public long m_nUsedSpace;
         public uint m_nWriteBandwidth;
-        public string m_strName;
+        public string m_strName = "";
     }
 
     public class Holiday : Unit
@@ -103,7 +103,7 @@ namespace CommonLib
         public HOLIDAY_CYCLE_TYPE m_nCycleType;
         public int m_nRangeCount;
         public HOLIDAY_RANGE_TYPE m_nRangeType;
-        public string m_strRule;
+        public string m_strRule = "";
         public DateTime m_tDate;
         public DateTime m_tRangeEnd;
         public DateTime m_tRangeStart;
@@ -141,16 +141,16 @@ namespace CommonLib
 
     public class NetworkDiskInfo : DiskInfo
     {
-        public string nas_id;
-        public string nas_path;
-        public string nas_pw;
+        public string nas_id = "";
+        public string nas_path = "";
+        public string nas_pw = "";
     }
 
     public class NicInfo
     {
-        public string m_strIPAddress;
-        public string m_strMACAddress;
-        public string m_strNIC;
+        public string m_strIPAddress = "";
+        public string m_strMACAddress = "";
+        public string m_strNIC = "";
         public NicInfo Copy()
         {
             return (NicInfo)ObjectCopier.DeepCopy(this);
@@ -333,7 +333,7 @@ namespace CommonLib
         public List<List<ScheduleLine>> m_aScheduleLineList = new List<List<ScheduleLine>>();
         public List<uint> m_lstCameraUID = new List<uint>();
         public int m_nRevisionNumber;
-        public string m_strGUID;
+        public string m_strGUID = "";
     }
 
     public class Server : Unit

@@ -105,8 +105,8 @@ namespace CommonLib.Units
         public int m_nSpeedSlowCap;
         public UNIT_CAP m_nUnitCap;
         public int m_nVideoSourceCount;
-        public string m_strRemoteModel;
-        public string m_strRemoteName;
+        public string m_strRemoteModel = "";
+        public string m_strRemoteName = "";
         public Camera Copy()
         {
             return (Camera)ObjectCopier.DeepCopy(this);
@@ -144,17 +144,17 @@ namespace CommonLib.Units
         public int m_nHttpPort;
         public int m_nProtocolType;
         public UNIT_CAP m_nUnitCap;
-        public string m_strAddress;
-        public string m_strDDNSID;
-        public string m_strDisplayName;
-        public string m_strIPAddress;
-        public string m_strMACAddress;
-        public string m_strModelName;
+        public string m_strAddress = "";
+        public string m_strDDNSID = "";
+        public string m_strDisplayName = "";
+        public string m_strIPAddress = "";
+        public string m_strMACAddress = "";
+        public string m_strModelName = "";
         public string m_strPassword;
-        public string m_strRemoteName;
-        public string m_strUserID;
-        public string m_strVendorName;
-        public string m_strVersion;
+        public string m_strRemoteName = "";
+        public string m_strUserID = "";
+        public string m_strVendorName = "";
+        public string m_strVersion = "";
         public Device Copy()
         {
             return (Device)ObjectCopier.DeepCopy(this);
