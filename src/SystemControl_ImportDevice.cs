@@ -75,8 +75,9 @@ namespace DllMstrSysMan
 				// recreated because their model changed.
 				importedDeviceOIDList.Add(strValue); // Import한 Device들의 리스트 OID List 추가
                 string alarmInCheckID = strValue;
-                foreach (Device unit in pDeviceList)
+                foreach (Unit pUnit in pDeviceList)
 				{
+					Device unit = pUnit as Device;
 					if (unit == null) { continue; }
 
 					string strUnitOID = "";

@@ -16,12 +16,14 @@ namespace DllMstrSysMan.Tests
         private const string NTP_ADDRESS = "ntp.test";
         private static readonly byte[] DEVICE_OID = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
         private static readonly byte[] CAMERA_OID = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 10 };
+        private static readonly byte[] VIDEO_OID = { 0, 1, 2, 3, 4, 5, 6, 7, 2, 10 };
+        private const string NAS_PATH = @"\\nas\rec";
 
         #region Helpers
         /// <summary>
         /// A server that has run before: its local storage is named as the product (the settings
         /// are only imported from such a cab, 12.cs:635) and has its own NTP server, and one encoder
-        /// with one camera is registered. Started and logged in.
+        /// with one camera and its video is registered. Started and logged in.
         /// </summary>
         private void StartWithDevice()
         {
@@ -41,7 +43,9 @@ namespace DllMstrSysMan.Tests
                     m_strPassword = MSLib.Utility.Encrypt.EncryptString("secret"), m_strRemoteName = "Gate"
                 };
                 Store(QUERY_MODE.CREATE_DEVICE, device);
-                Store(QUERY_MODE.CREATE_CAMERA, new Camera { m_strName = "Gate-1", m_nParentPID = device.m_nUID, m_byteOID = CAMERA_OID, m_bActivated = 1, m_nActivationIndex = 1 });
+                Camera camera = new Camera { m_strName = "Gate-1", m_nParentPID = device.m_nUID, m_byteOID = CAMERA_OID, m_bActivated = 1, m_nActivationIndex = 1 };
+                Store(QUERY_MODE.CREATE_CAMERA, camera);
+                Store(QUERY_MODE.CREATE_IO, new Video { m_strName = "Gate-1-1", m_nParentPID = camera.m_nUID, m_byteOID = VIDEO_OID });
             });
         }
 
@@ -87,7 +91,7 @@ namespace DllMstrSysMan.Tests
 
         private Unit FindInDB(byte[] byteOID)
         {
-            return m_Host.m_DBMan.GetUnits().Find(u => byteOID.SequenceEqual((u as Device)?.m_byteOID ?? (u as Camera)?.m_byteOID ?? new byte[0]));
+            return m_Host.m_DBMan.GetUnits().Find(u => byteOID.SequenceEqual((u as Device)?.m_byteOID ?? (u as Camera)?.m_byteOID ?? (u as Video)?.m_byteOID ?? new byte[0]));
         }
 
         private StorageServer StoredStorage()
@@ -104,9 +108,7 @@ namespace DllMstrSysMan.Tests
             Login();
             // Registered and created with no more than a client must give: no display name, no GUID.
             Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_DEVICE, new Device { m_strName = "Door", m_strAddress = "127.0.0.3", m_nDevicePort = 80, m_nAddressType = 1, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID });
-            ScheduleRecord schedule = new ScheduleRecord { m_strName = "Day", m_nParentLID = DEF_NETWORK.ROOT_SCHEDULE_UID };
-            for (int i = 0; i < 8; i++) schedule.m_aScheduleLineList.Add(new System.Collections.Generic.List<ScheduleLine>());
-            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, schedule);
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, new ScheduleRecord { m_strName = "Day", m_nParentLID = DEF_NETWORK.ROOT_SCHEDULE_UID });
 
             // The client names the file with its own folder; only the name is kept.
             RequestObj resObj = Send(REQ_TYPE.EXPORT_CONFIG, 0, new CfgExport { m_strFileName = @"C:\Backup\" + CAB_NAME });
@@ -135,11 +137,19 @@ namespace DllMstrSysMan.Tests
 
         #region J16 Import
         [Fact]
-        public void ImportOnAFreshServerRecreatesTheExportedDeviceAndSettings()
+        public void ImportRestoresTheExportedSetupAndDropsWhatCameAfter()
         {
             StartWithDevice();
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, new ScheduleRecord { m_strName = "Day", m_nParentLID = DEF_NETWORK.ROOT_SCHEDULE_UID });
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_HOLIDAY, new Holiday { m_strName = "New Year" });
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.CREATE_NETWORKDISK, new NetworkDiskInfo { nas_path = NAS_PATH, nas_id = "rec" });
             ExportForImport();
-            Restart(m_Host.m_DBMan.Reset);
+            // After the export: the device and the network disk deleted, another device and another schedule added.
+            Send(REQ_TYPE.DELETE, SUB_REQ_TYPE.STORAGE_ID, new Unit { m_nType = UNIT_TYPE.DEVICE, m_nUID = FindInDB(DEVICE_OID).m_nUID });
+            Send(REQ_TYPE.DELETE, SUB_REQ_TYPE.NETWORKDISK_ID, new NetworkDiskInfo { m_strName = "D:" });
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_DEVICE, new Device { m_strName = "Door", m_strAddress = "127.0.0.3", m_nDevicePort = 80, m_nAddressType = 1, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID });
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, new ScheduleRecord { m_strName = "Night", m_nParentLID = DEF_NETWORK.ROOT_SCHEDULE_UID });
+            Assert.Empty(m_Host.m_DBMan.GetDisks());
 
             RequestObj resObj = Import(new ConfgImport { m_strFileName = CAB_NAME, m_CfgImportType = CFG_IMPORT_TYPE.IMPORT_CFG_LICENSE });
 
@@ -151,7 +161,13 @@ namespace DllMstrSysMan.Tests
             Assert.Equal("Gate", device.m_strName);
             Assert.Equal("secret", MSLib.Utility.Encrypt.DecryptString(device.m_strPassword));
             Assert.Equal(device.m_nUID, FindInDB(CAMERA_OID).m_nParentPID);
+            Assert.Equal(FindInDB(CAMERA_OID).m_nUID, FindInDB(VIDEO_OID).m_nParentPID);
+            Assert.DoesNotContain(m_Host.m_DBMan.GetUnits(), u => u.m_strName.StartsWith("Door"));
+            Assert.Equal(new[] { "Day" }, m_Host.m_DBMan.GetUnits().OfType<ScheduleRecord>().Select(u => u.m_strName));
+            Assert.Equal(new[] { "New Year" }, m_Host.m_DBMan.GetUnits().OfType<Holiday>().Select(u => u.m_strName));
             Assert.Equal(NTP_ADDRESS, StoredStorage().m_NTPInfo.m_strAddress);
+            NetworkDiskInfo disk = Assert.Single(m_Host.m_DBMan.GetDisks().OfType<NetworkDiskInfo>());
+            Assert.Equal(new object[] { "D:", NAS_PATH, "rec", DRIVE_TYPE.NETWORKDISK }, new object[] { disk.m_strName, disk.nas_path, disk.nas_id, disk.m_nDriveType });
             Assert.Equal(new[] { CAB_NAME }, Directory.GetFiles(Path.GetDirectoryName(ImportPath(CAB_NAME))).Select(Path.GetFileName));
         }
 

@@ -35,12 +35,7 @@ namespace DllMstrSysMan.Tests
 
         private static ScheduleRecord NewSchedule(string strName, uint nParentLID = 2)
         {
-            ScheduleRecord schedule = new ScheduleRecord { m_strName = strName, m_nParentLID = nParentLID };
-            for (int i = 0; i < 8; i++)
-            {
-                schedule.m_aScheduleLineList.Add(new List<ScheduleLine>());
-            }
-            return schedule;
+            return new ScheduleRecord { m_strName = strName, m_nParentLID = nParentLID };
         }
 
         private static NetworkDiskInfo NewNetworkDisk(string strPath)

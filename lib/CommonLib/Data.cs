@@ -141,6 +141,11 @@ namespace CommonLib
 
     public class NetworkDiskInfo : DiskInfo
     {
+        public NetworkDiskInfo()
+        {
+            m_nDriveType = DRIVE_TYPE.NETWORKDISK;     // an imported one too (10.cs:846) is read as a NAS (9.cs:47)
+        }
+
         public string nas_id = "";
         public string nas_path = "";
         public string nas_pw = "";
@@ -328,6 +333,11 @@ namespace CommonLib
         public ScheduleRecord()
         {
             m_nType = UNIT_TYPE.SCHEDULE_UNIT;
+            // The eight day lists, indexes 0 to 7 (11.cs:544, 6.cs:613).
+            for (int i = 0; i < 8; i++)
+            {
+                m_aScheduleLineList.Add(new List<ScheduleLine>());
+            }
         }
 
         public List<List<ScheduleLine>> m_aScheduleLineList = new List<List<ScheduleLine>>();
