@@ -89,7 +89,7 @@ namespace CommonLib
         public long m_nTotalSpace;
         public long m_nUsedSpace;
         public uint m_nWriteBandwidth;
-        public string m_strName;
+        public string m_strName = "";
     }
 
     public class Holiday : Unit
@@ -103,7 +103,7 @@ namespace CommonLib
         public HOLIDAY_CYCLE_TYPE m_nCycleType;
         public int m_nRangeCount;
         public HOLIDAY_RANGE_TYPE m_nRangeType;
-        public string m_strRule;
+        public string m_strRule = "";
         public DateTime m_tDate;
         public DateTime m_tRangeEnd;
         public DateTime m_tRangeStart;
@@ -141,16 +141,21 @@ namespace CommonLib
 
     public class NetworkDiskInfo : DiskInfo
     {
-        public string nas_id;
-        public string nas_path;
-        public string nas_pw;
+        public NetworkDiskInfo()
+        {
+            m_nDriveType = DRIVE_TYPE.NETWORKDISK;     // an imported one too (10.cs:846) is read as a NAS (9.cs:47)
+        }
+
+        public string nas_id = "";
+        public string nas_path = "";
+        public string nas_pw = "";
     }
 
     public class NicInfo
     {
-        public string m_strIPAddress;
-        public string m_strMACAddress;
-        public string m_strNIC;
+        public string m_strIPAddress = "";
+        public string m_strMACAddress = "";
+        public string m_strNIC = "";
         public NicInfo Copy()
         {
             return (NicInfo)ObjectCopier.DeepCopy(this);
@@ -328,12 +333,17 @@ namespace CommonLib
         public ScheduleRecord()
         {
             m_nType = UNIT_TYPE.SCHEDULE_UNIT;
+            // The eight day lists, indexes 0 to 7 (11.cs:544, 6.cs:613).
+            for (int i = 0; i < 8; i++)
+            {
+                m_aScheduleLineList.Add(new List<ScheduleLine>());
+            }
         }
 
         public List<List<ScheduleLine>> m_aScheduleLineList = new List<List<ScheduleLine>>();
         public List<uint> m_lstCameraUID = new List<uint>();
         public int m_nRevisionNumber;
-        public string m_strGUID;
+        public string m_strGUID = "";
     }
 
     public class Server : Unit
