@@ -1013,6 +1013,7 @@ namespace DllMstrSysMan
                 case UNIT_TYPE.SCHEDULE:
                 case UNIT_TYPE.HOLIDAY:
                 case UNIT_TYPE.ARCHIVING_SCHEDULE:
+                case UNIT_TYPE.ARCHIVING_TASK:
                     reqDB.m_nQryMode = QUERY_MODE.INSERT_UNIT;
                     break;
                 // Unknown unit types fail without a DB request.

@@ -41,6 +41,7 @@ namespace DllMstrSysMan
                 case UNIT_TYPE.SCHEDULE_GROUP:
                 case UNIT_TYPE.HOLIDAY:
                 case UNIT_TYPE.ARCHIVING_SCHEDULE:
+                case UNIT_TYPE.ARCHIVING_TASK:
                 case UNIT_TYPE.SCHEDULE_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SCHDULE; break;
                 case UNIT_TYPE.EVENT_POLICY_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_EVENT_POLICY; break;
                 case UNIT_TYPE.SITE_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SITE_EXT_INFO; break;

@@ -536,26 +536,27 @@ namespace DllMstrSysMan.Tests
         }
 
         [Fact]
-        public void ArchivingScheduleUpdateDropsOneTaskAndRenumbers()
+        public void ArchivingScheduleTasksAreAddedReorderedAndDropped()
         {
-            StartWithDevice(() =>
-            {
-                for (int i = 1; i <= 3; i++)
-                {
-                    m_Archiving.m_ArchivingTaskList.Add(new ArchivingTask { m_nUID = (uint)(100 + i), m_strName = "task" + i, m_Priority = i });
-                }
-            });
+            StartWithDevice();
 
-            ArchivingSchedule schedule = new ArchivingSchedule { m_nUID = m_Archiving.m_nUID, m_strName = "weekly" };
-            schedule.m_ArchivingTaskList.Add(new ArchivingTask { m_nUID = 101, m_Priority = 1 });
-            schedule.m_ArchivingTaskList.Add(new ArchivingTask { m_nUID = 103, m_Priority = 3 });
-            RequestObj res = Update(SUB_REQ_TYPE.SUB_UPDATE_ARCHIVING_SCHEDULE, schedule);
-            Assert.Equal(0, Client.m_nLastResult);
-
-            ArchivingSchedule saved = DBUnit<ArchivingSchedule>(m_Archiving.m_nUID);
-            Assert.Equal("weekly", saved.m_strName);
-            Assert.Equal(new[] { 1, 2 }, saved.m_ArchivingTaskList.Select(t => t.m_Priority));
+            // New tasks (UID 0) come back with the UIDs the database gave them.
+            ArchivingTask[] tasks = UpdateTasks(new ArchivingTask { m_strName = "a", m_Priority = 1 }, new ArchivingTask { m_strName = "b", m_Priority = 2 });
+            Assert.Equal(new[] { "a:1", "b:2" }, tasks.Select(t => t.m_strName + ":" + t.m_Priority));
+            Assert.Equal("a", DBUnit<ArchivingTask>(tasks[0].m_nUID).m_strName);
+            Assert.Equal("b", DBUnit<ArchivingTask>(tasks[1].m_nUID).m_strName);
+            Assert.Equal("weekly", DBUnit<ArchivingSchedule>(m_Archiving.m_nUID).m_strName);
             Assert.Equal(LOCAL, Sent(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SUB_UPDATE_ARCHIVING_SCHEDULE).m_nStorageUID);
+
+            // The same tasks reordered.
+            tasks[0].m_Priority = 2;
+            tasks[1].m_Priority = 1;
+            Assert.Equal(new[] { "a:2", "b:1" }, UpdateTasks(tasks).Select(t => t.m_strName + ":" + t.m_Priority));
+            Assert.Equal(2, DBUnit<ArchivingTask>(tasks[0].m_nUID).m_Priority);
+
+            // One dropped: the task ranked after it moves up.
+            Assert.Equal(new[] { "a:1" }, UpdateTasks(tasks[0]).Select(t => t.m_strName + ":" + t.m_Priority));
+            Assert.Null(m_Host.m_DBMan.GetUnit(tasks[1].m_nUID));
         }
         #endregion
 
@@ -641,6 +642,20 @@ namespace DllMstrSysMan.Tests
         {
             RequestObj res = Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, new Unit { m_nType = UNIT_TYPE.DEVICE });
             return res.m_lstData.Cast<Device>().Single(d => d.m_nUID == nUID);
+        }
+
+        /// <summary>
+        /// Saves the archiving schedule, renamed "weekly", with copies of these tasks; returns its
+        /// tasks as a client then reads them (GET_LIST).
+        /// </summary>
+        private ArchivingTask[] UpdateTasks(params ArchivingTask[] tasks)
+        {
+            ArchivingSchedule schedule = new ArchivingSchedule { m_nUID = m_Archiving.m_nUID, m_strName = "weekly" };
+            schedule.m_ArchivingTaskList.AddRange(tasks.Select(t => t.Copy()));
+            Update(SUB_REQ_TYPE.SUB_UPDATE_ARCHIVING_SCHEDULE, schedule);
+            Assert.Equal(0, Client.m_nLastResult);
+            RequestObj res = Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, new Unit { m_nType = UNIT_TYPE.ARCHIVING_SCHEDULE });
+            return res.m_lstData.Cast<ArchivingSchedule>().Single(s => s.m_nUID == m_Archiving.m_nUID).m_ArchivingTaskList.ToArray();
         }
 
         /// <summary>The last request of that kind the storage got.</summary>

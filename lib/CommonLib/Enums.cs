@@ -1293,7 +1293,7 @@ namespace CommonLib
         MONITOR = 32,
         NAS = 33,
         NETWORK_INTERFACE = 34,
-
+        ARCHIVING_TASK = 35,
         PTZDEVICE = 36,
         SCHEDULE_BACKUP_UNIT = 37,
         SCHEDULE_GROUP = 38,

@@ -51,6 +51,11 @@ namespace CommonLib.Units
 
     public class ArchivingTask : Unit
     {
+        public ArchivingTask()
+        {
+            m_nType = UNIT_TYPE.ARCHIVING_TASK;
+        }
+
         public int m_Priority;
         public ArchivingTask Copy()
         {

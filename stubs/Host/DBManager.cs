@@ -188,7 +188,8 @@ namespace Host
                     SaveDisks(unit);
                     return 0;
 
-                // A network disk row (7.cs:59), or a unit with no create of its own (schedules, holidays).
+                // A network disk row (7.cs:59), or a unit with no create of its own (schedules, holidays,
+                // archiving tasks 19.cs:261).
                 case QUERY_MODE.INSERT_UNIT:
                     if (disk != null)
                     {
