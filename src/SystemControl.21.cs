@@ -642,10 +642,10 @@ namespace DllMstrSysMan
                     // Storage and NAS deletes are applied with any result code. Replies that come
                     // from storage and are applied are not forwarded.
                     if (reqObj.m_nResCode == RES_CODE.SUCCESS
-                        || (reqObj.m_nResCode == RES_CODE.NOT_CONNECTED && ((Unit)reqObj.m_lstData[0]).m_nType == UNIT_TYPE.USER)
+                        || (reqObj.m_nResCode == RES_CODE.NOT_CONNECTED && (reqObj.m_lstData[0] as Unit)?.m_nType == UNIT_TYPE.USER)
                         || ((reqObj.m_nResCode == RES_CODE.CONNECT_FAIL || reqObj.m_nResCode == RES_CODE.CONNECT_TIMEOUT || reqObj.m_nResCode == RES_CODE.NETWORK_FAIL)
-                            && (((Unit)reqObj.m_lstData[0]).m_nType == UNIT_TYPE.DEVICE || ((Unit)reqObj.m_lstData[0]).m_nType == UNIT_TYPE.ENCODER))
-                        || (((Unit)reqObj.m_lstData[0]).m_nType == UNIT_TYPE.STORAGE || ((Unit)reqObj.m_lstData[0]).m_nType == UNIT_TYPE.NAS))
+                            && ((reqObj.m_lstData[0] as Unit)?.m_nType == UNIT_TYPE.DEVICE || (reqObj.m_lstData[0] as Unit)?.m_nType == UNIT_TYPE.ENCODER))
+                        || ((reqObj.m_lstData[0] as Unit)?.m_nType == UNIT_TYPE.STORAGE || (reqObj.m_lstData[0] as Unit)?.m_nType == UNIT_TYPE.NAS))
                     {
                         OnDeleteUnit(reqObj);
 

@@ -111,8 +111,8 @@ namespace DllMstrSysMan
 
         private RET_TYPE OnCreateHoliday(RequestObj reqObj) // OnSetHoliday 아닌 이유는 수정용으로 사용하고 있음.
         {
-            // The lock covers only the removal of existing holidays. The new holidays are inserted
-            // outside it.
+            // The lock covers the whole replace (removal, inserts, event), so replies from several
+            // storages arriving together are applied one after another.
             lock (lockObjList)
             {
                 /// 마스터에 존재하는 모든 holiday정보를 삭제한다.
@@ -146,43 +146,42 @@ namespace DllMstrSysMan
 
                 NVRUtil.OutputDebugString(2, this, string.Format("### OnCreateHoliday - delete all exist holiday info"));
 
-            }
+                List<BaseObj> lstEvtObjs = new List<BaseObj>();
 
-            List<BaseObj> lstEvtObjs = new List<BaseObj>();
+                /// 새로운 holiday정보를 등록한다.
+                foreach (Unit dataunit in reqObj.m_lstData)
+                {
+                    // Stops at the first null entry. Holidays inserted before it stay in the DB and
+                    // the list, and no event is sent for them.
+                    if (dataunit == null)
+                    {
+                        return RET_TYPE.RESPONSE_FAILURE;
+                    }
 
-            /// 새로운 holiday정보를 등록한다.
-            foreach (Unit dataunit in reqObj.m_lstData)
-            {
-                // Stops at the first null entry. Holidays inserted before it stay in the DB and
-                // the list, and no event is sent for them.
-                if (dataunit == null)
+                    Unit holidayunit = dataunit;
+                    if (CreateUnitToDB(ref holidayunit) != RET_TYPE.RESULT_SUCCESS)
+                    {
+                        reqObj.m_nResCode = RES_CODE.NVR_ERR_DATABASE_QUERY;
+                        return RET_TYPE.RESPONSE_FAILURE;
+                    }
+
+                    if (InsertUnitToObjlist(holidayunit) != RET_TYPE.RESULT_SUCCESS)
+                    {
+                        reqObj.m_nResCode = RES_CODE.NVR_ERR_ALREADY_EXIST_INFO;
+                        return RET_TYPE.RESPONSE_FAILURE;
+                    }
+
+                    lstEvtObjs.Add(holidayunit);
+                }
+
+                NVRUtil.OutputDebugString(2, this, string.Format("### OnCreateHoliday - insert new holiday info / count[{0}]", reqObj.m_lstData.Count));
+
+                // One CREATE_UNIT event carries all new holidays. An empty request leaves no holidays
+                // and sends an empty list.
+                if (SendEventObjListWithResponse(reqObj, lstEvtObjs, EVENT_TYPE.CREATE_UNIT) != RET_TYPE.RESULT_SUCCESS)
                 {
                     return RET_TYPE.RESPONSE_FAILURE;
                 }
-
-                Unit holidayunit = dataunit;
-                if (CreateUnitToDB(ref holidayunit) != RET_TYPE.RESULT_SUCCESS)
-                {
-                    reqObj.m_nResCode = RES_CODE.NVR_ERR_DATABASE_QUERY;
-                    return RET_TYPE.RESPONSE_FAILURE;
-                }
-
-                if (InsertUnitToObjlist(holidayunit) != RET_TYPE.RESULT_SUCCESS)
-                {
-                    reqObj.m_nResCode = RES_CODE.NVR_ERR_ALREADY_EXIST_INFO;
-                    return RET_TYPE.RESPONSE_FAILURE;
-                }
-
-                lstEvtObjs.Add(holidayunit);
-            }
-
-            NVRUtil.OutputDebugString(2, this, string.Format("### OnCreateHoliday - insert new holiday info / count[{0}]", reqObj.m_lstData.Count));
-
-            // One CREATE_UNIT event carries all new holidays. An empty request leaves no holidays
-            // and sends an empty list.
-            if (SendEventObjListWithResponse(reqObj, lstEvtObjs, EVENT_TYPE.CREATE_UNIT) != RET_TYPE.RESULT_SUCCESS)
-            {
-                return RET_TYPE.RESPONSE_FAILURE;
             }
             return RET_TYPE.RESULT_SUCCESS;
         }

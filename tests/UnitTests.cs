@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 using CommonLib;
@@ -61,6 +62,18 @@ namespace DllMstrSysMan.Tests
             RequestObj reqObj = Remote.WaitForRequest(r => r.m_nCommand == nCommand, TIMEOUT_MS);
             Assert.NotNull(reqObj);
             Remote.Reply(reqObj.Copy(), nResCode);
+        }
+
+        /// <summary>The three storages answer the held holiday list, all at the same moment.</summary>
+        private void AnswerHolidaysAtOnce()
+        {
+            List<RequestObj> lstRequest = Remote.GetRequests().FindAll(r => r.m_nSubCommand == SUB_REQ_TYPE.ADD_HOLIDAY);
+            Assert.Equal(3, lstRequest.Count);
+            Remote.ClearRequests();
+            Barrier barrier = new Barrier(3);
+            List<Thread> lstThread = lstRequest.ConvertAll(r => new Thread(() => { barrier.SignalAndWait(); Remote.Reply(r.Copy(), RES_CODE.SUCCESS); }));
+            lstThread.ForEach(t => t.Start());
+            lstThread.ForEach(t => t.Join());
         }
 
         private List<Unit> Children(uint nParentPID)
@@ -277,14 +290,22 @@ namespace DllMstrSysMan.Tests
         {
             Start();
             Login();
-            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_HOLIDAY, new Holiday { m_strName = "H1" }, new Holiday { m_strName = "H2" });
-            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CREATE_UNIT && e.m_lstData.Count == 2, TIMEOUT_MS));
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_STORAGE, NewStorage("S2", "127.0.0.2"));
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_STORAGE, NewStorage("S3", "127.0.0.3"));
+            // Each list is answered by the three storages at once: one replace at a time.
+            Remote.m_bAutoReply = false;
 
-            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_HOLIDAY, new Holiday { m_strName = "H3" });
-            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CREATE_UNIT && e.m_lstData.Count == 1, TIMEOUT_MS));
-            Assert.Equal(new[] { "H3" }, m_Host.m_DBMan.GetUnits().OfType<Holiday>().Select(u => u.m_strName));
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_HOLIDAY, new Holiday { m_strName = "H1" }, new Holiday { m_strName = "H2" }, new Holiday { m_strName = "H3" });
+            AnswerHolidaysAtOnce();
+            Assert.Equal(new[] { "H1", "H2", "H3" }, m_Host.m_DBMan.GetUnits().OfType<Holiday>().Select(u => u.m_strName));
+
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_HOLIDAY, Enumerable.Range(1, 12).Select(i => new Holiday { m_strName = "N" + i }).ToArray());
+            AnswerHolidaysAtOnce();
+            Assert.Equal(12, m_Host.m_DBMan.GetUnits().OfType<Holiday>().Count());
+            Assert.Equal(12, Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, Kind(UNIT_TYPE.HOLIDAY)).m_lstData.Count);
 
             Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_HOLIDAY);
+            AnswerHolidaysAtOnce();
             Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CREATE_UNIT && e.m_lstData.Count == 0, TIMEOUT_MS));
             Assert.Empty(m_Host.m_DBMan.GetUnits().OfType<Holiday>());
         }
@@ -300,6 +321,14 @@ namespace DllMstrSysMan.Tests
 
             Assert.Equal(RES_CODE.DUPLICATION_NAME_UNKNOWNID, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, NewSchedule("A")).m_nResCode);
             Assert.Equal(RES_CODE.WRONG_INPUT, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, NewSchedule("C", DEF_NETWORK.DEFAULT_ADMIN_GROUP_UID)).m_nResCode);
+            Assert.Equal(RES_CODE.NVR_ERR_DUPLICATED_INFO, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.CREATE_NETWORKDISK, NewNetworkDisk(@"\\nas\a")).m_nResCode);
+
+            // After a restart the local storage still lists the network disk and refuses its path.
+            Client.Send(new RequestObj { m_nCommand = REQ_TYPE.SERVICE_RESTART }, 0);
+            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CONNECT_STORAGE, TIMEOUT_MS));
+            Assert.True(Remote.WaitForReplies(TIMEOUT_MS));
+            Login();
+            Assert.Equal(new[] { "D:" }, ((StorageServer)Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_MASTERSERVER).m_lstData[0]).m_lstDiskInfo.Select(d => d.m_strName));
             Assert.Equal(RES_CODE.NVR_ERR_DUPLICATED_INFO, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.CREATE_NETWORKDISK, NewNetworkDisk(@"\\nas\a")).m_nResCode);
 
             Assert.Equal(nUnitCount, m_Host.m_DBMan.GetUnits().Count);
@@ -374,6 +403,21 @@ namespace DllMstrSysMan.Tests
             Remote.ClearRequests();
             Assert.Equal(RES_CODE.NVR_ERR_NOT_REGISTERED_UNIT, Send(REQ_TYPE.DELETE, SUB_REQ_TYPE.STORAGE_ID, Kind(UNIT_TYPE.DEVICE, device.m_nUID)).m_nResCode);
             Assert.Empty(Remote.GetRequests());
+        }
+
+        [Fact]
+        public void AFailingNetworkDiskDeleteReplyIsAnsweredAndTheServerGoesOn()
+        {
+            Start();
+            Login();
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.CREATE_NETWORKDISK, NewNetworkDisk(@"\\nas\a"));
+
+            Task<RequestObj> task = SendHeld(REQ_TYPE.DELETE, SUB_REQ_TYPE.NETWORKDISK_ID, new NetworkDiskInfo { m_strName = "D:", m_nDriveType = DRIVE_TYPE.NETWORKDISK });
+            Answer(REQ_TYPE.DELETE, RES_CODE.CONNECT_FAIL);
+            // Answered at once; the storage's failure follows to the client.
+            Assert.Equal(RES_CODE.SUCCESS, task.Result.m_nResCode);
+            Assert.Equal(RES_CODE.CONNECT_FAIL, Client.GetResponses(task.Result.m_nSeqID).Single().m_nResCode);
+            Assert.Equal(RES_CODE.SUCCESS, Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, Kind(UNIT_TYPE.USER)).m_nResCode);
         }
         #endregion
     }

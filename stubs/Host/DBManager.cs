@@ -162,7 +162,7 @@ namespace Host
                 case QUERY_MODE.GET_DISKLIST:
                     foreach (DiskInfo row in m_lstDisk)
                     {
-                        if (row.m_nStorageUID == unit.m_nUID)
+                        if (IsDiskOf(row, unit.m_nUID))
                         {
                             reqDB.m_lstData.Add(CopyOf(row));
                         }
@@ -277,7 +277,34 @@ namespace Host
             {
                 if (match(row))
                 {
-                    lstData.Add(CopyOf(row));
+                    BaseObj copy = CopyOf(row);
+                    AddNetworkDisks(copy as StorageServer);
+                    lstData.Add(copy);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A network disk row is stored with storage UID 0 (7.cs:55-60) and belongs to the local
+        /// storage: its disk list and its disk rows hold it.
+        /// </summary>
+        private static bool IsDiskOf(DiskInfo row, uint nStorageUID)
+        {
+            return row.m_nStorageUID == nStorageUID || (row.m_nStorageUID == 0 && nStorageUID == DEF_NETWORK.LOCAL_STORAGE_UID);
+        }
+
+        private void AddNetworkDisks(StorageServer storage)
+        {
+            if (storage == null || storage.m_lstDiskInfo == null)
+            {
+                return;
+            }
+
+            foreach (DiskInfo row in m_lstDisk)
+            {
+                if (row.m_nStorageUID == 0 && IsDiskOf(row, storage.m_nUID) && !storage.m_lstDiskInfo.Exists(d => d.m_strName == row.m_strName))
+                {
+                    storage.m_lstDiskInfo.Add((DiskInfo)CopyOf(row));
                 }
             }
         }
@@ -291,7 +318,7 @@ namespace Host
                 return;
             }
 
-            m_lstDisk.RemoveAll(d => d.m_nStorageUID == storage.m_nUID);
+            m_lstDisk.RemoveAll(d => IsDiskOf(d, storage.m_nUID));
             foreach (DiskInfo disk in storage.m_lstDiskInfo)
             {
                 DiskInfo row = (DiskInfo)CopyOf(disk);
