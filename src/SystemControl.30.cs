@@ -394,7 +394,7 @@ namespace DllMstrSysMan
             }
 
             Video video = GetUnitFromObjlist(reqInfo.m_nUID) as Video;
-            if (video == null)
+            if (video == null || reqObj.m_lstData.Exists(o => o is VideoGetInfo && !(GetUnitFromObjlist(((VideoGetInfo)o).m_nUID) is Video)))
             {
                 reqObj.m_nResCode = RES_CODE.ERR_UNKNOWN_OBJECT;
                 return RET_TYPE.RET_ERROR;
@@ -455,7 +455,7 @@ namespace DllMstrSysMan
 
         #region Camera Update Reply
         /// <summary>
-        /// SET_CAMERA reply: the cameras and videos it carries replace the stored ones (record
+        /// SET_CAMERA reply: the listed cameras and videos it carries replace the stored ones (record
         /// status bits kept) in the DB and object list, then go to clients as in OnUpdateCameraAV.
         /// </summary>
         private RET_TYPE OnUpdateCamera(RequestObj resObj)
@@ -465,7 +465,7 @@ namespace DllMstrSysMan
             foreach (BaseObj obj in resObj.m_lstData)
             {
                 Unit unit = obj as Unit;
-                if (unit == null || (unit.m_nType != UNIT_TYPE.CAMERA && unit.m_nType != UNIT_TYPE.VIDEO))
+                if (unit == null || (unit.m_nType != UNIT_TYPE.CAMERA && unit.m_nType != UNIT_TYPE.VIDEO) || GetUnitFromObjlist(unit.m_nUID) == null)
                     continue;
 
                 Camera camera = unit as Camera;

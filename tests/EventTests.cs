@@ -332,7 +332,7 @@ namespace DllMstrSysMan.Tests
         }
 
         [Fact]
-        public void SetCameraReplyReplacesCameraAndVideoKeepingTheRecordStatus()
+        public void SetCameraReplyReplacesListedCameraAndVideoKeepingTheRecordStatus()
         {
             StartWithCamera();
             SendEvent(EVENT_TYPE.RECORD_START, 0, m_Camera.m_nUID, (int)RECORD_TYPE.CONTI);
@@ -342,7 +342,8 @@ namespace DllMstrSysMan.Tests
             Video video = m_Video1.Copy();
             video.m_strName = "v1-new";
 
-            Reply(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SET_CAMERA, camera, video);
+            // A camera the master does not hold is not taken.
+            Reply(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SET_CAMERA, camera, video, new Camera { m_nUID = 4343, m_strName = "ghost" });
 
             Camera stored = StoredUnit<Camera>(m_Camera);
             Assert.Equal("cam-new", stored.m_strName);

@@ -361,7 +361,10 @@ namespace DllMstrSysMan.Tests
             Assert.NotNull(Sent(REQ_TYPE.UPDATE_OBJECT, SUB_REQ_TYPE.SUB_UPDATE_CAMERA_SCHEDULE));
             Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.DEVICE_CHANGED && e.m_lstData.Count == 1, TIMEOUT_MS));
 
-            // Video info goes to the storage that holds the video's device.
+            // Video info goes to the storage that holds the video's device; an unknown video refuses all.
+            res = Update(SUB_REQ_TYPE.SUB_UPDATE_VIDEO_INFO, new VideoGetInfo { m_nUID = m_Video.m_nUID }, new VideoGetInfo { m_nUID = 4242 });
+            Assert.Equal(RES_CODE.ERR_UNKNOWN_OBJECT, res.m_nResCode);
+            Assert.Null(Sent(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SUB_UPDATE_VIDEO_INFO));
             res = Update(SUB_REQ_TYPE.SUB_UPDATE_VIDEO_INFO, new VideoGetInfo { m_nUID = m_Video.m_nUID });
             Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
             Assert.Equal(LOCAL, Sent(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SUB_UPDATE_VIDEO_INFO).m_nStorageUID);
