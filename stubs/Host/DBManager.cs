@@ -294,14 +294,14 @@ namespace Host
 
         private void AddNetworkDisks(StorageServer storage)
         {
-            if (storage == null || storage.m_lstDiskInfo == null)
+            if (storage == null || storage.m_nUID != DEF_NETWORK.LOCAL_STORAGE_UID || storage.m_lstDiskInfo == null)
             {
                 return;
             }
 
             foreach (DiskInfo row in m_lstDisk)
             {
-                if (row.m_nStorageUID == 0 && IsDiskOf(row, storage.m_nUID) && !storage.m_lstDiskInfo.Exists(d => d.m_strName == row.m_strName))
+                if (row.m_nStorageUID == 0 && !storage.m_lstDiskInfo.Exists(d => d.m_strName == row.m_strName))
                 {
                     storage.m_lstDiskInfo.Add((DiskInfo)CopyOf(row));
                 }
