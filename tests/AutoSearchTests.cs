@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -57,7 +58,10 @@ namespace DllMstrSysMan.Tests
             ((StorageServer)resObj.m_lstData[0]).m_NetworkInfo.m_lstNicInfo[0] = new NicInfo { m_strMACAddress = "02:00:00:00:00:01", m_strIPAddress = "127.0.0.1", m_strNIC = "lo" };
             m_Host.m_RemoteMan.Reply(resObj, RES_CODE.SUCCESS);
 
-            DataPacketEx packet = Assert.Single(Discover(TIMEOUT_MS));
+            // A datagram sent again before the first answer came is answered again: one NIC, however many answers.
+            List<DataPacketEx> lstPacket = Discover(TIMEOUT_MS);
+            Assert.Single(lstPacket.Select(p => Text(p.m_abytMacAddress) + " " + Text(p.m_abytIPAddress)).Distinct());
+            DataPacketEx packet = lstPacket[0];
 
             Assert.Equal("02:00:00:00:00:01", Text(packet.m_abytMacAddress));
             Assert.Equal("127.0.0.1", Text(packet.m_abytIPAddress));
