@@ -145,7 +145,7 @@ namespace DllMstrSysMan
             REQ_TYPE nCommand = REQ_TYPE.REQ_INITIALIZE;
             RequestObj reqObj = new RequestObj();
             reqObj.m_nCommand = nCommand;
-            // The reset reads which parts to initialize from the data (9.cs:324): all of them.
+            // The reset reads which parts to initialize from the data (SystemInitEx): all of them.
             reqObj.m_lstData.Add(new SystemInitialize { m_InitType = SYSTEM_INIT_TYPE.E_INIT_HARDWARE | SYSTEM_INIT_TYPE.E_INIT_NETWORK | SYSTEM_INIT_TYPE.E_INIT_RECORDING | SYSTEM_INIT_TYPE.E_INIT_SYSTEM });
             this.Request(reqObj);
             return 0;

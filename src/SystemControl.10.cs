@@ -812,7 +812,7 @@ namespace DllMstrSysMan
             string strSection = "";
             string tempStr = "";
             //General NAS Import
-            obj = new IniFile(strExtractPath + "\\Recording.ini");   // where export writes them (9.cs:52)
+            obj = new IniFile(strExtractPath + "\\Recording.ini");   // where export writes them (ExportRecordingCfg)
             while (true)
             {
                 bool bValid = false;

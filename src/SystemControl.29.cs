@@ -61,7 +61,7 @@ namespace DllMstrSysMan
 
                 bStartService = true;
 
-                // The channel is read even when the licence manager refuses (25.cs:300).
+                // The channel is read even when the licence manager refuses (CheckLicense).
                 int nChannel = 0;
                 if (CheckLicense(ref nChannel) != RET_TYPE.SUCCESS)
                 {
@@ -77,7 +77,7 @@ namespace DllMstrSysMan
                         return RET_TYPE.RET_ERROR;
                     }
 
-                    // A new local storage starts the timers in OnCreateStorage (5.cs:454); an
+                    // A new local storage starts the timers in OnCreateStorage; an
                     // existing one starts them here.
                     StartHeartBeatTimer();
                     StartRecordDataDeleteTimer();
@@ -91,7 +91,7 @@ namespace DllMstrSysMan
                 }
 
                 // No licence channel with devices registered: no licence event will come, so the
-                // local storage gets the trial settings (25.cs:788-792).
+                // local storage gets the trial settings (SetTrialVersion).
                 List<Unit> lstDevice = new List<Unit>();
                 if (nChannel == 0 && GetUnitListFromObjlist(ref lstDevice, UNIT_TYPE.UNIT_DEVICE) == RET_TYPE.RET_SUCCESS)
                 {
@@ -165,7 +165,7 @@ namespace DllMstrSysMan
         /// <summary>
         /// For each camera with an auto-remove day (0 keeps recordings without limit) on a storage
         /// with auto-remove enabled, asks for the recordings older than that many days to be
-        /// deleted now: m_nParam carries the days to keep (7.cs:334 leaves it 0: delete all).
+        /// deleted now: m_nParam carries the days to keep (DeleteRecordData leaves it 0: delete all).
         /// </summary>
         private void DeleteRecordDataTC(object state)
         {

@@ -21,7 +21,7 @@ namespace DllMstrSysMan
 
         /// <summary>
         /// Appends the time zone to the reply data without clearing it, since the login reply
-        /// carries it after the user (24.cs:198).
+        /// carries it after the user (ClientLogin).
         /// </summary>
         private RET_TYPE GetTimeZoneInfo(RequestObj reqObj)
         {
@@ -265,7 +265,7 @@ namespace DllMstrSysMan
 
         /// <summary>
         /// Sends the cameras' record disks to the local storage (UPDATE_OBJECT / CAMERA_DISK, as at
-        /// SystemControl.cs:338 and 22.cs:728).
+        /// SyncStorageDiskInfoFromDB and RecoverCameraRecInfoWhenISCSIDiskAdded).
         /// </summary>
         private RET_TYPE UpdateCameraDiskToStorage(List<Camera> lstCamera)
         {
@@ -287,7 +287,7 @@ namespace DllMstrSysMan
         #region Camera Schedule
         /// <summary>
         /// Takes the schedule UID and removed schedule UID of each requested camera. Also called
-        /// without a requestor when a schedule is deleted (7.cs:415).
+        /// without a requestor when a schedule is deleted (DeleteSimpleUnitWithStorage).
         /// </summary>
         private RET_TYPE UpdateCameraSchedule(RequestObj reqObj)
         {

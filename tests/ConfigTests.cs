@@ -22,7 +22,7 @@ namespace DllMstrSysMan.Tests
         #region Helpers
         /// <summary>
         /// A server that has run before: its local storage is named as the product (the settings
-        /// are only imported from such a cab, 12.cs:635) and has its own NTP server, and one encoder
+        /// are only imported from such a cab, CheckValidConfigFile) and has its own NTP server, and one encoder
         /// with one camera and its video is registered. Started and logged in.
         /// </summary>
         private void StartWithDevice()

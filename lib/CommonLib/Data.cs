@@ -143,7 +143,7 @@ namespace CommonLib
     {
         public NetworkDiskInfo()
         {
-            m_nDriveType = DRIVE_TYPE.NETWORKDISK;     // an imported one too (10.cs:846) is read as a NAS (9.cs:47)
+            m_nDriveType = DRIVE_TYPE.NETWORKDISK;     // an imported one too (ImportStorageBasicEx) is read as a NAS (ExportRecordingCfg)
         }
 
         public string nas_id = "";
@@ -333,7 +333,7 @@ namespace CommonLib
         public ScheduleRecord()
         {
             m_nType = UNIT_TYPE.SCHEDULE_UNIT;
-            // The eight day lists, indexes 0 to 7 (11.cs:544, 6.cs:613).
+            // The eight day lists, indexes 0 to 7 (ImportRecordingScheduleCfgEx, CreateSchedule).
             for (int i = 0; i < 8; i++)
             {
                 m_aScheduleLineList.Add(new List<ScheduleLine>());
@@ -458,7 +458,7 @@ namespace CommonLib
         public List<CodecInfo> m_lstCodecInfo = new List<CodecInfo>();
         public int m_nCodecCount;
         public uint m_nUID;
-        public string m_strProfileToken = "";     // empty until a profile is reported (20.cs:79)
+        public string m_strProfileToken = "";     // empty until a profile is reported (OnGetVideoInfo)
     }
 
     public class tagUnitOID

@@ -115,7 +115,7 @@ namespace CommonLib
         STORAGE_DISK_RESTORE = RESTORE_DATACOPY
     }
 
-    // not [Flags]: Mono would name DRI_E "DRI_NONE, ..., DRI_E", and drive names go to clients (22.cs:485)
+    // not [Flags]: Mono would name DRI_E "DRI_NONE, ..., DRI_E", and drive names go to clients (OnEventISCSIDiskRemoved)
     public enum DRIVE_INDEX
     {
         NONE = 0,
@@ -172,9 +172,9 @@ namespace CommonLib
 
     public enum EVENT_ID_MEDIA_SERVER
     {
-        // marks what was reported (23.cs:474): none of the IDs read as events (1, 2, 11, 12)
+        // marks what was reported (CheckWindowsEventToClient): none of the IDs read as events (1, 2, 11, 12)
         BOOT_SUCCEED = 3,
-        // read back as SERVICE_BOOT_STOP (23.cs:505)
+        // read back as SERVICE_BOOT_STOP (CheckWindowsEventToClient)
         MEDIA_SERVICE_STOP = 2
     }
 
@@ -314,7 +314,7 @@ namespace CommonLib
 
     public enum LICENSE_TYPE
     {
-        // a zero-client licence's channel: negated to the limit (25.cs:391), shown as 16 (24.cs:165)
+        // a zero-client licence's channel: negated to the limit (OnEventLicense), shown as 16 (ClientLogin)
         ZERO_OPEN = -16,
         TRIAL_FAILURE = 1
     }
@@ -679,7 +679,7 @@ namespace CommonLib
         UPDATE = 73,
         REQ_ADD_CHILD = UPDATE,
         UPDATE_OBJECT = 74,
-        // its own command: a device reconnect (23.cs:59) as well as the import sent to the storage
+        // its own command: a device reconnect (OnEventCodecReconnect) as well as the import sent to the storage
         SET = 75
     }
 
@@ -1152,7 +1152,7 @@ namespace CommonLib
         CONNECTION_NONE = NONE,
         STATUS_NONE = NONE,
         STATUS_NORMAL = NONE,
-        // a status not known yet: kept at start (20.cs:676), refused on connect (4.cs:439)
+        // a status not known yet: kept at start (InitUnitStatus), refused on connect (UpdateDeviceObjlistWithEvent)
         UNDEFIND = -1,
         UNIT_STATUS_NORMAL = NONE,
         // a connected storage gets AddUnitStatus(1)
@@ -1324,7 +1324,7 @@ namespace CommonLib
         E_USER = USER_UNIT,
         NVR_USER = USER_UNIT,
         USER = USER_UNIT,
-        // login reads the users under this name (24.cs:77)
+        // login reads the users under this name (ClientLogin)
         NVR_ROOT = USER_UNIT
     }
 

@@ -187,9 +187,9 @@ namespace CommonLib.Units
         public DRIVE_INDEX m_RemovedAllocateDisk;
         public DRIVE_INDEX m_RemovedArchiveDisk;
         public DRIVE_INDEX m_RemovedRestoreDisk;
-        public uint[] m_arrActivatedAlarmOutUID = new uint[512];     // 512 slots: 17.cs:727
+        public uint[] m_arrActivatedAlarmOutUID = new uint[512];     // 512 slots: UpdateAlarmOutActivate
         public int[] m_arrActivatedCamRecHour;
-        public uint[] m_arrActivatedCamUID = new uint[512];     // 512 slots: 25.cs:738
+        public uint[] m_arrActivatedCamUID = new uint[512];     // 512 slots: LimiteActivatedCameraInfo
         public List<RaidDriveGroupInfo> m_lstRaidDriveGroupInfo = new List<RaidDriveGroupInfo>();
         public SERVER_MODE m_nServerMode;
         public RegInfo m_regInfo = new RegInfo();

@@ -6,7 +6,7 @@ namespace CommonUtil
 {
     public class Utility
     {
-        // The source and log CheckWindowsEventToClient reads back (23.cs:466-474).
+        // The source and log CheckWindowsEventToClient reads back.
         public const string EVENT_SOURCE = "Recording Server";
         public const string EVENT_LOG = "System";
 

@@ -72,7 +72,7 @@ namespace Host
                     m_nDepthL = 2, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID, m_nParentLID = DEF_NETWORK.DEFAULT_ADMIN_GROUP_UID,
                     m_nFuncPermission = User.GetAdminPermission(), m_strPassword = MSLib.Utility.Encrypt.EncryptString(DEFAULT_ADMIN_PASSWORD)
                 });
-                // The default user login, export and reset look for (24.cs:77, 9.cs:226, 10.cs:160).
+                // The default user login, export and reset look for (ClientLogin, ExportSystemCfg, InitUserEx).
                 m_lstUnit.Add(new User
                 {
                     m_nUID = 6, m_nType = UNIT_TYPE.USER_UNIT, m_strName = "user", m_strDescription = "Default User",
@@ -187,8 +187,8 @@ namespace Host
                     SaveDisks(unit);
                     return 0;
 
-                // A network disk row (7.cs:59), or a unit with no create of its own (schedules, holidays,
-                // archiving tasks 19.cs:261).
+                // A network disk row (CreateNetworkDisk), or a unit with no create of its own (schedules, holidays,
+                // archiving tasks, UpdateArchivingSchedule).
                 case QUERY_MODE.INSERT_UNIT:
                     if (disk != null)
                     {
@@ -229,7 +229,7 @@ namespace Host
                     }
                     return 0;
 
-                // DELETE_UNIT also removes a network disk row (7.cs:458).
+                // DELETE_UNIT also removes a network disk row (DeleteNetworkDisk).
                 case QUERY_MODE.DELETE_UNIT:
                 case QUERY_MODE.DELETE_GARBAGE:
                     if (disk != null)
@@ -270,11 +270,12 @@ namespace Host
             m_nNextUID = FIRST_CREATED_UID;
         }
 
+        /// <summary>An archiving task is read back inside its schedule (m_ArchivingTaskList), never on its own.</summary>
         private void AddCopies(List<BaseObj> lstData, Predicate<Unit> match)
         {
             foreach (Unit row in m_lstUnit)
             {
-                if (match(row))
+                if (match(row) && !(row is ArchivingTask))
                 {
                     BaseObj copy = CopyOf(row);
                     AddNetworkDisks(copy as StorageServer);
@@ -284,7 +285,7 @@ namespace Host
         }
 
         /// <summary>
-        /// A network disk row is stored with storage UID 0 (7.cs:55-60) and belongs to the local
+        /// A network disk row is stored with storage UID 0 (CreateNetworkDisk) and belongs to the local
         /// storage: its disk list and its disk rows hold it.
         /// </summary>
         private static bool IsDiskOf(DiskInfo row, uint nStorageUID)

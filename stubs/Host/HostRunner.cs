@@ -25,7 +25,7 @@ namespace Host
 
         public HostRunner()
         {
-            // The machine's .NET 4 install key (24.cs:256): Mono's registry lacks it.
+            // The machine's .NET 4 install key (CheckDotNETFramework): Mono's registry lacks it.
             Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Client", "Install", 1);
             m_SysMan = MstrSysManager.GetInstance();
 
@@ -44,7 +44,7 @@ namespace Host
             Directory.CreateDirectory(Path.Combine(strPath, "config", "export"));
             Directory.CreateDirectory(Path.Combine(strPath, "config", "import"));
             MSInfoManager.Path = Path.GetFullPath(strPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            // %SystemDrive% (the licence marker file, 25.cs:319): the data folder, not the file system's root.
+            // %SystemDrive% (the licence marker file, OnEventLicense): the data folder, not the file system's root.
             System.Environment.SetEnvironmentVariable("SystemDrive", Path.GetFullPath(strPath));
             // Auto-search answers go to this machine, never to the network's broadcast address.
             MSInfoManager.IniWriteValue(MSInfoManager.CommonSession, "AutoScanReplyAddress", "127.0.0.1");

@@ -30,7 +30,7 @@ namespace Host
         // Replies queued and not yet handled.
         private int m_nReplyPending;
 
-        // The local storage's own name (the product name an imported configuration must carry, 12.cs:635).
+        // The local storage's own name (the product name an imported configuration must carry, CheckValidConfigFile).
         public const string DEFAULT_STORAGE_NAME = "Recording Server";
 
         // false: nothing is answered by itself; a test answers with Reply.
@@ -119,15 +119,15 @@ namespace Host
             }
             else if (resObj.m_nCommand == REQ_TYPE.GET_OBJECT && resObj.m_nSubCommand == SUB_REQ_TYPE.ADD_HOLIDAY)
             {
-                // The storage keeps the holidays it was given, "dummy" standing for none (6.cs:674),
-                // and answers with them as the master's new holiday list (7.cs:112).
+                // The storage keeps the holidays it was given, "dummy" standing for none (CreateHoliday),
+                // and answers with them as the master's new holiday list (OnCreateHoliday).
                 resObj.m_nCommand = REQ_TYPE.CREATE;
                 resObj.m_nSubCommand = SUB_REQ_TYPE.SET_HOLIDAY;
                 resObj.m_lstData.RemoveAll(h => ((Unit)h).m_strName == "dummy");
             }
             else if (resObj.m_nCommand == REQ_TYPE.DIRECT_CTRL && resObj.m_nSubCommand == SUB_REQ_TYPE.SUB_CREATE)
             {
-                // A device's new units are answered as the camera setting (21.cs:590).
+                // A device's new units are answered as the camera setting (OnResponse).
                 resObj.m_nCommand = REQ_TYPE.UPDATE;
                 resObj.m_nSubCommand = SUB_REQ_TYPE.CAMERA_SETTING;
             }
