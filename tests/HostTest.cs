@@ -39,6 +39,15 @@ namespace DllMstrSysMan.Tests
             Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
         }
 
+        /// <summary>Restarts the service as a client asks (SERVICE_RESTART) and logs in again once the local storage is connected.</summary>
+        protected void RestartService()
+        {
+            Client.Send(new RequestObj { m_nCommand = REQ_TYPE.SERVICE_RESTART }, 0);
+            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CONNECT_STORAGE, TIMEOUT_MS));
+            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
+            Login();
+        }
+
         /// <summary>The test's own licence event: the licence stand-in always refuses.</summary>
         protected void ValidLicense(int nChannel)
         {

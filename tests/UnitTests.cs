@@ -320,10 +320,7 @@ namespace DllMstrSysMan.Tests
             Assert.Equal(RES_CODE.NVR_ERR_DUPLICATED_INFO, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.CREATE_NETWORKDISK, NewNetworkDisk(@"\\nas\a")).m_nResCode);
 
             // After a restart the local storage still lists the network disk and refuses its path.
-            Client.Send(new RequestObj { m_nCommand = REQ_TYPE.SERVICE_RESTART }, 0);
-            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CONNECT_STORAGE, TIMEOUT_MS));
-            Assert.True(Remote.WaitForReplies(TIMEOUT_MS));
-            Login();
+            RestartService();
             Assert.Equal(new[] { "D:" }, ((StorageServer)Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_MASTERSERVER).m_lstData[0]).m_lstDiskInfo.Select(d => d.m_strName));
             Assert.Equal(RES_CODE.NVR_ERR_DUPLICATED_INFO, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.CREATE_NETWORKDISK, NewNetworkDisk(@"\\nas\a")).m_nResCode);
 

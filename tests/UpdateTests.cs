@@ -562,10 +562,7 @@ namespace DllMstrSysMan.Tests
             Assert.Null(m_Host.m_DBMan.GetUnit(tasks[1].m_nUID));
 
             // After a restart the tasks come back inside their schedule only, and one added then joins them.
-            Client.Send(new RequestObj { m_nCommand = REQ_TYPE.SERVICE_RESTART }, 0);
-            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CONNECT_STORAGE, TIMEOUT_MS));
-            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
-            Login();
+            RestartService();
             tasks[0].m_Priority = 1;
             Assert.Equal(new[] { "a:1", "c:2" }, UpdateTasks(tasks[0], new ArchivingTask { m_strName = "c", m_Priority = 2 }).Select(t => t.m_strName + ":" + t.m_Priority));
             Assert.Empty(Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, new Unit { m_nType = UNIT_TYPE.ARCHIVING_TASK }).m_lstData.OfType<ArchivingTask>());
