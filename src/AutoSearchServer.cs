@@ -118,8 +118,8 @@ namespace DllMstrSysMan
                 // only one client
                 byteData = new byte[DATA_PACKET_SIZE];
                 // The next receive is posted only after the reply is sent, so requests are handled
-                // one at a time. Any exception other than a SocketException is swallowed here, and
-                // no new receive is posted after it.
+                // one at a time. After any other error than the abort, the next receive is posted
+                // too, so one bad datagram does not end the answering.
                 m_RecvSock.BeginReceiveFrom(byteData, 0, DATA_PACKET_SIZE, SocketFlags.None, ref epRemote, new AsyncCallback(ReceiveDataPacket), byteData);
             }
             catch (SocketException se)
@@ -131,9 +131,29 @@ namespace DllMstrSysMan
                     m_RecvSock.Close();
                     return;
                 }
+                ReceiveNextDataPacket();
             }
             catch (Exception)
             {
+                ReceiveNextDataPacket();
+            }
+        }
+
+        /// <summary>
+        /// Posts the next receive after a failed one; a closed socket ends the receive loop.
+        /// </summary>
+        private void ReceiveNextDataPacket()
+        {
+            byte[] byteData = new byte[DATA_PACKET_SIZE];
+            EndPoint epRemote = new IPEndPoint(IPAddress.Any, AUTOSCAN.CLIENT_TO_MASTER);
+
+            try
+            {
+                m_RecvSock.BeginReceiveFrom(byteData, 0, DATA_PACKET_SIZE, SocketFlags.None, ref epRemote, new AsyncCallback(ReceiveDataPacket), byteData);
+            }
+            catch (Exception ex)
+            {
+                NVRUtil.OutputDebugString(2, this, ex.ToString());
             }
         }
 
@@ -431,11 +451,12 @@ namespace DllMstrSysMan
                     foreach (string _strLine in _arrLine)
                     {
                         _arrInfos = _strLine.Split(new char[] { '|' });
-                        // Lines with three or fewer fields are skipped. A missing or unreadable
-                        // file gives an empty list, which makes callers use the adapter's own MAC.
+                        // Lines with two or fewer fields are skipped; the first field is the MAC,
+                        // kept in the colon form the adapters' MACs are compared in. A missing or
+                        // unreadable file gives an empty list, which makes callers use the adapter's own MAC.
                         if (_arrInfos.Length > 2)
                         {
-                            lstMac.Add(_arrInfos[1]);
+                            lstMac.Add(CovertToMACAddressFormat(_arrInfos[0]));
                         }
                     }
                 }

@@ -450,17 +450,22 @@ namespace DllMstrSysMan
         {
             // This is an iterator, so the WMI queries run only when the caller enumerates the
             // result, and again on each enumeration.
-            ManagementObjectSearcher mosDisks = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB'");
-
-            foreach (ManagementObject moDisk in mosDisks.Get())
+            // Each searcher and its result collection is disposed once its loop ends.
+            using (ManagementObjectSearcher mosDisks = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB'"))
+            using (ManagementObjectCollection mocDisks = mosDisks.Get())
+            foreach (ManagementObject moDisk in mocDisks)
             {
                 // The chain goes USB disk drive, then its partitions, then the logical disks on
                 // each partition. A drive with no partitions or letters yields nothing.
-                foreach (ManagementObject partition in new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + moDisk["DeviceID"]
-+ "'} WHERE AssocClass =  Win32_DiskDriveToDiskPartition").Get())
+                using (ManagementObjectSearcher mosPartitions = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + moDisk["DeviceID"]
++ "'} WHERE AssocClass =  Win32_DiskDriveToDiskPartition"))
+                using (ManagementObjectCollection mocPartitions = mosPartitions.Get())
+                foreach (ManagementObject partition in mocPartitions)
                 {
-                    foreach (ManagementObject disk in new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='"
-+ partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition").Get())
+                    using (ManagementObjectSearcher mosLogicalDisks = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='"
++ partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition"))
+                    using (ManagementObjectCollection mocLogicalDisks = mosLogicalDisks.Get())
+                    foreach (ManagementObject disk in mocLogicalDisks)
                     {
                         if (disk["Name"] != null)
                         {

@@ -204,6 +204,7 @@ namespace DllMstrSysMan
                 DateTime start_time = DateTime.Now.AddMinutes(-5);
                 int searchId;
 
+                using (eventLog)
                 for(searchId=eventLog.Entries.Count - 1; searchId >= 0; searchId--)
                 {
                     // log time이 5분전이면 검색 중지
@@ -467,6 +468,7 @@ namespace DllMstrSysMan
 				bool bCheckPower = false;
                 List<EventObj> lstEventObj = new List<EventObj>();
                 EventLog eventLog = new EventLog("System", System.Environment.MachineName);
+                using (eventLog)
                 for (int i = eventLog.Entries.Count - 1; i >= 0; i--)
                 {
                     try

@@ -250,7 +250,8 @@ namespace DllMstrSysMan {
 
         private RET_TYPE CheckDotNETFramework()
         {
-            String Build = "";
+            // A missing key reads as null and leaves Build at "No Value", as a missing value does.
+            String Build = "No Value";
 
             try {
                 object o = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Client"

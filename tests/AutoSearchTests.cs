@@ -21,6 +21,8 @@ namespace DllMstrSysMan.Tests
         [Fact]
         public void DiscoveryDatagramBringsBackThisServersAddress()
         {
+            // The NIC info file names each NIC by its MAC, then its IP; no NIC of this machine has that MAC.
+            System.IO.File.WriteAllLines(MSLib.MSInfo.MSInfoManager.NICInfoPath, new[] { "001EC947DBBA|127.0.0.1|127.0.0.1|Test Adapter|0|3|1|0|1000|100|100|3|1" });
             Start();
             List<string> lstAddress = new List<string>();
             foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
@@ -44,6 +46,7 @@ namespace DllMstrSysMan.Tests
                     Assert.Equal(NVRUtil.GetModelName(), Text(packet.m_abytModel));
                     Assert.Equal(master.m_NetworkInfo.m_nMasterControlPort, packet.m_nPort);
                     Assert.Contains(Text(packet.m_abytIPAddress), lstAddress);
+                    Assert.Equal("00:1E:C9:47:DB:BA", Text(packet.m_abytMacAddress));
                 }
             }
         }
