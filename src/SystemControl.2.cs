@@ -226,20 +226,17 @@ namespace DllMstrSysMan
             // Camera에서 Video의 정보가 상이하면 LiveVideoSource를 변경한다.
             GetUnitListFromList(ref lstVideoSource, UNIT_TYPE.VIDEO, eventObj.m_lstData);
 
-            // An event that carries no camera, such as a speaker or I/O box, returns FAIL here.
-            // Its status changes above are then never written by UpdateDeviceObjlistWithEvent.
+            // An event that carries no camera, such as a speaker or I/O box, has no video source
+            // to re-point: the device itself is looked up, and its status changes above are still
+            // written by UpdateDeviceObjlistWithEvent.
             Camera camera = GetUnitFromList(UNIT_TYPE.CAMERA, eventObj.m_lstData) as Camera;
-            if (camera == null)
-            {
-                return RET_TYPE.RET_TYPE_FAIL;
-            }
-            Device refreshDevice = GetUnitFromObjlist(camera.m_nParentPID) as Device;
+            Device refreshDevice = GetUnitFromObjlist(camera != null ? camera.m_nParentPID : device.m_nUID) as Device;
             if (refreshDevice == null)
             {
                 return RET_TYPE.RET_TYPE_FAIL;
             }
 
-            if (UnitUtil.IsONVIF(refreshDevice))
+            if (camera != null && UnitUtil.IsONVIF(refreshDevice))
             {
                 Video video = GetUnitFromObjlist(camera.m_nLiveVideoSourceUID) as Video;
                 if (video != null)
@@ -440,12 +437,11 @@ namespace DllMstrSysMan
                     Camera camera = unit as Camera;
                     if (camera != null)
                     {
-                        // Reaching a deactivated camera stops the whole loop, not just that
-                        // camera, so cameras later in the list get no MOD_CAMERA_VIDEO_INFO
-                        // request.
+                        // A deactivated camera is skipped; cameras later in the list still get
+                        // their MOD_CAMERA_VIDEO_INFO request.
                         if (camera.m_bActivated == (byte)OnOffStatus.OFF)
                         {
-                            break;
+                            continue;
                         }
                         CameraVideoInfo cameraVideoInfo = new CameraVideoInfo();
                         // A camera with video sources is switched to its record source UID. A
@@ -538,8 +534,8 @@ namespace DllMstrSysMan
         private RET_TYPE OnEventConnectFail(EventObj eventObj)
         {
             Device device = (Device)eventObj.m_lstData[0];
-            // In this multi-unit branch the statuses are set to DEVICE_DISABLE but the object list
-            // is not updated, unlike the disconnect path.
+            // As in the disconnect path, the listed units are marked and the object list is
+            // updated through the event.
             if (eventObj.m_lstData.Count > 1)
             {
                 // media remote 와 ptz remote 사용 객체들을 unit viewer 로 전달해야 안전하므로 연결 실패 상태로 변경 갱신 처리후 전달
@@ -552,6 +548,10 @@ namespace DllMstrSysMan
                     {
                         ((Camera)unit).SetRecordFailStatus(RECORD_SUB_FAIL.NONE);
                     }
+                }
+                if (UpdateDeviceObjlistWithEvent(eventObj, false) != RET_TYPE.RET_TYPE_SUCCESS)	// UpdateStatus
+                {
+                    return RET_TYPE.RET_TYPE_FAIL;
                 }
             }
             else

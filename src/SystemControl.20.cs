@@ -195,10 +195,9 @@ namespace DllMstrSysMan
 
                         //Record Video Source 2
                         Video recVideo02 = GetUnitFromObjlist(camera0.m_nRecordVideoSource2UID) as Video;
-                        // Record source 2 is re-pointed like the record source. Unlike the other
-                        // four branches, it does not set bChangedCamera, write a log or send a
-                        // profile event. A change made only here is saved to the database only if
-                        // another branch also changed.
+                        // Record source 2 is re-pointed and saved like the record source. Unlike
+                        // the other four branches, it writes no log and sends no profile event, as
+                        // there is no record-2 profile.
                         if ((recVideo02 != null) && (recVideo02.m_nUID == videoGetInfo0.m_nUID) && (recVideo02.m_VideoGetInfo.m_strProfileToken != "") && (recVideo02.m_VideoGetInfo.m_strProfileToken != videoGetInfo0.m_strProfileToken))
                         {
                             Video video2 = GetUnitFromObjlist(GetSecondVideoUID(recVideo02.m_byteOID)) as Video;
@@ -221,6 +220,8 @@ namespace DllMstrSysMan
                                     }
                                 }
                             }
+
+                            bChangedCamera = true;
                         }
 
                         //Mobile Video Source

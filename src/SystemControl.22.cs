@@ -23,9 +23,9 @@ namespace DllMstrSysMan
 
             RET_TYPE retVal = RET_TYPE.RET_FAIL;
 
-            eventObj.m_tEvent.ToUniversalTime();
-            // This sets the timestamp's Kind to Utc and keeps its ticks as they are. Code that
-            // reads m_tEvent later sees a UTC-tagged value.
+            eventObj.m_tEvent = eventObj.m_tEvent.ToUniversalTime();
+            // The timestamp is converted to UTC above, so code that reads m_tEvent later sees a
+            // UTC value tagged as such.
             eventObj.m_tEvent = DateTime.SpecifyKind(eventObj.m_tEvent, DateTimeKind.Utc);
 
             NVRUtil.WriteTraceToFile(String.Format("OnEvent Start [{0}:{1}:{2}]", eventObj.m_nCommand, eventObj.m_nSubCommand, eventObj.m_nParam), m_nRegTraceLevel, 5);

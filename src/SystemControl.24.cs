@@ -572,7 +572,8 @@ namespace DllMstrSysMan {
                         if(curUnit != null && curUnit.m_nType == UNIT_TYPE.ALARM_IN) {
                             int findPos = curUnit.m_strName.LastIndexOf("Alarm In");
                             findPos += "Alarm In".Length;
-                            string temp = curUnit.m_strName.Substring(findPos, curUnit.m_strName.Length - findPos);
+                            // A renamed input without the default label is logged by its whole name.
+                            string temp = findPos < "Alarm In".Length ? " " + curUnit.m_strName : curUnit.m_strName.Substring(findPos, curUnit.m_strName.Length - findPos);
 
                             log.m_strDescription = log.m_strDescription + " + Alarm In" + temp;
                         }

@@ -248,7 +248,7 @@ namespace DllMstrSysMan
                         if (camera != null)
                         {
                             camera.m_lstLinkedAlarmInUID.Clear();
-                            camera.m_lstLinkedAlarmInUID = listAlarmInUID;
+                            camera.m_lstLinkedAlarmInUID.AddRange(listAlarmInUID);
                             if (UpdateUnitToDB(camera) != RET_TYPE.RET_SUCCESS)
                             {
                                 reqObj.m_nResCode = RES_CODE.CODE_REQUEST_ERROR;
@@ -293,8 +293,9 @@ namespace DllMstrSysMan
             Device device = (Device)reqObj.m_lstData[0];
             OutputDebugString(2, "UpdateDeviceObjlistWhenConnect", string.Format("$$$$$ Name[{0}] Stats[{1}] $$$$$", device.m_strName, device.m_nStatus));
 
+            // A device with UID 0 is not listed yet; it is created below.
             Device devObj = GetUnitFromObjlist(device.m_nUID) as Device;
-            if (devObj == null)
+            if (devObj == null && device.m_nUID != 0)
             {
                 return RET_TYPE.RET_OUT_OF_RESOURCE;
             }
@@ -483,7 +484,7 @@ namespace DllMstrSysMan
                         if (camera != null)
                         {
                             camera.m_lstLinkedAlarmInUID.Clear();
-                            camera.m_lstLinkedAlarmInUID = listAlarmInUID;
+                            camera.m_lstLinkedAlarmInUID.AddRange(listAlarmInUID);
                             if (UpdateUnitToDB(camera) != RET_TYPE.RET_SUCCESS)
                             {
                                 reqObj.m_nResCode = RES_CODE.CODE_REQUEST_ERROR;

@@ -192,6 +192,7 @@ namespace DllMstrSysMan
 							}
 						}
 					}
+					bModCamera = true;
 				}
 
 				if (camera.m_nMobileVideoSourceUID == reqVideo.m_nUID)

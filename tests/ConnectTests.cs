@@ -244,6 +244,21 @@ namespace DllMstrSysMan.Tests
         }
 
         [Fact]
+        public void ConnectReplyForANewDeviceWithoutUIDCreatesIt()
+        {
+            StartAndLogin();
+
+            RequestObj resObj = new RequestObj { m_nCommand = REQ_TYPE.CONNECT_DEVICE };
+            resObj.m_lstData.Add(new Device { m_strName = "NEW", m_strAddress = "127.0.0.1", m_nDevicePort = 8001, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID });
+            m_Host.m_RemoteMan.Reply(resObj, RES_CODE.SUCCESS);
+
+            Unit created = m_Host.m_DBMan.GetUnits().Find(u => u.m_strName == "NEW");
+            Assert.NotNull(created);
+            Assert.NotEqual(0u, created.m_nUID);
+            Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.CREATE_UNIT, 0));
+        }
+
+        [Fact]
         public void ConnectDisabledDeviceAddsItsFamilyToTheDataSystemInstead()
         {
             Device device = StartWithDevices(1, (int)UNIT_STATUS.DEVICE_DISABLE)[0];

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -29,10 +30,11 @@ namespace DllMstrSysMan.Tests
 
         /// <summary>
         /// Starts once (master, local storage), stores an ONVIF device with one active camera and its
-        /// 1st, 2nd and 10th video (every source on the 1st, profile P1), starts again and answers
-        /// the storage connect by hand; later requests stay unanswered.
+        /// 1st, 2nd and 10th video (every source on the 1st, profile P1), runs fill on them before
+        /// they are stored, starts again and answers the storage connect by hand; later requests
+        /// stay unanswered.
         /// </summary>
-        private void StartWithCamera()
+        private void StartWithCamera(Action fill = null)
         {
             Start();
             m_Host.Stop();
@@ -45,8 +47,13 @@ namespace DllMstrSysMan.Tests
             m_Video1.m_VideoGetInfo.m_strProfileToken = "P1";
             m_Camera.m_nLiveVideoSourceUID = m_Camera.m_nLiveVideoSource2UID = m_Camera.m_nRecordVideoSourceUID
                 = m_Camera.m_nRecordVideoSource2UID = m_Camera.m_nMobileVideoSourceUID = m_Video1.m_nUID;
+            if (fill != null)
+            {
+                fill();
+            }
             Store(QUERY_MODE.UPDATE_CAMERA, m_Camera);
             Store(QUERY_MODE.UPDATE_CAMERA, m_Video1);
+            Store(QUERY_MODE.UPDATE_CAMERA, m_Video10);
 
             m_Host.m_RemoteMan.m_bAutoReply = false;
             Assert.Equal(0, m_Host.Start());
@@ -102,7 +109,8 @@ namespace DllMstrSysMan.Tests
         [Fact]
         public void ConnectDeviceEventMarksDeviceConnectedAndReachesClients()
         {
-            StartWithCamera();
+            Device ioBox = null;
+            StartWithCamera(() => ioBox = Store(QUERY_MODE.CREATE_DEVICE, new Device { m_strName = "io", m_strModelName = "IO-BOX", m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID, m_nDepthP = 1, m_byteOID = Oid(0xD1, 0) }));
 
             SendEvent(EVENT_TYPE.CONNECT_DEVICE, 0, 0, 0, Family());
 
@@ -111,6 +119,13 @@ namespace DllMstrSysMan.Tests
             Assert.Equal((int)UNIT_STATUS.CONNECTION_USED, ((Unit)connected.m_lstData[0]).m_nStatus);
             RequestObj changed = m_Host.m_RemoteMan.WaitForRequest(r => r.m_nSubCommand == SUB_REQ_TYPE.UNIT_CHANGE, 0);
             Assert.Equal(new[] { m_Camera.m_nUID, m_Video1.m_nUID, m_Video2.m_nUID, m_Video10.m_nUID }, changed.m_lstData.Cast<Unit>().Select(u => u.m_nUID));
+
+            // A device without cameras (an I/O box) is marked connected as well.
+            Client.ClearEvents();
+            SendEvent(EVENT_TYPE.CONNECT_DEVICE, 0, 0, 0, ioBox.Copy());
+            Unit ioConnected = (Unit)Assert.Single(Assert.Single(Events(EVENT_TYPE.CONNECT_DEVICE)).m_lstData);
+            Assert.Equal(ioBox.m_nUID, ioConnected.m_nUID);
+            Assert.Equal((int)UNIT_STATUS.CONNECTION_USED, ioConnected.m_nStatus);
         }
 
         [Fact]
@@ -159,6 +174,19 @@ namespace DllMstrSysMan.Tests
             EventObj failed = Assert.Single(Events(EVENT_TYPE.CONNECT_FAIL));
             Assert.Equal(5, failed.m_lstData.Count);
             Assert.All(failed.m_lstData, u => Assert.Equal((int)UNIT_STATUS.DEVICE_DISABLE, ((Unit)u).m_nStatus));
+        }
+
+        [Fact]
+        public void ConnectFailListingTheFamilyMarksTheDeviceDisabledInTheList()
+        {
+            StartWithCamera();
+
+            SendEvent(EVENT_TYPE.CONNECT_FAIL, 0, 0, 0, Family());
+
+            Assert.Equal(5, Assert.Single(Events(EVENT_TYPE.CONNECT_FAIL)).m_lstData.Count);
+            Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
+            Unit listed = (Unit)Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST_TREE).m_lstData.Find(u => ((Unit)u).m_nUID == m_Device.m_nUID);
+            Assert.Equal((int)UNIT_STATUS.DEVICE_DISABLE, listed.m_nStatus);
         }
 
         [Fact]
@@ -261,8 +289,21 @@ namespace DllMstrSysMan.Tests
         {
             StartWithCamera();
 
-            SendEvent(EVENT_TYPE.MONITOR_STATUS, 0, m_Camera.m_nUID, 0);
-            Assert.Single(Events(EVENT_TYPE.MONITOR_STATUS));
+            // An event stamped in local time reaches clients in UTC.
+            string strOldTZ = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "EST5EDT");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                EventObj eventObj = new EventObj { m_nCommand = EVENT_TYPE.MONITOR_STATUS, m_nUID = m_Camera.m_nUID, m_tEvent = new DateTime(2026, 1, 10, 12, 0, 0, DateTimeKind.Local) };
+                Assert.Equal(0, m_Host.m_RemoteMan.SendEvent(eventObj));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", strOldTZ);
+                TimeZoneInfo.ClearCachedData();
+            }
+            Assert.Equal(new DateTime(2026, 1, 10, 17, 0, 0, DateTimeKind.Utc), Assert.Single(Events(EVENT_TYPE.MONITOR_STATUS)).m_tEvent);
 
             m_Host.Stop();
             Client.ClearEvents();
@@ -306,6 +347,37 @@ namespace DllMstrSysMan.Tests
             Assert.Equal(arrSources, Sources(StoredUnit<Camera>(m_Camera)));
             Assert.Empty(Events(EVENT_TYPE.LIVE_VIDEO_PROFILE_CHANGED));
             Assert.Equal(2, Events(EVENT_TYPE.MSTR_UPDATED_UNIT).Count(e => e.m_nSubCommand == SUB_EVENT_TYPE.MSTR_UPDATED_CODEC));
+        }
+
+        [Fact]
+        public void VideoInfoReplyMovingOnlyRecordSource2StoresAndAnnouncesTheCamera()
+        {
+            StartWithCamera(() =>
+            {
+                m_Camera.m_nRecordVideoSource2UID = m_Video10.m_nUID;
+                m_Video10.m_VideoGetInfo.m_strProfileToken = "Q10";
+            });
+
+            Reply(REQ_TYPE.GET, SUB_REQ_TYPE.GET_VIDEO_INFO, new VideoGetInfo { m_nUID = m_Video10.m_nUID, m_strProfileToken = "Q11", m_nCodecCount = 1 });
+
+            Camera camera = StoredUnit<Camera>(m_Camera);
+            Assert.Equal(new[] { m_Video1.m_nUID, m_Video1.m_nUID, m_Video1.m_nUID, m_Video2.m_nUID, m_Video1.m_nUID }, Sources(camera));
+            Assert.Equal(VIDEO_SOURCE.SECOND_VIDEO, camera.m_RecordVideoSource2);
+            Assert.Equal(m_Camera.m_nUID, ((Unit)Assert.Single(Events(EVENT_TYPE.MSTR_UPDATED_UNIT), e => e.m_nSubCommand == SUB_EVENT_TYPE.MSTR_UPDATED_VIDEO).m_lstData[0]).m_nUID);
+            Assert.NotNull(m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.REQUEST_RELOADPROFILE, 0));
+        }
+
+        [Fact]
+        public void ConnectReplyWithTheRecordSource2VideoEnabledRepointsAndStoresIt()
+        {
+            StartWithCamera(() => m_Camera.m_nRecordVideoSource2UID = m_Video10.m_nUID);
+            BaseObj[] family = Family();
+            ((Unit)family[4]).m_nStatus = (int)UNIT_STATUS.ENABLE;
+
+            Reply(REQ_TYPE.CONNECT_DEVICE, SUB_REQ_TYPE.DEFAULT_SUB_REQ, family);
+
+            Camera camera = StoredUnit<Camera>(m_Camera);
+            Assert.Equal(new[] { m_Video1.m_nUID, m_Video1.m_nUID, m_Video1.m_nUID, m_Video2.m_nUID, m_Video1.m_nUID }, Sources(camera));
         }
 
         [Fact]
