@@ -176,7 +176,8 @@ namespace DllMstrSysMan
             {
                 foreach (Unit unit in m_aObjectlist)
                 {
-                    if (unit.m_nParentPID == parentUID)
+                    // A unit that names itself as its parent (a root unit) is not its own child.
+                    if (unit.m_nParentPID == parentUID && unit.m_nUID != parentUID)
                     {
                         aUnit.Add(unit);
                         // Depth-first: each child is followed at once by all of its own
@@ -545,7 +546,9 @@ namespace DllMstrSysMan
                 // block.
                 for (int i = m_aObjectlist.Count - 1; i > -1; i--)
                 {
-                    Unit child = m_aObjectlist[i] as Unit;
+                    // A nested call also removes grandchildren listed before their parent, so an
+                    // index still to be visited can be past the end of the list; it is skipped.
+                    Unit child = m_aObjectlist.Count > i ? m_aObjectlist[i] as Unit : null;
                     // A unit that names itself as its parent is skipped so the recursion does not
                     // call itself on the same unit again.
                     if (child != null 
