@@ -337,9 +337,10 @@ namespace DllMstrSysMan
             reqObj.m_nStorageUID = pStorage.m_nUID;
             if (RequestToRemoting(reqObj) != 0)
             {
-                // If the remote request fails, the DB row written above is deleted so the next
-                // registration does not find a stale row.
+                // If the remote request fails, the DB row and the list entry written above are
+                // deleted so the next registration does not find a stale storage.
                 DeleteUnitFromDB(pUnit);
+                DeleteUnitFromObjlist(pUnit);
                 return (RET_TYPE)(-1);
             }
 
@@ -558,6 +559,7 @@ namespace DllMstrSysMan
             if (RequestToRemoting(reqObj) != 0)
             {
                 DeleteUnitFromDB(pUnit);
+                DeleteUnitFromObjlist(pUnit);
                 return (RET_TYPE)(-1);
             }
 

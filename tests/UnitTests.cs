@@ -233,6 +233,20 @@ namespace DllMstrSysMan.Tests
             WaitRemoved(((Unit)task.Result.m_lstData[0]).m_nUID);
 
             Assert.Equal(nUnitCount, m_Host.m_DBMan.GetUnits().Count);
+
+            // A storage or device the request cannot reach is kept neither in the database nor
+            // in the list, and is taken when asked again.
+            Remote.m_bAutoReply = true;
+            Remote.m_nRequestResult = -1;
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_STORAGE, NewStorage("S2", "127.0.0.2"));
+            Assert.NotEqual(0, Client.m_nLastResult);
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_DEVICE, NewDevice("D1", "127.0.0.3", "00:00:00:00:00:31"));
+            Assert.NotEqual(0, Client.m_nLastResult);
+            Remote.m_nRequestResult = 0;
+            Assert.Equal(nUnitCount, m_Host.m_DBMan.GetUnits().Count);
+            Assert.Equal(m_Host.m_DBMan.GetUnits().Select(u => u.m_nUID).OrderBy(n => n), Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST_TREE).m_lstData.Select(u => ((Unit)u).m_nUID).OrderBy(n => n));
+            Assert.Equal(RES_CODE.SUCCESS, Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_STORAGE, NewStorage("S2", "127.0.0.2")).m_nResCode);
+            RegisterDevice("D1", "127.0.0.3", "00:00:00:00:00:31");
         }
 
         [Fact]
