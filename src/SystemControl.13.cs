@@ -332,6 +332,10 @@ namespace DllMstrSysMan
 			// update.
 			if (IsChangedMasterInfo (reqMaster, master)) {
 				master.m_NetworkInfo.m_nMasterControlPort = storage.m_NetworkInfo.m_nMasterControlPort;
+				master.m_NetworkInfo.m_nReservedPort = storage.m_NetworkInfo.m_nReservedPort;
+				master.m_NetworkInfo.m_SSLControlMasterPort = storage.m_NetworkInfo.m_SSLControlMasterPort;
+				master.m_NetworkInfo.m_SSLControlStoragePort = storage.m_NetworkInfo.m_SSLControlStoragePort;
+				master.m_NetworkInfo.m_SSLMediaStoragePort = storage.m_NetworkInfo.m_SSLMediaStoragePort;
 				SyncMasterNic1InfoFromStorageNicInfo (master, storage);
 
 				CommonLib.RequestObj reqObj = new RequestObj ();

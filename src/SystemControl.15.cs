@@ -348,7 +348,7 @@ namespace DllMstrSysMan
                     // re-registered.
                     if (RES_CODE.DEVICE_TYPE_UPDATE_INFORMATION == resCodeCheckModel)
                     {
-                        RequestUpdateDeviceRegisterToStorage(deviceOrgCopy, deviceReq, reqObj);
+                        return RequestUpdateDeviceRegisterToStorage(deviceOrgCopy, deviceReq, reqObj);
                     }
                     else if (RES_CODE.DEVICE_TYPE_NOT_SUPPORTED == resCodeCheckModel)
                     {
@@ -358,7 +358,7 @@ namespace DllMstrSysMan
                         // disconnect waits again.
                         m_hDeviceDisconnectDoneEvent.WaitOne(10 * 1000);
                         m_hDeviceDisconnectDoneEvent.Reset();
-                        RequestUpdateDeviceRegisterToStorage(deviceOrgCopy, deviceReq, reqObj);
+                        return RequestUpdateDeviceRegisterToStorage(deviceOrgCopy, deviceReq, reqObj);
                     }
                 }
                 else
@@ -384,6 +384,7 @@ namespace DllMstrSysMan
             deviceOrg.m_strDDNSID = deviceReq.m_strDDNSID;
             deviceOrg.m_nProtocolType = deviceReq.m_nProtocolType; // modelname이 onvif로 바뀌는 경우에 protocol type이 그대로인 문제가 있음
             deviceOrg.m_strModelName = deviceReq.m_strModelName;
+            deviceOrg.m_nDeviceProtocolType = deviceReq.m_nDeviceProtocolType;
 
             reqObj.m_nStorageUID = deviceOrg.m_nParentPID;
             reqObj.m_lstData.Clear();

@@ -290,11 +290,9 @@ namespace DllMstrSysMan
                     reqToLS.m_nSubCommand = reqObj.m_nSubCommand;
                     reqToLS.m_nStorageUID = DEF_NETWORK.LOCAL_STORAGE_UID;
                     reqToLS.m_lstData = lstReturn;
-                    // When the request to the local storage service fails, this path still reports
-                    // success.
                     if (RequestToRemoting(reqToLS) != RET_TYPE.RET_SUCCESS)
                     {
-                        return RET_TYPE.RET_SUCCESS;
+                        return RET_TYPE.RET_FAILURE;
                     }
                 }
 

@@ -96,9 +96,17 @@ namespace DllMstrSysMan.Tests
 
             m_Host.m_RemoteMan.m_bAutoReply = true;
             storage.m_NetworkInfo.m_nStorageRemotePort = 30303;
+            storage.m_NetworkInfo.m_nReservedPort = 30304;
+            storage.m_NetworkInfo.m_SSLControlMasterPort = 30305;
             res = Client.Send(NewUpdate(SUB_REQ_TYPE.SUB_UPDATE_STORAGE_NETWORK, (int)STORAGE_SETUP_MODE.SSM_UPDATE_FORCE, storage), TIMEOUT_MS);
             Assert.Equal(RES_CODE.SUCCESS, Assert.Single(Client.GetResponses(res.m_nSeqID)).m_nResCode);
             Assert.Equal(30303, DBUnit<StorageServer>(LOCAL).m_NetworkInfo.m_nStorageRemotePort);
+
+            // Connected again, the storage hands the master its reserved and SSL ports.
+            Client.Send(new RequestObj { m_nCommand = REQ_TYPE.CONNECT_STORAGE }, 0);
+            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
+            Assert.Equal(30304, DBUnit<MasterServer>(8).m_NetworkInfo.m_nReservedPort);
+            Assert.Equal(30305, DBUnit<MasterServer>(8).m_NetworkInfo.m_SSLControlMasterPort);
         }
 
         [Fact]
@@ -203,6 +211,12 @@ namespace DllMstrSysMan.Tests
             Assert.Equal("127.0.0.3", sent.m_strAddress);
             Assert.Equal(LOCAL, sent.m_nParentPID);
             Assert.NotNull(Client.WaitForEvent(e => e.m_nCommand == EVENT_TYPE.EVENT_STATUS_UPDATE, TIMEOUT_MS));
+
+            // A new device protocol type alone: registered again with it.
+            device.m_nDeviceProtocolType = 3;
+            res = Update(SUB_REQ_TYPE.SUB_UPDATE_DEVICE, device);
+            Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
+            Assert.Equal(3u, ((Device)Sent(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SUB_UPDATE_DEVICE).m_lstData[0]).m_nDeviceProtocolType);
         }
 
         [Fact]
@@ -424,6 +438,13 @@ namespace DllMstrSysMan.Tests
             RequestObj res = Update(SUB_REQ_TYPE.SUB_UPDATE_CAMERA_DISK, camera);
             Assert.Equal(RES_CODE.INVALID_DISK, res.m_nResCode);
             Assert.Equal(DRIVE_INDEX.DRI_D, DBUnit<Camera>(m_Cam1.m_nUID).m_Record.m_RecDisk);
+
+            // A new disk the local storage cannot be told of is not answered as done.
+            camera.m_Record.m_RecDisk = DRIVE_INDEX.DRI_E;
+            m_Host.m_RemoteMan.m_nRequestResult = -1;
+            Update(SUB_REQ_TYPE.SUB_UPDATE_CAMERA_DISK, camera);
+            Assert.NotEqual(0, Client.m_nLastResult);
+            m_Host.m_RemoteMan.m_nRequestResult = 0;
 
             camera.m_Record.m_RecDisk = DRIVE_INDEX.NONE;
             res = Update(SUB_REQ_TYPE.SUB_UPDATE_CAMERA_DISK, camera);
