@@ -23,7 +23,7 @@ namespace DllMstrSysMan
 		{
 		}
 
-		public void CompressToCab(string cabFullPath, ArrayList fileList)
+		public bool CompressToCab(string cabFullPath, ArrayList fileList)
 		{
 			Compress compressLib = new Compress();
 
@@ -50,8 +50,10 @@ namespace DllMstrSysMan
 			catch (Exception exp)
 			{
 				NVRUtil.OutputDebugString(2, this, string.Format("### CompressToCab [{0}] ###\n", exp.Message));
-
+				// Any failure, such as a missing source file or a full disk, is reported as false.
+				return false;
 			}
+			return true;
 		}
 
 		public bool ExtractFromCab(string cabFullPath, string extractPath)

@@ -75,8 +75,7 @@ namespace DllMstrSysMan
             realDevice.m_nDevicePort = Convert.ToInt32(iniFile.IniReadValue(section, "DevicePort"));
             realDevice.m_nHttpPort = Convert.ToInt32(iniFile.IniReadValue(section, "HTTPPort"));
             realDevice.m_strUserID = iniFile.IniReadValue(section, "UserID");
-            // The exported password is read as plain text and stored in encrypted form.
-            realDevice.m_strPassword = Encrypt.EncryptString(iniFile.IniReadValue(section, "Password"));
+            realDevice.m_strPassword = ReadStoredPassword(iniFile, section);
             realDevice.m_nEnc = Convert.ToInt32(iniFile.IniReadValue(section, "Enc"));
 
             strDDNSID = iniFile.IniReadValue(section, "DDNSID");
@@ -368,6 +367,25 @@ namespace DllMstrSysMan
             if (nModelID > 0) { return true; }
 
             return false;
+        }
+
+        /// <summary>
+        /// Export writes a password in its stored (encrypted) form, which is kept as it is. An
+        /// archive from an earlier version holds it in plain text, which does not decrypt and is
+        /// encrypted here.
+        /// </summary>
+        string ReadStoredPassword(IniFile iniFile, string section)
+        {
+            string strPassword = iniFile.IniReadValue(section, "Password");
+            try
+            {
+                Encrypt.DecryptString(strPassword);
+                return strPassword;
+            }
+            catch (Exception)
+            {
+                return Encrypt.EncryptString(strPassword);
+            }
         }
 
 

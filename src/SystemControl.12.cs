@@ -325,11 +325,11 @@ namespace DllMstrSysMan
 
                 User NewAdmin = new User();
                 NewAdmin = DefAdmin.Copy();
-                // The account names are fixed as "admin" and "user". Passwords are encrypted here,
-                // so the backup must hold them in plain form.
+                // The account names are fixed as "admin" and "user". Passwords come in their stored
+                // form (ReadStoredPassword).
                 NewAdmin.m_strName = "admin";
                 NewAdmin.m_strDescription = m_Ini.IniReadValue(strSection, "Description");
-                NewAdmin.m_strPassword = MSLib.Utility.Encrypt.EncryptString(m_Ini.IniReadValue(strSection, "Password"));
+                NewAdmin.m_strPassword = ReadStoredPassword(m_Ini, strSection);
                 NewAdmin.m_strPhone = m_Ini.IniReadValue(strSection, "Phone");
                 NewAdmin.m_strEmail = m_Ini.IniReadValue(strSection, "Email");
                 NewAdmin.m_nFuncPermission = (USER_CAP)Convert.ToInt32(m_Ini.IniReadValue(strSection, "FuncPermission"));
@@ -360,7 +360,7 @@ namespace DllMstrSysMan
                 DefNomal = pSrcUser.Copy();
                 DefNomal.m_strName = "user";
                 DefNomal.m_strDescription = m_Ini.IniReadValue("DEFAULT USER", "Description");
-                DefNomal.m_strPassword = MSLib.Utility.Encrypt.EncryptString(m_Ini.IniReadValue("DEFAULT USER", "Password"));
+                DefNomal.m_strPassword = ReadStoredPassword(m_Ini, "DEFAULT USER");
                 DefNomal.m_strPhone = m_Ini.IniReadValue("DEFAULT USER", "Phone");
                 DefNomal.m_strEmail = m_Ini.IniReadValue("DEFAULT USER", "Email");
                 DefNomal.m_nFuncPermission = (USER_CAP)Convert.ToInt32(m_Ini.IniReadValue("DEFAULT USER", "FuncPermission"));

@@ -130,7 +130,7 @@ namespace DllMstrSysMan
 
                 NVRUtil.OutputDebugString(NVRUtil.DEBUG_DEBUG, this, "### ExportNVRConfig 07 ###\n");
 
-                CompressCfgFiles(strConfigFile + strConfigTargetFile, fileList);
+                bool bCompressed = CompressCfgFiles(strConfigFile + strConfigTargetFile, fileList);
 
                 NVRUtil.OutputDebugString(NVRUtil.DEBUG_DEBUG, this, "### ExportNVRConfig 08 ###\n");
 
@@ -149,6 +149,12 @@ namespace DllMstrSysMan
                 }
 
                 NVRUtil.OutputDebugString(NVRUtil.DEBUG_DEBUG, this, "### ExportNVRConfig 10 ###\n");
+
+                // The settings files are removed above either way; without a cab the export fails.
+                if (!bCompressed)
+                {
+                    return RET_TYPE.RET_FAIL;
+                }
 
                 cfgExport.m_strFileName2 = strConfigFile + strConfigTargetFile;
             }
@@ -239,7 +245,7 @@ namespace DllMstrSysMan
                             iniFile.IniWriteValue(strSection, "DevicePort", device.m_nDevicePort.ToString());
                             iniFile.IniWriteValue(strSection, "HTTPPort", device.m_nHttpPort.ToString());
                             iniFile.IniWriteValue(strSection, "UserID", device.m_strUserID);
-                            iniFile.IniWriteValue(strSection, "Password", MSLib.Utility.Encrypt.DecryptString(device.m_strPassword));
+                            iniFile.IniWriteValue(strSection, "Password", device.m_strPassword ?? "");
                             iniFile.IniWriteValue(strSection, "Enc", device.m_nEnc.ToString());
                             iniFile.IniWriteValue(strSection, "DDNSID", device.m_strDDNSID);
                             iniFile.IniWriteValue(strSection, "DisplayName", device.m_strDisplayName);

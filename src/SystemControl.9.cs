@@ -295,16 +295,16 @@ namespace DllMstrSysMan
             }
             iniFile.IniWriteValue(section, "Name", user.m_strName);
             iniFile.IniWriteValue(section, "Description", user.m_strDescription);
-            iniFile.IniWriteValue(section, "Password", Encrypt.DecryptString(user.m_strPassword));
+            iniFile.IniWriteValue(section, "Password", user.m_strPassword ?? "");
             iniFile.IniWriteValue(section, "Phone", user.m_strPhone);
             iniFile.IniWriteValue(section, "Email", user.m_strEmail);
             iniFile.IniWriteValue(section, "FuncPermission", ((int)user.m_nFuncPermission).ToString());
         }
 
-        private void CompressCfgFiles(string strCabFullPath, ArrayList fileList)
+        private bool CompressCfgFiles(string strCabFullPath, ArrayList fileList)
         {
             CabFile pCabFile = new CabFile();
-            pCabFile.CompressToCab(strCabFullPath, fileList);
+            return pCabFile.CompressToCab(strCabFullPath, fileList);
         }
 
         private RET_TYPE SystemInitEx(RequestObj reqObj)

@@ -111,13 +111,17 @@ namespace DllMstrSysMan
 						// change, is updated in place and keeps its identity.
 						isFoundInPresentDeviceList = true;
 						isModelChanged = false;
+						unitToUpdate = unit;
 						break;
 					}
 				}
 
 				if (isFoundInPresentDeviceList && !isModelChanged)
 				{
-					UpdateImportedDeviceEx(DeviceCount, iniFile, section);
+					if (UpdateImportedDeviceEx(DeviceCount, iniFile, section, (Device)unitToUpdate) != RET_TYPE.SUCCESS)
+					{
+						return RET_TYPE.FAIL;
+					}
 				}
 				else if (isFoundInPresentDeviceList && isModelChanged)
 				{
@@ -137,12 +141,17 @@ namespace DllMstrSysMan
 						OutputDebugString(5, null, string.Format("@@@@@ ImportDeviceEx - Delete device family  name[{0}] UID[{1}]", unitToUpdate.m_strName, unitToUpdate.m_nUID));
 					}
 
-					CreateImportedDeviceEx(DeviceCount, iniFile, section);
+					if (CreateImportedDeviceEx(DeviceCount, iniFile, section) != RET_TYPE.SUCCESS)
+					{
+						return RET_TYPE.FAIL;
+					}
 				}
 				else
 				{
-					CreateImportedDeviceEx(DeviceCount, iniFile, section);
-
+					if (CreateImportedDeviceEx(DeviceCount, iniFile, section) != RET_TYPE.SUCCESS)
+					{
+						return RET_TYPE.FAIL;
+					}
 				}
 
                 // Splits the import into four progress steps. For example, with maxCamera = 16,
@@ -229,20 +238,17 @@ namespace DllMstrSysMan
 		}
 
 		/// <summary>
-		/// Applies one DEVICE section onto the existing device found by its OID, then updates its
-		/// cameras, videos, alarm inputs and alarm outputs. The caller must only call this when a
-		/// device with that OID is already in the object list, because the lookup result is copied
-		/// without a null check. The first failed store aborts with FAIL, and earlier writes stay
-		/// in place.
+		/// Applies one DEVICE section onto objDevice, the existing device whose OID matched it in
+		/// ImportDeviceEx, then updates its cameras, videos, alarm inputs and alarm outputs. The
+		/// first failed store aborts with FAIL, and earlier writes stay in place.
 		/// </summary>
-		private RET_TYPE UpdateImportedDeviceEx(int DeviceCount, IniFile iniFile, string section, int max_cam = 65536)
+		private RET_TYPE UpdateImportedDeviceEx(int DeviceCount, IniFile iniFile, string section, Device objDevice, int max_cam = 65536)
 		{
             string section1 = section;
             Device device = new Device();
             string strValue = iniFile.IniReadValue(section1, "OID");
             NVRUtil.ConvertstrOIDTbyteOID(ref device.m_byteOID, strValue);
 
-            Device objDevice = GetDeviceFromObjlist(device.m_byteOID);
             // Works on a copy, so the object list is only changed through UpdateUnitToObjlist
             // after the database write succeeds.
             device = objDevice.Copy();
@@ -258,7 +264,7 @@ namespace DllMstrSysMan
             device.m_nDevicePort = Convert.ToInt32(iniFile.IniReadValue(section1, "DevicePort"));
             device.m_nHttpPort = Convert.ToInt32(iniFile.IniReadValue(section1, "HTTPPort"));
             device.m_strUserID = iniFile.IniReadValue(section1, "UserID");
-            device.m_strPassword = MSLib.Utility.Encrypt.EncryptString(iniFile.IniReadValue(section1, "Password"));
+            device.m_strPassword = ReadStoredPassword(iniFile, section1);
             device.m_nEnc = Convert.ToInt32(iniFile.IniReadValue(section1, "Enc"));
 
             string strDDNSID = iniFile.IniReadValue(section1, "DDNSID");
@@ -426,7 +432,7 @@ namespace DllMstrSysMan
                 }
 
                 string strRecordVideoSourceOID = iniFile.IniReadValue(section1, "RecordVideoSourceOID");
-                string strRecordVideoSourceOIDTCS = iniFile.IniReadValue(section1, "RecordVideoSourceOID2");
+                string strRecordVideoSourceOIDTCS = iniFile.IniReadValue(section1, "RecordVideoSource2OID");
                 if (strRecordVideoSourceOIDTCS == "fail" || strRecordVideoSourceOIDTCS == "")
                 {
                     strRecordVideoSourceOIDTCS = "";
@@ -572,9 +578,9 @@ namespace DllMstrSysMan
                     {
                         camera.m_nRecordVideoSourceUID = ((Unit)video).m_nUID;
                     }
-                    if (strRecordVideoSourceOID == strValue)
+                    if (strRecordVideoSourceOIDTCS == strValue)
                     {
-                        camera.m_nRecordVideoSourceUID = ((Unit)video).m_nUID;
+                        camera.m_nRecordVideoSource2UID = ((Unit)video).m_nUID;
                     }
 
                     if (strMobileVideoSourceOID == strValue)

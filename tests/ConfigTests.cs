@@ -107,7 +107,7 @@ namespace DllMstrSysMan.Tests
             Start();
             Login();
             // Registered and created with no more than a client must give: no display name, no GUID.
-            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_DEVICE, new Device { m_strName = "Door", m_strAddress = "127.0.0.3", m_nDevicePort = 80, m_nAddressType = 1, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID });
+            Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.ADD_DEVICE, new Device { m_strName = "Door", m_strAddress = "127.0.0.3", m_nDevicePort = 80, m_nAddressType = 1, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID, m_strPassword = MSLib.Utility.Encrypt.EncryptString("door-pw") });
             Send(REQ_TYPE.CREATE, SUB_REQ_TYPE.SET_SCH, new ScheduleRecord { m_strName = "Day", m_nParentLID = DEF_NETWORK.ROOT_SCHEDULE_UID });
 
             // The client names the file with its own folder; only the name is kept.
@@ -120,6 +120,14 @@ namespace DllMstrSysMan.Tests
             Assert.True(new CabFile().ExtractFromCab(strCab, m_strDataPath));
             Assert.Equal("Door", new IniFile(Path.Combine(m_strDataPath, "Hardware.ini")).IniReadValue("DEVICE 1", "Name"));
             Assert.Equal("Day", new IniFile(Path.Combine(m_strDataPath, "Recording.ini")).IniReadValue("SCHEDULE 1", "Name"));
+            // Passwords go into the archive in their stored (encrypted) form, never decrypted.
+            Device door = m_Host.m_DBMan.GetUnits().OfType<Device>().Single(u => u.m_strName == "Door");
+            Assert.Equal(door.m_strPassword, new IniFile(Path.Combine(m_strDataPath, "Hardware.ini")).IniReadValue("DEVICE 1", "Password"));
+            Assert.Equal(((User)m_Host.m_DBMan.GetUnit(DEF_NETWORK.DEFAULT_ADMIN_UID)).m_strPassword, new IniFile(Path.Combine(m_strDataPath, "System.ini")).IniReadValue("DEFAULT ADMIN", "Password"));
+
+            // A name with no file in it gives no cab: the export fails.
+            Send(REQ_TYPE.EXPORT_CONFIG, 0, new CfgExport { m_strFileName = @"C:\Backup\" });
+            Assert.NotEqual(0, Client.m_nLastResult);
         }
 
         [Fact]
@@ -169,6 +177,32 @@ namespace DllMstrSysMan.Tests
             NetworkDiskInfo disk = Assert.Single(m_Host.m_DBMan.GetDisks().OfType<NetworkDiskInfo>());
             Assert.Equal(new object[] { "D:", NAS_PATH, "rec", DRIVE_TYPE.NETWORKDISK }, new object[] { disk.m_strName, disk.nas_path, disk.nas_id, disk.m_nDriveType });
             Assert.Equal(new[] { CAB_NAME }, Directory.GetFiles(Path.GetDirectoryName(ImportPath(CAB_NAME))).Select(Path.GetFileName));
+            // The admin password came back from the archive as it was.
+            Assert.Equal(RES_CODE.SUCCESS, Login().m_nResCode);
+        }
+
+        [Fact]
+        public void ImportUpdatesTheDeviceThatMatchesOutsideItsOid()
+        {
+            StartWithDevice();
+            ExportForImport();
+            // The same device (the OID's middle part) is stored under another OID and renamed after the export.
+            byte[] byteOID = (byte[])DEVICE_OID.Clone();
+            byteOID[9] = 0x19;
+            Restart(() =>
+            {
+                Device stored = ((Device)FindInDB(DEVICE_OID)).Copy();
+                stored.m_byteOID = byteOID;
+                stored.m_strName = "Gate 2";
+                Store(QUERY_MODE.UPDATE_SERVER, stored);
+            });
+
+            RequestObj resObj = Import(new ConfgImport { m_strFileName = CAB_NAME, m_CfgImportType = CFG_IMPORT_TYPE.IMPORT_CFG_LICENSE });
+
+            Assert.Equal(RES_CODE.SUCCESS, resObj.m_nResCode);
+            WaitForRestart();
+            Assert.Equal("Gate", Assert.Single(m_Host.m_DBMan.GetUnits().OfType<Device>()).m_strName);
+            Assert.Equal("secret", MSLib.Utility.Encrypt.DecryptString(((Device)FindInDB(byteOID)).m_strPassword));
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace MSLib.Utility
 
         public static string DecryptString(string strCipher)
         {
-            // A unit that never had a password (a user group, WriteUserToINI) decrypts to an empty one.
+            // A unit that never had a password (a user group, a device) decrypts to an empty one.
             if (string.IsNullOrEmpty(strCipher))
                 return "";
             using (SymmetricAlgorithm aes = CreateAes())
