@@ -99,7 +99,7 @@ namespace DllMstrSysMan
             AutoResetEvent autoEvent = new AutoResetEvent(false);
             TimerCallback timerCallback = new TimerCallback(InsertDBTimer);            
             // The first tick comes after 1000 ms, then one every 1 ms, so callbacks can overlap on
-            // pool threads while invokeCount is updated without locking.
+            // pool threads; each takes its own count from invokeCount.
             Timer timer = new Timer(timerCallback, autoEvent, 1000, 1);
             // A timeout of -1 waits forever, so if maxCount is never reached this call never
             // returns.
@@ -117,11 +117,11 @@ namespace DllMstrSysMan
         private void InsertDBTimer(Object stateInfo)
         {
             AutoResetEvent autoEvent = (AutoResetEvent)stateInfo;
-            Console.WriteLine("{0} Checking status {1,2}.", DateTime.UtcNow.ToString("h:mm:ss.fff"), (invokeCount++).ToString());
+            int nCount = Interlocked.Increment(ref invokeCount);
+            Console.WriteLine("{0} Checking status {1,2}.", DateTime.UtcNow.ToString("h:mm:ss.fff"), (nCount - 1).ToString());
             InsertLog(LOG_TYPE.LOG_SYSTEM_START, null, 0);
-            // The event is set only on an exact match; if overlapping callbacks step invokeCount
-            // past maxCount, the equality is never hit again.
-            if (invokeCount == this.maxCount)
+            // Each callback gets its own count, so exactly one of them reaches maxCount.
+            if (nCount == this.maxCount)
             {
                 invokeCount = 0;
                 autoEvent.Set();
