@@ -150,7 +150,7 @@ namespace DllMstrSysMan
             Device aNewDevice = reqObj.m_lstData[0] as Device;
             // The method returns when the old family is empty or its first entry is not a Device,
             // and does nothing else.
-            Device aOldDevice = aOldDeviceFamily[0] as Device;
+            Device aOldDevice = aOldDeviceFamily.Count > 0 ? aOldDeviceFamily[0] as Device : null;
             if (aNewDevice == null || aOldDevice == null)
                 return;
 

@@ -276,6 +276,21 @@ namespace DllMstrSysMan.Tests
             Assert.Equal(1, camera.m_nActivationIndex);
             Assert.Equal(30, camera.m_nEventDuration);
             Assert.Contains(Sent(REQ_TYPE.REQUEST, SUB_REQ_TYPE.UPDATE_DEVICE).m_lstData, o => ((Unit)o).m_nUID == camera.m_nUID);
+
+            // A device with no cameras, deleted while the storage registers its replacement: the
+            // new device is answered, with nothing left to take over.
+            m_Host.m_RemoteMan.m_bAutoReply = false;
+            device = m_Device2.Copy();
+            device.m_strMACAddress = "00:11:22:33:44:88";
+            pending = Task.Run(() => Update(SUB_REQ_TYPE.SUB_UPDATE_DEVICE_CHANGE, device));
+            sent = m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.MAC_ADDRESS_CHANGE && r.m_nParam2 == m_Device2.m_nUID, TIMEOUT_MS);
+            m_Host.m_RemoteMan.m_bAutoReply = true;
+            Assert.Equal(RES_CODE.SUCCESS, Send(REQ_TYPE.DELETE, SUB_REQ_TYPE.STORAGE_ID, new Unit { m_nType = UNIT_TYPE.DEVICE, m_nUID = m_Device2.m_nUID }).m_nResCode);
+            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
+            m_Host.m_RemoteMan.Reply(sent.Copy(), RES_CODE.SUCCESS);
+            res = await pending;
+            Assert.Equal(SUB_REQ_TYPE.CONNECT_MAC_DEVICE, res.m_nSubCommand);
+            Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
         }
 
         [Fact]
