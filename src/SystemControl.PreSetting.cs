@@ -540,11 +540,11 @@ namespace DllMstrSysMan
                     if (ChangeNormalCameraRecordToDevice(lstCamera) != RET_TYPE.RET_SUCCESS)
                         return RET_TYPE.RET_ERROR;
 
-                    // The storage FPS change runs only when the max FPS was adjusted and the FPS
-                    // actually differs. Its failure is the only one of the three that returns an
-                    // error.
+                    // The storage FPS change runs only when the max FPS was adjusted and the
+                    // camera's FPS differs from the request's. Its failure is the only one of the
+                    // three that returns an error.
                     if (SetMaxCameraRecFPSWhenChangeResolution(cameraTmp, -1) &&
-                        IsChangedRecFPS(cameraTmp, cameraTmp) &&
+                        IsChangedRecFPS(cameraTmp, cameraReq) &&
                         this.ChangeRecordFPSToStorage(cameraTmp) != RET_TYPE.RET_SUCCESS)
                     {
                         return RET_TYPE.RET_ERROR;
