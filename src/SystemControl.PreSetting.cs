@@ -87,7 +87,9 @@ namespace DllMstrSysMan
             oldMAC = oldMAC.ToUpper();
 
             // The stored device keeps the MAC exactly as the request wrote it. Only the OIDs use
-            // the normalized form.
+            // the normalized form. A copy of the device as stored is put back if the storage
+            // cannot be asked.
+            Device storedDevice = checkDevice.Copy();
             checkDevice.m_strMACAddress = device.m_strMACAddress;
 
             // The request is rebuilt as the stored device followed by all its physical children.
@@ -97,6 +99,7 @@ namespace DllMstrSysMan
 
             List<Unit> dfLst = new List<Unit>();
             GetPhysicalChildFromObjlist(ref dfLst, checkDevice.m_nUID);
+            List<Unit> lstStoredChild = (List<Unit>)ObjectCopier.DeepCopy(dfLst);
 
             foreach (Unit item in dfLst)
                 reqObj.m_lstData.Add(item);
@@ -105,7 +108,8 @@ namespace DllMstrSysMan
             // keeps other readers from seeing a half-updated family.
             lock (lockObjList)
             {
-                for (int i = 0; i < reqObj.m_lstData.Count; i++)
+                // A device stored without a MAC has none in its OIDs, so nothing is rewritten.
+                for (int i = 0; oldMAC.Length > 0 && i < reqObj.m_lstData.Count; i++)
                 {
                     Unit aUnit = reqObj.m_lstData[i] as Unit;
                     string checkOID = "";
@@ -160,7 +164,13 @@ namespace DllMstrSysMan
                 }
             }
             if (RequestToRemoting(reqObj) != RET_TYPE.RET_SUCCESS)
+            {
+                // The storage was not asked, so the device and its family get back what they held.
+                UpdateUnitToObjlist(storedDevice);
+                foreach (Unit item in lstStoredChild)
+                    UpdateUnitToObjlist(item);
                 return RET_TYPE.RET_ERROR;
+            }
 
             return RET_TYPE.RET_SUCCESS;
         }

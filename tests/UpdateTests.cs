@@ -319,8 +319,16 @@ namespace DllMstrSysMan.Tests
         {
             StartWithDevice();
 
+            // The storage cannot be reached: the device keeps its MAC and its units their OIDs.
+            m_Host.m_RemoteMan.m_nRequestResult = -1;
             Device device = new Device { m_nUID = m_Device.m_nUID, m_strMACAddress = "00:11:22:33:44:66" };
             RequestObj res = Client.Send(NewUpdate(SUB_REQ_TYPE.SUB_UPDATE_DEVICE_MAC, m_Device.m_nUID, device), TIMEOUT_MS);
+            Assert.NotEqual(0, Client.m_nLastResult);
+            Assert.Equal(m_Device.m_strMACAddress, GetDevice(m_Device.m_nUID).m_strMACAddress);
+            Assert.Equal(OID(2, MAC, 1, 0), Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, new Unit { m_nType = UNIT_TYPE.CAMERA }).m_lstData.Cast<Camera>().Single(c => c.m_nUID == m_Cam1.m_nUID).m_byteOID);
+            m_Host.m_RemoteMan.m_nRequestResult = 0;
+
+            res = Client.Send(NewUpdate(SUB_REQ_TYPE.SUB_UPDATE_DEVICE_MAC, m_Device.m_nUID, device), TIMEOUT_MS);
             Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
             RequestObj sent = Sent(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SUB_UPDATE_DEVICE_MAC);
             Assert.Equal(6, sent.m_lstData.Count);

@@ -36,6 +36,9 @@ namespace Host
         // false: nothing is answered by itself; a test answers with Reply.
         public bool m_bAutoReply = true;
 
+        // What Request returns: 0, or not 0 as when the storage cannot be reached (nothing is sent then).
+        public int m_nRequestResult;
+
         // The disks a storage reports in its REGISTER_STORAGE and CONNECT_STORAGE replies.
         public readonly List<DiskInfo> m_lstDiskInfo = new List<DiskInfo>();
         #endregion
@@ -49,6 +52,11 @@ namespace Host
         #region Public Operation
         public override int Request(RequestObj reqObj)
         {
+            if (m_nRequestResult != 0)
+            {
+                return m_nRequestResult;
+            }
+
             // Read first: a test that waits for this request may turn auto-reply on again.
             bool bAutoReply = m_bAutoReply;
             lock (m_lstRequest)
