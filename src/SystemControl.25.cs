@@ -731,7 +731,7 @@ namespace DllMstrSysMan
                     else if (unit2 == null)
                         return 1;
                     else
-                        return unit1.m_nUID <= unit2.m_nUID ? -1 : 1;
+                        return unit1.m_nUID.CompareTo(unit2.m_nUID);
                 });
 
                 // reset ActivatedCamUID
