@@ -285,7 +285,7 @@ namespace DllMstrSysMan
                 reqObj.m_nResCode = RES_CODE.NVR_ERR_NO_CONNECTIONSERVER;
                 return RET_TYPE.RESPONSE_FAILURE;
             }
-            else if ((lstStorage[0].m_nStatus & (int)STATUS.CONNECTED) != (int)STATUS.CONNECTED)
+            else if (!lstStorage.Exists(stg => (stg.m_nStatus & (int)STATUS.CONNECTED) == (int)STATUS.CONNECTED))
             {
                 reqObj.m_nResCode = RES_CODE.NVR_ERR_NO_CONNECTIONSERVER;
                 return RET_TYPE.RESPONSE_FAILURE;
