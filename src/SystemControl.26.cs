@@ -31,6 +31,7 @@ namespace DllMstrSysMan
                 case UNIT_TYPE.ANALYTICS_MASTER_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SRV_EXT; break;
                 case UNIT_TYPE.CAMERA_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_CAMERA; break;
                 case UNIT_TYPE.SCHEDULE_BACKUP_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SCHDULE_BACKUP; break;
+                case UNIT_TYPE.SCHEDULE_REMOTE_BACKUP_GROUP:
                 case UNIT_TYPE.SCHEDULE_REMOTE_BACKUP_UNIT: reqObj.m_nQryMode = QUERY_MODE.UPDATE_SCHDULE_REMOTEBACKUP; break;
                 case UNIT_TYPE.ALARM_IN:
                 case UNIT_TYPE.ALARM_OUT:
@@ -383,9 +384,8 @@ namespace DllMstrSysMan
                     foreach ( Unit tmp in lstUpdateUnit )
                     {
                         NVRUtil.OutputDebugString( 5, this, string.Format( "#### CheckInvalidUnitFromDB - UPDATE unit    Name[{0}] UID[{1}]", tmp.m_strName, tmp.m_nUID ) );
-                        // UpdateUnitToDB picks its query by the repaired type. The group types set
-                        // above, except the administrator group, have no case there and return an
-                        // error, which is only logged.
+                        // UpdateUnitToDB picks its query by the repaired type. An error is only
+                        // logged.
                         if( UpdateUnitToDB( tmp ) != RET_TYPE.RET_SUCCESS )
                         {
                             NVRUtil.OutputDebugString( 1, this, string.Format( "#### CheckInvalidUnitFromDB - fail to update unit DB    Name[{0}] UID[{1}]", tmp.m_strName, tmp.m_nUID ) );
