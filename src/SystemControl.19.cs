@@ -383,7 +383,8 @@ namespace DllMstrSysMan	// main data control & logical engine
                             // again.
                             archivingSchedule.m_ArchivingCameraUIDList.Remove(uid);
                             reqObj.m_lstData.Add(archivingSchedule);
-                            UpdateArchivingSchedule(reqObj);
+                            if (UpdateArchivingSchedule(reqObj) != RET_TYPE.OK)
+                                return RET_TYPE.ERR_UNKNOWN;
                             OutputDebugString(RES_CODE.ERR_DEBUG, null, string.Format("@@@@@ UpdateArchivingScheduleWhenCameraDeleted DeletedCameraUID[{0}] UpdatedScheduleUID[{1}]@@@@@",uid,archivingSchedule.m_nUID));
                     		return RET_TYPE.OK;
                         }
