@@ -660,11 +660,9 @@ namespace DllMstrSysMan
                 reqLM.m_Requestor = reqObj.m_Requestor;
                 reqLM.m_lstData = chgdCam;
 
-                // The result of the local-storage request is not checked. Success is returned
-                // either way.
-                if (RequestToRemoting(reqLM) == RET_TYPE.RET_SUCCESS)
+                if (RequestToRemoting(reqLM) != RET_TYPE.RET_SUCCESS)
                 {
-                    return RET_TYPE.RET_SUCCESS;
+                    return RET_TYPE.RET_ERROR;
                 }
             }
 
