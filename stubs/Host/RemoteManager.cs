@@ -36,7 +36,8 @@ namespace Host
         // false: nothing is answered by itself; a test answers with Reply.
         public bool m_bAutoReply = true;
 
-        // What Request returns: 0, or not 0 as when the storage cannot be reached (nothing is sent then).
+        // What Request gives back: 0 sent; any other value, the link to the storage failed and
+        // nothing was sent.
         public int m_nRequestResult;
 
         // The disks a storage reports in its REGISTER_STORAGE and CONNECT_STORAGE replies.
