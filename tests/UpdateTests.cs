@@ -290,6 +290,21 @@ namespace DllMstrSysMan.Tests
             Assert.Equal(1, camera.m_nActivationIndex);
             Assert.Equal(30, camera.m_nEventDuration);
             Assert.Contains(Sent(REQ_TYPE.REQUEST, SUB_REQ_TYPE.UPDATE_DEVICE).m_lstData, o => ((Unit)o).m_nUID == camera.m_nUID);
+
+            // A device with no cameras, deleted while the storage registers its replacement: the
+            // new device is answered, with nothing left to take over.
+            m_Host.m_RemoteMan.m_bAutoReply = false;
+            device = m_Device2.Copy();
+            device.m_strMACAddress = "00:11:22:33:44:88";
+            pending = Task.Run(() => Update(SUB_REQ_TYPE.SUB_UPDATE_DEVICE_CHANGE, device));
+            sent = m_Host.m_RemoteMan.WaitForRequest(r => r.m_nCommand == REQ_TYPE.MAC_ADDRESS_CHANGE && r.m_nParam2 == m_Device2.m_nUID, TIMEOUT_MS);
+            m_Host.m_RemoteMan.m_bAutoReply = true;
+            Assert.Equal(RES_CODE.SUCCESS, Send(REQ_TYPE.DELETE, SUB_REQ_TYPE.STORAGE_ID, new Unit { m_nType = UNIT_TYPE.DEVICE, m_nUID = m_Device2.m_nUID }).m_nResCode);
+            Assert.True(m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS));
+            m_Host.m_RemoteMan.Reply(sent.Copy(), RES_CODE.SUCCESS);
+            res = await pending;
+            Assert.Equal(SUB_REQ_TYPE.CONNECT_MAC_DEVICE, res.m_nSubCommand);
+            Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
         }
 
         [Fact]
@@ -318,8 +333,16 @@ namespace DllMstrSysMan.Tests
         {
             StartWithDevice();
 
+            // The storage cannot be reached: the device keeps its MAC and its units their OIDs.
+            m_Host.m_RemoteMan.m_nRequestResult = -1;
             Device device = new Device { m_nUID = m_Device.m_nUID, m_strMACAddress = "00:11:22:33:44:66" };
             RequestObj res = Client.Send(NewUpdate(SUB_REQ_TYPE.SUB_UPDATE_DEVICE_MAC, m_Device.m_nUID, device), TIMEOUT_MS);
+            Assert.NotEqual(0, Client.m_nLastResult);
+            Assert.Equal(m_Device.m_strMACAddress, GetDevice(m_Device.m_nUID).m_strMACAddress);
+            Assert.Equal(OID(2, MAC, 1, 0), Send(REQ_TYPE.GET, SUB_REQ_TYPE.GET_LIST, new Unit { m_nType = UNIT_TYPE.CAMERA }).m_lstData.Cast<Camera>().Single(c => c.m_nUID == m_Cam1.m_nUID).m_byteOID);
+            m_Host.m_RemoteMan.m_nRequestResult = 0;
+
+            res = Client.Send(NewUpdate(SUB_REQ_TYPE.SUB_UPDATE_DEVICE_MAC, m_Device.m_nUID, device), TIMEOUT_MS);
             Assert.Equal(RES_CODE.SUCCESS, res.m_nResCode);
             RequestObj sent = Sent(REQ_TYPE.UPDATE, SUB_REQ_TYPE.SUB_UPDATE_DEVICE_MAC);
             Assert.Equal(6, sent.m_lstData.Count);
