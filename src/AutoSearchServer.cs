@@ -118,8 +118,8 @@ namespace DllMstrSysMan
                 // only one client
                 byteData = new byte[DATA_PACKET_SIZE];
                 // The next receive is posted only after the reply is sent, so requests are handled
-                // one at a time. After any other error than the abort, the next receive is posted
-                // too, so one bad datagram does not end the answering.
+                // one at a time. After any other error than the abort or the closed socket, the next
+                // receive is posted too, so one bad datagram does not end the answering.
                 m_RecvSock.BeginReceiveFrom(byteData, 0, DATA_PACKET_SIZE, SocketFlags.None, ref epRemote, new AsyncCallback(ReceiveDataPacket), byteData);
             }
             catch (SocketException se)
@@ -132,6 +132,10 @@ namespace DllMstrSysMan
                     return;
                 }
                 ReceiveNextDataPacket();
+            }
+            catch (ObjectDisposedException)
+            {
+                // RequestStop closed the socket: the receive loop ends with nothing logged.
             }
             catch (Exception)
             {
@@ -150,6 +154,9 @@ namespace DllMstrSysMan
             try
             {
                 m_RecvSock.BeginReceiveFrom(byteData, 0, DATA_PACKET_SIZE, SocketFlags.None, ref epRemote, new AsyncCallback(ReceiveDataPacket), byteData);
+            }
+            catch (ObjectDisposedException)
+            {
             }
             catch (Exception ex)
             {

@@ -110,7 +110,9 @@ namespace DllMstrSysMan
         #region HeartBeat
         void StartHeartBeatTimer()
         {
-            m_heartbeatTimer = new Timer(new TimerCallback(HeartBeatTC), null, 0, HEARTBEAT_PERIOD);
+            // The timer is its own callback's state, so HeartBeatTC knows a stopped timer's call.
+            m_heartbeatTimer = new Timer(new TimerCallback(HeartBeatTC));
+            m_heartbeatTimer.Change(0, HEARTBEAT_PERIOD);
         }
 
         void StopHeartBeatTimer()
@@ -124,10 +126,14 @@ namespace DllMstrSysMan
 
         /// <summary>
         /// Sends a heartbeat unit to the "WatchDog" pipe, as RequestRestartServices does, without
-        /// the restart flag.
+        /// the restart flag. A call of a timer that StopHeartBeatTimer ended, queued before the stop
+        /// or sending when it came, sends or logs nothing more.
         /// </summary>
         private void HeartBeatTC(object state)
         {
+            if (state != m_heartbeatTimer)
+                return;
+
             try
             {
                 MasterHeartBeatUnit heartBeatUnit = new MasterHeartBeatUnit();
@@ -135,14 +141,15 @@ namespace DllMstrSysMan
                 heartBeatUnit.DoRestartAllService = false;
 
                 PipeErrCode result = NiwPipe.Send("WatchDog", PipeUtility.ObjectManager.ObjectToBytes(heartBeatUnit));
-                if (result != PipeErrCode.SUCCESS)
+                if (result != PipeErrCode.SUCCESS && state == m_heartbeatTimer)
                 {
                     NVRUtil.OutputDebugString(LOG_TYPE.LOG_ERROR, "HeartBeatTC", string.Format("Send Faild - [{0}]", result));
                 }
             }
             catch (Exception exp)
             {
-                NVRUtil.OutputDebugString(2, "HeartBeatTC", string.Format("Send Faild - {0}", exp.ToString()));
+                if (state == m_heartbeatTimer)
+                    NVRUtil.OutputDebugString(2, "HeartBeatTC", string.Format("Send Faild - {0}", exp.ToString()));
             }
         }
         #endregion

@@ -75,10 +75,13 @@ namespace DllMstrSysMan.Tests
         {
             Start();
             Assert.NotEmpty(Discover(TIMEOUT_MS));
+            int nCount = CountDebugLogLines("AutoSearchServer");
 
             m_Host.Stop();
 
             Assert.Empty(Discover(1000));
+            // The closed socket ends the receive loop with nothing logged.
+            Assert.Equal(nCount, CountDebugLogLines("AutoSearchServer"));
         }
 
         #region Helpers

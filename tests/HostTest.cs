@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 
 using CommonLib;
 using CommonLib.Control;
@@ -79,6 +80,20 @@ namespace DllMstrSysMan.Tests
             // What the answer set off at the storage is settled before the test looks.
             m_Host.m_RemoteMan.WaitForReplies(TIMEOUT_MS);
             return resObj;
+        }
+
+        /// <summary>The lines of this test's log\debug.log that hold the text.</summary>
+        protected int CountDebugLogLines(string strText)
+        {
+            string strLog = Path.Combine(m_strDataPath, "log", "debug.log");
+            if (!File.Exists(strLog))
+            {
+                return 0;
+            }
+            using (StreamReader reader = new StreamReader(new FileStream(strLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd().Split('\n').Count(l => l.Contains(strText));
+            }
         }
 
         public void Dispose()

@@ -120,15 +120,21 @@ namespace DllMstrSysMan.Tests
         public void HeartBeatStopsWithTheService()
         {
             Start();
-            // Nothing listens on the pipe here: each heartbeat fails after its connect time and is logged.
-            Assert.True(SpinWait.SpinUntil(() => CountFailedHeartBeats() > 0, TIMEOUT_MS));
-
+            // Nothing listens on the pipe here: each heartbeat fails after its connect time and is
+            // logged. The pipe's name is one for the whole machine, so a listener there would also
+            // hear other processes' heartbeats.
+            Assert.True(SpinWait.SpinUntil(() => CountDebugLogLines("[HeartBeatTC]") > 0, TIMEOUT_MS));
             m_Host.Stop();
-            Thread.Sleep(SEND_CONNECT_MS + 500);
-            int nCount = CountFailedHeartBeats();
+            int nCount = CountDebugLogLines("[HeartBeatTC]");
+
+            // The first heartbeat of a new start is still sending when this stop comes.
+            m_Host.m_RemoteMan.ClearRequests();
+            Client.ClearEvents();
+            Start();
+            m_Host.Stop();
 
             Thread.Sleep(HEARTBEAT_PERIOD_MS + SEND_CONNECT_MS);
-            Assert.Equal(nCount, CountFailedHeartBeats());
+            Assert.Equal(nCount, CountDebugLogLines("[HeartBeatTC]"));
         }
 
         [Fact]
@@ -150,23 +156,6 @@ namespace DllMstrSysMan.Tests
             }
             pipe.EndWaitForConnection(ar);
             return new StreamReader(pipe).ReadToEnd();
-        }
-
-        /// <summary>
-        /// The heartbeats not sent so far, as logged in this test's data folder. The pipe's name is
-        /// one for the whole machine, so a listener there also hears other processes' heartbeats.
-        /// </summary>
-        private int CountFailedHeartBeats()
-        {
-            string strLog = Path.Combine(m_strDataPath, "log", "debug.log");
-            if (!File.Exists(strLog))
-            {
-                return 0;
-            }
-            using (StreamReader reader = new StreamReader(new FileStream(strLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd().Split('\n').Count(l => l.Contains("[HeartBeatTC]"));
-            }
         }
 
         /// <summary>Logs in by name without a licence event of its own.</summary>
