@@ -15,8 +15,8 @@ namespace DllMstrSysMan.Tests
     /// <summary>J1 start, J2 stop, J3 restart and stop of client sessions, J29 timers.</summary>
     public class ServiceTests : HostTest
     {
-        // SystemControl.29.cs HEARTBEAT_PERIOD, NiwPipe.Send's connect time, SystemControl.24.cs the
-        // listen check's first run.
+        // SystemControl's HEARTBEAT_PERIOD, NiwPipe.Send's connect time, StartListenCheckTimer's
+        // first run.
         private const int HEARTBEAT_PERIOD_MS = 5000;
         private const int SEND_CONNECT_MS = 1000;
         private const int LISTEN_CHECK_DUE_MS = 10000;

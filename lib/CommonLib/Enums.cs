@@ -1147,7 +1147,7 @@ namespace CommonLib
     [Flags]
     public enum UNIT_STATUS
     {
-        // no bit set; the video fallbacks test NONE (4.cs) and STATUS_NORMAL (20.cs) for the same thing
+        // no bit set; the video fallbacks test NONE (SetCameraVideoSource) and STATUS_NORMAL (OnGetVideoInfo) for the same thing
         NONE = 0,
         CONNECTION_NONE = NONE,
         STATUS_NONE = NONE,
@@ -1189,7 +1189,7 @@ namespace CommonLib
 
     public enum UNIT_TYPE
     {
-        // device kinds are 1, 2, 3, 30 (26.cs IDX notes, (UNIT_TYPE)2 and 30 in 5.cs); each device list maps onto them
+        // device kinds are 1, 2, 3, 30 (the IDX notes in CheckInvalidUnitFromDB, (UNIT_TYPE)2 and 30 in CheckDeviceDuplication); each device list maps onto them
         SERVER_UNIT = 1,
         DEVICE = SERVER_UNIT,
         DEVICE_RESERVED = SERVER_UNIT,
@@ -1229,7 +1229,7 @@ namespace CommonLib
         DEVICE_CAMERA = CAMERA_UNIT,
         E_CAMERA = CAMERA_UNIT,
         UNIT_CAMERA = CAMERA_UNIT,
-        // the camera's child (26.cs: ALARM_CONTROL_UNIT, IDX 5, under a camera)
+        // the camera's child (CheckInvalidUnitFromDB: ALARM_CONTROL_UNIT, IDX 5, under a camera)
         VIDEO = 5,
         ALARM_CONTROL_UNIT = VIDEO,
         DEVICE_MEDIA = VIDEO,

@@ -363,7 +363,7 @@ EXPORT uint32_t GetTickCount(void)
 
 /* ---------- time zone ---------- */
 
-/* Layout of TimeZoneInformation in src/SystemControl.28.cs
+/* Layout of SystemControl's TimeZoneInformation
  * (Sequential, CharSet.Unicode, names ByValTStr[32] => UTF-16). */
 typedef struct {
     int16_t wYear, wMonth, wDayOfWeek, wDay, wHour, wMinute, wSecond, wMilliseconds;
