@@ -44,11 +44,11 @@ namespace DllMstrSysMan
             string strAudioRecOn;
             string strLiveVideoSource2;
             string strMobileVideoSource;
-            string strCameraId;
-            string strCamera2Id;
-            string strRecordCameraId;
-            string strRecordCamera2Id;
-            string strMobileCameraId;
+            string strLiveVideoSourceOID;
+            string strLiveVideoSource2OID;
+            string strRecordVideoSourceOID;
+            string strRecordVideoSource2OID;
+            string strMobileVideoSourceOID;
             int nActivationIndex;
             string strRemoteOID;
             string strRemoteModel;
@@ -173,23 +173,23 @@ namespace DllMstrSysMan
                 }
                 else
                     camera.m_MobileVideoSource = camera.m_LiveVideoSource;
-                strCameraId = iniFile.IniReadValue(section, "LiveVideoSourceOID");
-                strCamera2Id = iniFile.IniReadValue(section, "LiveVideoSource2OID");
+                strLiveVideoSourceOID = iniFile.IniReadValue(section, "LiveVideoSourceOID");
+                strLiveVideoSource2OID = iniFile.IniReadValue(section, "LiveVideoSource2OID");
                 // A missing or empty second live source OID falls back to the main live OID, so
                 // the same video can end up as both live sources.
-                if (strCamera2Id == "fail" || strCamera2Id == "")
-                    strCamera2Id = strCameraId;
-                strRecordCameraId = iniFile.IniReadValue(section, "RecordVideoSourceOID");
-                strRecordCamera2Id = iniFile.IniReadValue(section, "RecordVideoSource2OID");
+                if (strLiveVideoSource2OID == "fail" || strLiveVideoSource2OID == "")
+                    strLiveVideoSource2OID = strLiveVideoSourceOID;
+                strRecordVideoSourceOID = iniFile.IniReadValue(section, "RecordVideoSourceOID");
+                strRecordVideoSource2OID = iniFile.IniReadValue(section, "RecordVideoSource2OID");
                 // Unlike the live and mobile OIDs, a missing second record OID stays empty. An
                 // empty string never equals a real video OID, so m_nRecordVideoSource2UID is left
                 // unset.
-                if (strRecordCamera2Id == "fail" || strRecordCamera2Id == "")
-                    strRecordCamera2Id = "";
+                if (strRecordVideoSource2OID == "fail" || strRecordVideoSource2OID == "")
+                    strRecordVideoSource2OID = "";
 
-                strMobileCameraId = iniFile.IniReadValue(section, "MobileVideoSourceOID");
-                if (strMobileCameraId == "fail" || strMobileCameraId == "")
-                    strMobileCameraId = strCameraId;
+                strMobileVideoSourceOID = iniFile.IniReadValue(section, "MobileVideoSourceOID");
+                if (strMobileVideoSourceOID == "fail" || strMobileVideoSourceOID == "")
+                    strMobileVideoSourceOID = strLiveVideoSourceOID;
 
                 camera.m_nUnitCap = (UNIT_CAP)Convert.ToInt64(iniFile.IniReadValue(section, "UnitCap"));
 
@@ -276,11 +276,11 @@ namespace DllMstrSysMan
                     // Each video's OID is matched against every source OID, so one video can be
                     // the source for several roles. A role whose OID matches no video keeps its
                     // default UID.
-                    if (strCameraId == strOID) { camera.m_nLiveVideoSourceUID = video.m_nUID; }
-                    if (strCamera2Id == strOID) { camera.m_nLiveVideoSource2UID = video.m_nUID; }
-                    if (strRecordCameraId == strOID) { camera.m_nRecordVideoSourceUID = video.m_nUID; }
-                    if (strRecordCamera2Id == strOID) { camera.m_nRecordVideoSource2UID = video.m_nUID; }
-                    if (strMobileCameraId == strOID) { camera.m_nMobileVideoSourceUID = video.m_nUID; }
+                    if (strLiveVideoSourceOID == strOID) { camera.m_nLiveVideoSourceUID = video.m_nUID; }
+                    if (strLiveVideoSource2OID == strOID) { camera.m_nLiveVideoSource2UID = video.m_nUID; }
+                    if (strRecordVideoSourceOID == strOID) { camera.m_nRecordVideoSourceUID = video.m_nUID; }
+                    if (strRecordVideoSource2OID == strOID) { camera.m_nRecordVideoSource2UID = video.m_nUID; }
+                    if (strMobileVideoSourceOID == strOID) { camera.m_nMobileVideoSourceUID = video.m_nUID; }
                 }
                 // The camera is written a second time, because its source UIDs only become known
                 // after its videos have been created and given UIDs.
@@ -412,15 +412,13 @@ namespace DllMstrSysMan
             string strName;
             StorageServer change;
 
-            Unit unit = GetUnitFromObjlist(LOCAL_STORAGE_UID);
-
-            StorageServer storageServer = unit as StorageServer;
+            StorageServer storageServer = GetUnitFromObjlist(LOCAL_STORAGE_UID) as StorageServer;
 
             if (storageServer == null) { return RET_ERR; }
 
             // Changes go into a copy so that the object list keeps the original until both updates
             // below succeed.
-            change = (StorageServer)storageServer.Copy();
+            change = storageServer.Copy();
 
             /*
              * 복원을 하게 되면, NVR로고가 안보이는 이슈가 있어 수정.

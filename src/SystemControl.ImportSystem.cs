@@ -124,11 +124,11 @@ namespace DllMstrSysMan
                     // and no schedule, whatever the backup holds.
                     if (Cam.m_bActivated == 0)
                     {
-                        Cam.m_Record.m_RecDisk = (DRIVE_INDEX)DRIVE_INDEX.NONE;
+                        Cam.m_Record.m_RecDisk = DRIVE_INDEX.NONE;
                         Cam.m_Record.m_nScheduleUID = 0;
                         Cam.m_Record.m_nRemovedScheduleUID = 0;
-                        Cam.m_Record.m_RemovedRecDisk = (DRIVE_INDEX)DRIVE_INDEX.NONE;
-                        Cam.m_Archive.m_ArchiveDisk = (DRIVE_INDEX)DRIVE_INDEX.NONE;
+                        Cam.m_Record.m_RemovedRecDisk = DRIVE_INDEX.NONE;
+                        Cam.m_Archive.m_ArchiveDisk = DRIVE_INDEX.NONE;
                     }
                     else
                     {
@@ -163,7 +163,7 @@ namespace DllMstrSysMan
                         }
                         else
                         {
-                            Cam.m_Archive.m_ArchiveDisk = (DRIVE_INDEX)DRIVE_INDEX.NONE;
+                            Cam.m_Archive.m_ArchiveDisk = DRIVE_INDEX.NONE;
                         }
                     }
 
@@ -208,17 +208,17 @@ namespace DllMstrSysMan
             // status; any other matching disk clears the result flag and is dropped.
             for (int index = 0; index < pLocalStorageServer.m_lstDiskInfo.Count; index++)
             {
-                DRIVE_INDEX et = ConvertDiskNameToDriveIndex(pLocalStorageServer.m_lstDiskInfo[index].m_strName.Substring(0, 1));
+                DRIVE_INDEX diskDriveIndex = ConvertDiskNameToDriveIndex(pLocalStorageServer.m_lstDiskInfo[index].m_strName.Substring(0, 1));
                 // A drive matches when all of its bits are in the requested set, so one requested
                 // value can cover several disks at once.
-                if( ( orgDriveIndex & et ) == et )
+                if( ( orgDriveIndex & diskDriveIndex ) == diskDriveIndex )
                 {
                     if (pLocalStorageServer.m_lstDiskInfo[index].m_nDriveType == DRIVE_TYPE.LOCAL || 
                         pLocalStorageServer.m_lstDiskInfo[index].m_nDriveType == DRIVE_TYPE.USB_MSC)
                     {
                         if (pLocalStorageServer.m_lstDiskInfo[index].m_nDiskStatus == DISK_STATUS.NORMAL)
                         {
-                            validDriveInfo |= et;
+                            validDriveInfo |= diskDriveIndex;
                             OutputDebugString(LOG_ATTRIB.WRN, "UpdateValidDriveIndex - Valid disk", string.Format("[{0}] DRIVE_TYPE {1} STATUS {2}", pLocalStorageServer.m_lstDiskInfo[index].m_strName, pLocalStorageServer.m_lstDiskInfo[index].m_nDriveType, pLocalStorageServer.m_lstDiskInfo[index].m_nDiskStatus));
                             continue;
                         }
@@ -356,15 +356,15 @@ namespace DllMstrSysMan
 
             if (pSrcUser != null && !bUpgradeFromVersion2)
             {
-                User DefNomal = new User();
-                DefNomal = pSrcUser.Copy();
-                DefNomal.m_strName = "user";
-                DefNomal.m_strDescription = m_Ini.IniReadValue("DEFAULT USER", "Description");
-                DefNomal.m_strPassword = ReadStoredPassword(m_Ini, "DEFAULT USER");
-                DefNomal.m_strPhone = m_Ini.IniReadValue("DEFAULT USER", "Phone");
-                DefNomal.m_strEmail = m_Ini.IniReadValue("DEFAULT USER", "Email");
-                DefNomal.m_nFuncPermission = (USER_CAP)Convert.ToInt32(m_Ini.IniReadValue("DEFAULT USER", "FuncPermission"));
-                if (UpdateUnitToDB(DefNomal) != RET_TYPE.RET_SUCCESS)
+                User DefNormal = new User();
+                DefNormal = pSrcUser.Copy();
+                DefNormal.m_strName = "user";
+                DefNormal.m_strDescription = m_Ini.IniReadValue("DEFAULT USER", "Description");
+                DefNormal.m_strPassword = ReadStoredPassword(m_Ini, "DEFAULT USER");
+                DefNormal.m_strPhone = m_Ini.IniReadValue("DEFAULT USER", "Phone");
+                DefNormal.m_strEmail = m_Ini.IniReadValue("DEFAULT USER", "Email");
+                DefNormal.m_nFuncPermission = (USER_CAP)Convert.ToInt32(m_Ini.IniReadValue("DEFAULT USER", "FuncPermission"));
+                if (UpdateUnitToDB(DefNormal) != RET_TYPE.RET_SUCCESS)
                 {
                     return RET_TYPE.RET_FAIL;
                 }
@@ -606,12 +606,12 @@ namespace DllMstrSysMan
 
         private void UpdateActivateCameraCount()
         {
-            System.Collections.Generic.List<CommonLib.Units.Unit> lstmUnit = new System.Collections.Generic.List<CommonLib.Units.Unit>();
-            GetUnitListFromObjlist(ref lstmUnit, UNIT_TYPE.STORAGE);
+            System.Collections.Generic.List<CommonLib.Units.Unit> lstUnit = new System.Collections.Generic.List<CommonLib.Units.Unit>();
+            GetUnitListFromObjlist(ref lstUnit, UNIT_TYPE.STORAGE);
 
             // Every unit in the STORAGE list is cast to StorageServer, so a unit of another type
             // would throw here.
-            foreach (StorageServer pStorage in lstmUnit)
+            foreach (StorageServer pStorage in lstUnit)
             {
                 GetActivatedCameraInfo(pStorage);
             }
@@ -631,8 +631,7 @@ namespace DllMstrSysMan
                 return RET_TYPE.RET_FAIL;
             }
 
-            string SECTION = "PRODUCT";
-            if (m_IniClient.IniReadValue(SECTION, "ProductName").Equals("Recording Server", StringComparison.OrdinalIgnoreCase))
+            if (m_IniClient.IniReadValue("PRODUCT", "ProductName").Equals("Recording Server", StringComparison.OrdinalIgnoreCase))
             {
                 return RET_TYPE.RET_SUCCESS;
             }

@@ -118,11 +118,11 @@ namespace DllMstrSysMan
               return RET_TYPE.RT_ERROR;
           }
 
-          RequestDBObj reqObj2 = new RequestDBObj();
-          reqObj2.m_nQryMode = QUERY_MODE.QM_UPDATE_DISK_INFO;
-          reqObj2.m_qryObj = diskReq;
+          RequestDBObj reqDB = new RequestDBObj();
+          reqDB.m_nQryMode = QUERY_MODE.QM_UPDATE_DISK_INFO;
+          reqDB.m_qryObj = diskReq;
 
-          if (RequestToDB(reqObj2) != RET_TYPE.RT_OK)
+          if (RequestToDB(reqDB) != RET_TYPE.RT_OK)
           {
               return RET_TYPE.RT_ERROR;
           }
@@ -238,14 +238,14 @@ namespace DllMstrSysMan
           // the request goes on to the remote storage.
           if (reqObj.m_nParam != (int)STORAGE_SETUP_MODE.SSM_UPDATE_FORCE)
          {
-              MAN_TYPE manType = 0;
-              uint nReqestor = 0;
-              reqObj.PopRequestor(ref manType, ref nReqestor);
-              reqObj.PushRequestor(manType, nReqestor);
+              MAN_TYPE manType = MAN_TYPE.NONE;
+              uint nRequestor = 0;
+              reqObj.PopRequestor(ref manType, ref nRequestor);
+              reqObj.PushRequestor(manType, nRequestor);
 
               reqObj.m_nResCode = RES_CODE.RC_ASK_FORCE_UPDATE;
               ResponseToRequestor(reqObj);
-              reqObj.PushRequestor(manType, nReqestor);
+              reqObj.PushRequestor(manType, nRequestor);
           }
 
           reqObj.m_nResCode = RES_CODE.RC_OK;
@@ -412,7 +412,7 @@ namespace DllMstrSysMan
                       case UNIT_TYPE.SENSOR_MODULE:
                       case UNIT_TYPE.IOPORT_MODULE:
                               {
-                                  if ((int)DeleteUnitFamilyWithEvent(childUnit) == (int)RET_TYPE.RT_ERROR)
+                                  if (DeleteUnitFamilyWithEvent(childUnit) == RET_TYPE.RT_ERROR)
                                   {
                                       return RET_TYPE.RT_ERROR;
                                   }

@@ -448,10 +448,10 @@ namespace DllMstrSysMan
 
 			// Passwords are compared after decryption, so two differently encrypted forms of one
 			// password count as equal.
-			string encryptPasswd = MSLib.Utility.Encrypt.DecryptString (storage.m_strPassword);
-			string rqqEncryptPasswd = MSLib.Utility.Encrypt.DecryptString (reqStorage.m_strPassword);
+			string decryptPasswd = MSLib.Utility.Encrypt.DecryptString (storage.m_strPassword);
+			string reqDecryptPasswd = MSLib.Utility.Encrypt.DecryptString (reqStorage.m_strPassword);
 
-			if( encryptPasswd.CompareTo (rqqEncryptPasswd) != 0) {
+			if( decryptPasswd.CompareTo (reqDecryptPasswd) != 0) {
 				return false;
 			}
 

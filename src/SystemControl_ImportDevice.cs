@@ -25,7 +25,7 @@ namespace DllMstrSysMan
 			int DeviceCount = 0;
 			// One flag per progress quarter; it marks whether that quarter has already been
 			// reported.
-			List<bool> eightPerOnes = new List<bool>()
+			List<bool> stepReported = new List<bool>()
 			{
 				false,false,false,false
 			};
@@ -74,7 +74,6 @@ namespace DllMstrSysMan
 				// every device that appears in the file. This includes devices that are later
 				// recreated because their model changed.
 				importedDeviceOIDList.Add(strValue); // Import한 Device들의 리스트 OID List 추가
-                string alarmInCheckID = strValue;
                 foreach (Unit pUnit in pDeviceList)
 				{
 					Device unit = pUnit as Device;
@@ -87,10 +86,10 @@ namespace DllMstrSysMan
                     // Devices are matched on characters 2 to 13 of the OID string only, so two
                     // OIDs that differ just outside that window count as the same device. Both
                     // OIDs must be at least 14 characters long or Substring throws.
-                    string alarmInCheckID1 = alarmInCheckID.Substring(2, 12);
-                    string alarmInCheckID2 = strUnitOID.Substring(2, 12);
+                    string importedOIDPart = strValue.Substring(2, 12);
+                    string presentOIDPart = strUnitOID.Substring(2, 12);
 
-                    if (alarmInCheckID1 == alarmInCheckID2)
+                    if (importedOIDPart == presentOIDPart)
 					{
 						string newModelName = iniFile.IniReadValue(section, "ModelName");
                         if (newModelName != unit.m_strModelName)
@@ -157,24 +156,24 @@ namespace DllMstrSysMan
                 // Splits the import into four progress steps. For example, with maxCamera = 16,
                 // devices 4, 8, 12 and 16 give steps 1 to 4. Device counts above maxCamera give
                 // steps of 4 or more, which are ignored, and maxCamera must not be zero.
-                int perE8 = DeviceCount * 4 / maxCamera;
+                int nStep = DeviceCount * 4 / maxCamera;
 
 
 
                 // The flags make sure each step is reported at most once, even when several
                 // devices fall in the same step.
-                if (perE8 < eightPerOnes.Count)
+                if (nStep < stepReported.Count)
                 {
-                    if (!eightPerOnes[perE8])
+                    if (!stepReported[nStep])
                     {
-                        eightPerOnes[perE8] = true;
+                        stepReported[nStep] = true;
 
                         // Scales each step onto the first 80% of maxProcess. With maxProcess =
                         // 100, step 0 reports 20, and step 3 would report 80. The final report
                         // covers the rest.
-                        int per80 = (perE8 + 1) * maxProcess / 5;
+                        int nProgress = (nStep + 1) * maxProcess / 5;
 
-                        ResponseImport(reqObj, per80);
+                        ResponseImport(reqObj, nProgress);
                     }
                 }
                 
@@ -191,14 +190,14 @@ namespace DllMstrSysMan
                 Device device = pDeviceList[i] as Device;
                 if (device != null)
                 {
-                    string alarmInCheckID3 = "";
-                    NVRUtil.ConvertbyteOIDTostrOID(ref alarmInCheckID3, device.m_byteOID);
+                    string strDeviceOID = "";
+                    NVRUtil.ConvertbyteOIDTostrOID(ref strDeviceOID, device.m_byteOID);
                     foreach (string deviceOID in importedDeviceOIDList)
                     {
-                        string alarmInCheckID4 = deviceOID.Substring(2, 12);
-                        string alarmInCheckID5 = alarmInCheckID3.Substring(2, 12);
+                        string importedOIDPart = deviceOID.Substring(2, 12);
+                        string presentOIDPart = strDeviceOID.Substring(2, 12);
 
-                        if (alarmInCheckID4 == alarmInCheckID5)
+                        if (importedOIDPart == presentOIDPart)
                         {
                             isFound = true;
                             break;
@@ -253,8 +252,8 @@ namespace DllMstrSysMan
             // after the database write succeeds.
             device = objDevice.Copy();
 
-            ((Unit)device).m_strName = iniFile.IniReadValue(section1, "Name");
-            ((Unit)device).m_strDescription = iniFile.IniReadValue(section1, "Description");
+            device.m_strName = iniFile.IniReadValue(section1, "Name");
+            device.m_strDescription = iniFile.IniReadValue(section1, "Description");
             device.m_strVersion = iniFile.IniReadValue(section1, "Version");
 
             // These keys are required. A missing key yields "fail", which Convert.ToInt32 cannot
@@ -360,8 +359,8 @@ namespace DllMstrSysMan
                 section = string.Format("CAMERA {0}_{1}", DeviceCount, CameraCount);
 
                 section1 = section;
-                string strValue2 = iniFile.IniReadValue(section1, "Name");
-                if (strValue2 == "fail")
+                string strCameraName = iniFile.IniReadValue(section1, "Name");
+                if (strCameraName == "fail")
                 {
                     // no more cameras
                     break;
@@ -376,11 +375,11 @@ namespace DllMstrSysMan
                 Camera objCamera = GetCameraFromObjlist(camera.m_byteOID);
                 if (objCamera != null)
                 {
-                    camera = (Camera)objCamera.Copy();
+                    camera = objCamera.Copy();
                 }
 
-                ((Unit)camera).m_strName = strValue2;
-                ((Unit)camera).m_strDescription = iniFile.IniReadValue(section1, "Description");
+                camera.m_strName = strCameraName;
+                camera.m_strDescription = iniFile.IniReadValue(section1, "Description");
 
                 // Video and audio are always switched on and covert mode off on import, whatever
                 // the camera had before.
@@ -388,10 +387,10 @@ namespace DllMstrSysMan
                 camera.m_bAudioOn = 1;
                 camera.m_bCovert = 0;
 
-                string strValue3 = iniFile.IniReadValue(section1, "AudioRecOn");
-                if (strValue3 != "fail")
+                string strAudioRecOn = iniFile.IniReadValue(section1, "AudioRecOn");
+                if (strAudioRecOn != "fail")
                 {
-                    camera.m_bAudioRecOn = Convert.ToInt32(strValue3);
+                    camera.m_bAudioRecOn = Convert.ToInt32(strAudioRecOn);
                 }
                 else
                 {
@@ -432,10 +431,10 @@ namespace DllMstrSysMan
                 }
 
                 string strRecordVideoSourceOID = iniFile.IniReadValue(section1, "RecordVideoSourceOID");
-                string strRecordVideoSourceOIDTCS = iniFile.IniReadValue(section1, "RecordVideoSource2OID");
-                if (strRecordVideoSourceOIDTCS == "fail" || strRecordVideoSourceOIDTCS == "")
+                string strRecordVideoSource2OID = iniFile.IniReadValue(section1, "RecordVideoSource2OID");
+                if (strRecordVideoSource2OID == "fail" || strRecordVideoSource2OID == "")
                 {
-                    strRecordVideoSourceOIDTCS = "";
+                    strRecordVideoSource2OID = "";
 
                 }
 
@@ -460,7 +459,7 @@ namespace DllMstrSysMan
                 }
                 else
                 {
-                    camera.m_strRemoteName = ((Unit)camera).m_strName;
+                    camera.m_strRemoteName = camera.m_strName;
                 }
 
                 string strRemoteModel = iniFile.IniReadValue(section1, "RemoteModel");
@@ -483,10 +482,10 @@ namespace DllMstrSysMan
                     camera.m_bAutoRecoveryBackupOn = 0;
                 }
 
-                string RecEncrpytOn = iniFile.IniReadValue(section1, "RecEncryptOn");
-                if (RecEncrpytOn != "fail")
+                string strRecEncryptOn = iniFile.IniReadValue(section1, "RecEncryptOn");
+                if (strRecEncryptOn != "fail")
                 {
-                    camera.m_bRecEncryptOn = Convert.ToInt32(RecEncrpytOn);
+                    camera.m_bRecEncryptOn = Convert.ToInt32(strRecEncryptOn);
                 }
                 else
                 {
@@ -534,8 +533,8 @@ namespace DllMstrSysMan
                     section = string.Format("VIDEO {0}_{1}_{2}", DeviceCount, CameraCount, VideoCount);
 
                     section1 = section;
-                    string strValue4 = iniFile.IniReadValue(section1, "Name");
-                    if (strValue4 == "fail")
+                    string strVideoName = iniFile.IniReadValue(section1, "Name");
+                    if (strVideoName == "fail")
                     {
                         // no more videos
                         break;
@@ -550,7 +549,7 @@ namespace DllMstrSysMan
                     CommonLib.Units.Video objVideo = GetVideoFromObjlist(video.m_byteOID);
                     if (objVideo != null)
                     {
-                        video = (CommonLib.Units.Video)objVideo.Copy();
+                        video = objVideo.Copy();
                     }
 
                     if (UpdateUnitToDB(video) != RET_TYPE.SUCCESS)
@@ -566,26 +565,26 @@ namespace DllMstrSysMan
                     // matches a source, that camera's source UID stays at its previous value.
                     if (strLiveVideoSourceOID == strValue)
                     {
-                        camera.m_nLiveVideoSourceUID = ((Unit)video).m_nUID;
+                        camera.m_nLiveVideoSourceUID = video.m_nUID;
                     }
 
                     if (strLiveVideoSource2OID == strValue)
                     {
-                        camera.m_nLiveVideoSource2UID = ((Unit)video).m_nUID;
+                        camera.m_nLiveVideoSource2UID = video.m_nUID;
                     }
 
                     if (strRecordVideoSourceOID == strValue)
                     {
-                        camera.m_nRecordVideoSourceUID = ((Unit)video).m_nUID;
+                        camera.m_nRecordVideoSourceUID = video.m_nUID;
                     }
-                    if (strRecordVideoSourceOIDTCS == strValue)
+                    if (strRecordVideoSource2OID == strValue)
                     {
-                        camera.m_nRecordVideoSource2UID = ((Unit)video).m_nUID;
+                        camera.m_nRecordVideoSource2UID = video.m_nUID;
                     }
 
                     if (strMobileVideoSourceOID == strValue)
                     {
-                        camera.m_nMobileVideoSourceUID = ((Unit)video).m_nUID;
+                        camera.m_nMobileVideoSourceUID = video.m_nUID;
                     }
                 }
 
@@ -609,8 +608,8 @@ namespace DllMstrSysMan
                 section = string.Format("ALARM_IN {0}_{1}", DeviceCount, AlarmInCount);
 
                 section1 = section;
-                string strValue2 = iniFile.IniReadValue(section1, "Name");
-                if (strValue2 == "fail")
+                string strAlarmInName = iniFile.IniReadValue(section1, "Name");
+                if (strAlarmInName == "fail")
                 {
                     // no more alarm ins
                     break;
@@ -621,10 +620,10 @@ namespace DllMstrSysMan
                 strValue = iniFile.IniReadValue(section1, "OID");
                 NVRUtil.ConvertstrOIDTbyteOID(ref alarmIn.m_byteOID, strValue);
 
-                AlarmIn objAlarmiIn = GetAlarmInFromObjlist(alarmIn.m_byteOID);
-                if (objAlarmiIn != null)
+                AlarmIn objAlarmIn = GetAlarmInFromObjlist(alarmIn.m_byteOID);
+                if (objAlarmIn != null)
                 {
-                    alarmIn = (AlarmIn)objAlarmiIn.Copy();
+                    alarmIn = objAlarmIn.Copy();
                 }
 
                 if (UpdateUnitToDB(alarmIn) != RET_TYPE.SUCCESS)
@@ -645,8 +644,8 @@ namespace DllMstrSysMan
                 section = string.Format("ALARM_OUT {0}_{1}", DeviceCount, AlarmOutCount);
 
                 section1 = section;
-                string strValue2 = iniFile.IniReadValue(section1, "Name");
-                if (strValue2 == "fail")
+                string strAlarmOutName = iniFile.IniReadValue(section1, "Name");
+                if (strAlarmOutName == "fail")
                 {
                     // no more alarm outs
                     break;
@@ -661,7 +660,7 @@ namespace DllMstrSysMan
                 AlarmOut objAlarmOut = GetAlarmOutFromObjlist(alarmOut.m_byteOID);
                 if (objAlarmOut != null)
                 {
-                    alarmOut = (AlarmOut)objAlarmOut.Copy();
+                    alarmOut = objAlarmOut.Copy();
                 }
                 // Only the activation state and index of an alarm output come from the file. All
                 // other fields keep the stored values.
