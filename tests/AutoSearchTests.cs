@@ -15,7 +15,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>J28: the auto-search answer to a discovery datagram.</summary>
+    /// <summary>the auto-search answer to a discovery datagram.</summary>
     public class AutoSearchTests : HostTest
     {
         [Fact]

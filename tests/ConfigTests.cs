@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>J15 export, J16 import, J17 reset of the configuration.</summary>
+    /// <summary>export, import, reset of the configuration.</summary>
     public class ConfigTests : HostTest
     {
         private const string CAB_NAME = "nvr_export_cfg.cab";
@@ -100,7 +100,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J15 Export
+        #region Export
         [Fact]
         public void ExportWritesOneCabIntoTheExportFolder()
         {
@@ -143,7 +143,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J16 Import
+        #region Import
         [Fact]
         public void ImportRestoresTheExportedSetupAndDropsWhatCameAfter()
         {
@@ -256,7 +256,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J17 Reset
+        #region Reset
         [Fact]
         public void ResetRemovesDevicesAndRestoresDefaultSettings()
         {

@@ -9,8 +9,8 @@ using Xunit;
 namespace DllMstrSysMan.Tests
 {
     /// <summary>
-    /// J13 connect / disconnect, J14 find and install devices, J22 restart device power and storage
-    /// service, J23 pass-through and network disk connect.
+    /// connect / disconnect, find and install devices, restart device power and storage
+    /// service, pass-through and network disk connect.
     /// </summary>
     public class ConnectTests : HostTest
     {
@@ -96,7 +96,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J13 Connect and disconnect
+        #region Connect and disconnect
         [Fact]
         public void ConnectStorageConnectsItAndReconnectsItsDevices()
         {
@@ -307,7 +307,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J14 Find and install devices
+        #region Find and install devices
         [Fact]
         public void AutoScanDeviceAsksEveryStorageToScan()
         {
@@ -337,7 +337,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J22 Restart device power, restart storage service
+        #region Restart device power, restart storage service
         [Fact]
         public void RestartDevicePowerGoesToTheDevicesStorage()
         {
@@ -379,7 +379,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J23 Pass-through, network disk
+        #region Pass-through, network disk
         [Fact]
         public void RemotingPassesTheRequestThroughAndTheReplyBack()
         {

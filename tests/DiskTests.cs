@@ -11,8 +11,8 @@ using Xunit;
 namespace DllMstrSysMan.Tests
 {
     /// <summary>
-    /// J18 record-data delete, J19 disk distribution, J20 time zone, J21 monitoring, J24 Windows
-    /// events, J26 disk events. The local storage reports disks E: and F: (500 GiB free, allocated
+    /// record-data delete, disk distribution, time zone, monitoring, Windows
+    /// events, disk events. The local storage reports disks E: and F: (500 GiB free, allocated
     /// on the first start) and G: (1 GiB free, left in use).
     /// </summary>
     public class DiskTests : HostTest
@@ -111,7 +111,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J18 Record data
+        #region Record data
         [Fact]
         public void DeleteRecordDataAsksTheStorageToDeleteEveryCameraOfTheDevice()
         {
@@ -155,7 +155,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J19 Disk distribution
+        #region Disk distribution
         [Fact]
         public void AutoDiskDistributionGivesActivatedCamerasTheNormalDisksInTurn()
         {
@@ -190,7 +190,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J20 Time zone, J21 Monitoring
+        #region Time zone, Monitoring
         [Fact]
         public void TimeZoneInfoAnswersTheServersZoneAlsoInTheLoginReply()
         {
@@ -236,7 +236,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J24 Windows events
+        #region Windows events
         private static void WriteSystemEvent(string strSource, int nEventID)
         {
             if (!EventLog.SourceExists(strSource))
@@ -281,7 +281,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J26 Disk events
+        #region Disk events
         [Fact]
         public void IscsiDiskRemovedAndAddedAgainGivesTheCameraItsDiskAndScheduleBack()
         {

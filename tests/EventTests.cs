@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>J25 storage and device events, J30 video-info replies.</summary>
+    /// <summary>storage and device events, video-info replies.</summary>
     public class EventTests : HostTest
     {
         private Device m_Device;
@@ -105,7 +105,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J25 Storage and device events
+        #region Storage and device events
         [Fact]
         public void ConnectDeviceEventMarksDeviceConnectedAndReachesClients()
         {
@@ -312,7 +312,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J30 Video-info replies
+        #region Video-info replies
         [Fact]
         public void VideoInfoReplyWithNewProfileRepointsTheCameraSources()
         {

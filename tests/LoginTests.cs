@@ -8,10 +8,10 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>J4 login and logout, J27 licence events.</summary>
+    /// <summary>login and logout, licence events.</summary>
     public class LoginTests : HostTest
     {
-        #region J4 Login
+        #region Login
         [Fact]
         public void AdminLogsInBehindTheLicenceAndOut()
         {
@@ -97,7 +97,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J27 Licence
+        #region Licence
         [Fact]
         public void InvalidLicenceStopsRecordingAndValidResumesIt()
         {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>J1 start, J2 stop, J3 restart and stop of client sessions, J29 timers.</summary>
+    /// <summary>start, stop, restart and stop of client sessions, timers.</summary>
     public class ServiceTests : HostTest
     {
         // SystemControl's HEARTBEAT_PERIOD, NiwPipe.Send's connect time, StartListenCheckTimer's

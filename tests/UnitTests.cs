@@ -10,7 +10,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>J5 read units, J6 register storages and devices, J7 create schedules and disks, J12 delete.</summary>
+    /// <summary>read units, register storages and devices, create schedules and disks, delete.</summary>
     public class UnitTests : HostTest
     {
         #region Helpers
@@ -34,7 +34,7 @@ namespace DllMstrSysMan.Tests
             return new Device { m_strName = strName, m_strModelName = "IPCAM", m_strAddress = strAddress, m_nDevicePort = 80, m_nAddressType = 1, m_strMACAddress = strMAC, m_nParentPID = DEF_NETWORK.LOCAL_STORAGE_UID };
         }
 
-        private static ScheduleRecord NewSchedule(string strName, uint nParentLID = 2)
+        private static ScheduleRecord NewSchedule(string strName, uint nParentLID = DEF_NETWORK.ROOT_SCHEDULE_UID)
         {
             return new ScheduleRecord { m_strName = strName, m_nParentLID = nParentLID };
         }
@@ -91,7 +91,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J5 read units
+        #region read units
         [Fact]
         public void ReadUnitsAnswersEachSubCommand()
         {
@@ -174,7 +174,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J6 register storages and devices
+        #region register storages and devices
         [Fact]
         public void RegisterStorageAndDeviceWithItsUnits()
         {
@@ -273,7 +273,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J7 create schedules, holidays, archiving schedules, network disks
+        #region create schedules, holidays, archiving schedules, network disks
         [Fact]
         public void CreateSchedulesHolidaysArchivingScheduleAndNetworkDisks()
         {
@@ -343,7 +343,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J12 delete
+        #region delete
         [Fact]
         public void DeleteDeviceScheduleNetworkDiskAndStorage()
         {

@@ -15,7 +15,7 @@ using Xunit;
 namespace DllMstrSysMan.Tests
 {
     /// <summary>
-    /// J8 storage settings, J9 devices, J10 cameras, J11 users, time, client info, camera list,
+    /// storage settings, devices, cameras, users, time, client info, camera list,
     /// simple units and archiving schedules: REQ UPDATE and the storage replies that complete it.
     /// </summary>
     public class UpdateTests : HostTest
@@ -36,7 +36,7 @@ namespace DllMstrSysMan.Tests
         private readonly StorageServer m_Storage2 = new StorageServer { m_strName = "annex" };
         #endregion
 
-        #region J8 Storage
+        #region Storage
         [Fact]
         public void StorageSettingsAreSavedAndAnswered()
         {
@@ -189,7 +189,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J9 Device
+        #region Device
         [Fact]
         public void DeviceUpdateSavesNameAndReregistersNewAddress()
         {
@@ -357,7 +357,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J10 Camera
+        #region Camera
         [Fact]
         public void CameraSettingsAreSavedAndSentToStorage()
         {
@@ -524,7 +524,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region J11 User, Time, Client, Camera List, Simple Unit, Archiving Schedule
+        #region User, Time, Client, Camera List, Simple Unit, Archiving Schedule
         [Fact]
         public void UserTimeClientAndCameraListUpdatesAreSaved()
         {

@@ -1,5 +1,5 @@
 // Stand-in for the third-party CabLib cabinet library (CabLib.Compress / CabLib.Extract), with only
-// the members src/CabFile.cs uses. It does not write Microsoft CAB files: it writes its own
+// the members CabFile uses. It does not write Microsoft CAB files: it writes its own
 // encrypted archive, readable only by this stand-in.
 //
 // File layout: "CLSA" magic, version byte, PBKDF2 iteration count (int32), 16-byte salt,

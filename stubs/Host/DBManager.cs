@@ -63,7 +63,7 @@ namespace Host
                 DeleteAll();
 
                 m_lstUnit.Add(new Unit { m_nUID = 1, m_nType = UNIT_TYPE.SCHEDULE_REMOTE_BACKUP_GROUP, m_strName = "ScheduleRemoteBackup" });
-                m_lstUnit.Add(new Unit { m_nUID = 2, m_nType = UNIT_TYPE.SCHEDULE_GROUP, m_strName = "Schedule" });
+                m_lstUnit.Add(new Unit { m_nUID = DEF_NETWORK.ROOT_SCHEDULE_UID, m_nType = UNIT_TYPE.SCHEDULE_GROUP, m_strName = "Schedule" });
                 m_lstUnit.Add(new User { m_nUID = 3, m_nType = UNIT_TYPE.USER_GROUP, m_strName = "User Group", m_nDepthL = 1, m_nFuncPermission = User.GetDefaultPermission() });
                 m_lstUnit.Add(new User { m_nUID = DEF_NETWORK.DEFAULT_ADMIN_GROUP_UID, m_nType = UNIT_TYPE.ADMINISTRATOR_GROUP, m_strName = "Administrator group", m_strDescription = "Default User Group", m_nDepthL = 1, m_nFuncPermission = User.GetAdminPermission() });
                 m_lstUnit.Add(new User
