@@ -15,7 +15,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>the auto-search answer to a discovery datagram.</summary>
+    /// <summary>The auto-search answer to a discovery datagram.</summary>
     public class AutoSearchTests : HostTest
     {
         [Fact]

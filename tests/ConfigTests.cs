@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>export, import, reset of the configuration.</summary>
+    /// <summary>Export, import, reset of the configuration.</summary>
     public class ConfigTests : HostTest
     {
         private const string CAB_NAME = "nvr_export_cfg.cab";

@@ -9,7 +9,7 @@ using Xunit;
 namespace DllMstrSysMan.Tests
 {
     /// <summary>
-    /// connect / disconnect, find and install devices, restart device power and storage
+    /// Connect / disconnect, find and install devices, restart device power and storage
     /// service, pass-through and network disk connect.
     /// </summary>
     public class ConnectTests : HostTest

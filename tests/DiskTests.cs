@@ -11,7 +11,7 @@ using Xunit;
 namespace DllMstrSysMan.Tests
 {
     /// <summary>
-    /// record-data delete, disk distribution, time zone, monitoring, Windows
+    /// Record-data delete, disk distribution, time zone, monitoring, Windows
     /// events, disk events. The local storage reports disks E: and F: (500 GiB free, allocated
     /// on the first start) and G: (1 GiB free, left in use).
     /// </summary>

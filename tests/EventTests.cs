@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>storage and device events, video-info replies.</summary>
+    /// <summary>Storage and device events, video-info replies.</summary>
     public class EventTests : HostTest
     {
         private Device m_Device;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>login and logout, licence events.</summary>
+    /// <summary>Login and logout, licence events.</summary>
     public class LoginTests : HostTest
     {
         #region Login

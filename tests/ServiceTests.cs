@@ -12,7 +12,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>start, stop, restart and stop of client sessions, timers.</summary>
+    /// <summary>Start, stop, restart and stop of client sessions, timers.</summary>
     public class ServiceTests : HostTest
     {
         // SystemControl's HEARTBEAT_PERIOD, NiwPipe.Send's connect time, StartListenCheckTimer's

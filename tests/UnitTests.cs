@@ -10,7 +10,7 @@ using Xunit;
 
 namespace DllMstrSysMan.Tests
 {
-    /// <summary>read units, register storages and devices, create schedules and disks, delete.</summary>
+    /// <summary>Read units, register storages and devices, create schedules and disks, delete.</summary>
     public class UnitTests : HostTest
     {
         #region Helpers
@@ -91,7 +91,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region read units
+        #region Read units
         [Fact]
         public void ReadUnitsAnswersEachSubCommand()
         {
@@ -174,7 +174,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region register storages and devices
+        #region Register storages and devices
         [Fact]
         public void RegisterStorageAndDeviceWithItsUnits()
         {
@@ -273,7 +273,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region create schedules, holidays, archiving schedules, network disks
+        #region Create schedules, holidays, archiving schedules, network disks
         [Fact]
         public void CreateSchedulesHolidaysArchivingScheduleAndNetworkDisks()
         {
@@ -343,7 +343,7 @@ namespace DllMstrSysMan.Tests
         }
         #endregion
 
-        #region delete
+        #region Delete
         [Fact]
         public void DeleteDeviceScheduleNetworkDiskAndStorage()
         {

@@ -15,7 +15,7 @@ using Xunit;
 namespace DllMstrSysMan.Tests
 {
     /// <summary>
-    /// storage settings, devices, cameras, users, time, client info, camera list,
+    /// Storage settings, devices, cameras, users, time, client info, camera list,
     /// simple units and archiving schedules: REQ UPDATE and the storage replies that complete it.
     /// </summary>
     public class UpdateTests : HostTest
