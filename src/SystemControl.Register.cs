@@ -28,7 +28,7 @@ namespace DllMstrSysMan
             if (deviceReq == null)
             {
                 reqObj.m_nResCode = RES_CODE.INVALIED_DEVICE_ID;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             // The family is the device and its child units; each member is reset and saved one at
@@ -49,10 +49,10 @@ namespace DllMstrSysMan
                 if (reqObj.m_nCommand == REQ_TYPE.REQ_DEVICE_INFO && subReq == SUB_REQ_TYPE.SET_DEVICE_CFG)
                 {
                     deviceFamilyList[i].AddUnitStatus((int)UNIT_STATUS.LOGIN_DENY_BY_MASTER);
-                    if (UpdateUnitToDB(deviceFamilyList[i]) != 0)
+                    if (UpdateUnitToDB(deviceFamilyList[i]) != RET_TYPE.SUCCESS)
                     {
                         reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
                 }
 
@@ -60,10 +60,10 @@ namespace DllMstrSysMan
                     (reqObj.m_nResCode == RES_CODE.ERR_LOGIN_NOT_ALLOWED))
                 {
                     deviceFamilyList[i].AddUnitStatus((int)UNIT_STATUS.LOGIN_DENY_BY_MASTER);
-                    if (UpdateUnitToDB(deviceFamilyList[i]) != 0)
+                    if (UpdateUnitToDB(deviceFamilyList[i]) != RET_TYPE.SUCCESS)
                     {
                         reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
 
                     NVRUtil.OutputDebugString(OUTPUT_LEVEL.NORMAL, this,
@@ -72,7 +72,7 @@ namespace DllMstrSysMan
 
                 lock (lockObjList)
                 {
-                    if (UpdateUnitToObjlist(deviceFamilyList[i]) != 0)
+                    if (UpdateUnitToObjlist(deviceFamilyList[i]) != RET_TYPE.SUCCESS)
                     {
                         reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
                         if (subReq == SUB_REQ_TYPE.HALT_CLIENT)
@@ -81,7 +81,7 @@ namespace DllMstrSysMan
                             // failure path as well as on the notify failure and on success.
                             m_hDeviceDisconnectDoneEvent.Set();
                         }
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
                 }
 
@@ -91,13 +91,13 @@ namespace DllMstrSysMan
             // SET_DEVICE_DISABLE changes state without sending DEVICE_STATUS_UPDATE to clients.
             if (subReq != SUB_REQ_TYPE.SET_DEVICE_DISABLE)
             {
-                if (SendEventObjListWithResponse(reqObj, allDeviceList, EVENT_TYPE.DEVICE_STATUS_UPDATE) != 0)
+                if (SendEventObjListWithResponse(reqObj, allDeviceList, EVENT_TYPE.DEVICE_STATUS_UPDATE) != RET_TYPE.SUCCESS)
                 {
                     if (subReq == SUB_REQ_TYPE.HALT_CLIENT)
                     {
                         m_hDeviceDisconnectDoneEvent.Set();
                     }
-                    return (RET_TYPE)(-1);
+                    return RET_TYPE.FAIL;
                 }
             }
 
@@ -122,7 +122,7 @@ namespace DllMstrSysMan
                reqObj.m_lstData.AddRange(deviceFamilyList);
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         /// <summary>
@@ -137,12 +137,12 @@ namespace DllMstrSysMan
                 UpdateUnitFamilyWithEvent(ref pUnit, 0, false, UNIT_STATUS.NONE);
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private CommonLib.RET_TYPE CreateUnit(CommonLib.RequestObj reqObj)
         {
-            RET_TYPE ret = (RET_TYPE)(-1);
+            RET_TYPE ret = RET_TYPE.FAIL;
 
             // Schedule, holiday, archiving and network-disk requests are answered synchronously.
             // Storage and device registration are not.
@@ -180,7 +180,7 @@ namespace DllMstrSysMan
 
         private RET_TYPE OnCreateUnit(CommonLib.RequestObj reqObj)
         {
-            RET_TYPE ret = (RET_TYPE)(-1);
+            RET_TYPE ret = RET_TYPE.FAIL;
 
             switch (reqObj.m_nSubCommand)
             {
@@ -208,7 +208,7 @@ namespace DllMstrSysMan
 
         private RET_TYPE DeleteGarbageUnit(RequestObj reqObj)
         {
-            RET_TYPE ret = (RET_TYPE)(-1);
+            RET_TYPE ret = RET_TYPE.FAIL;
             if (reqObj.m_lstData.Count > 0)
             {
                 Type type = reqObj.m_lstData[0].GetType();
@@ -251,19 +251,19 @@ namespace DllMstrSysMan
                         pDevice.m_strAddress == regDevice.m_strAddress &&
                         pDevice.m_nDevicePort == regDevice.m_nDevicePort)
                 {
-                    if (DeleteUnitFromDB(pDevice) != 0)
+                    if (DeleteUnitFromDB(pDevice) != RET_TYPE.SUCCESS)
                     {
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
 
-                    if (DeleteUnitFromObjlist(pDevice) != 0)
+                    if (DeleteUnitFromObjlist(pDevice) != RET_TYPE.SUCCESS)
                     {
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
                 }
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private RET_TYPE DeleteSameTempDeviceWithMAC(Device regDevice)
@@ -279,19 +279,19 @@ namespace DllMstrSysMan
                         (pDevice.m_strMACAddress.Equals(regDevice.m_strMACAddress, StringComparison.OrdinalIgnoreCase)) &&
                         (pDevice.m_nStatus == (int)UNIT_STATUS.ERR_LOGIN_CREDENTIAL))
                 {
-                    if (DeleteUnitFromDB(pDevice) != 0)
+                    if (DeleteUnitFromDB(pDevice) != RET_TYPE.SUCCESS)
                     {
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
 
-                    if (DeleteUnitFromObjlist(pDevice) != 0)
+                    if (DeleteUnitFromObjlist(pDevice) != RET_TYPE.SUCCESS)
                     {
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
                 }
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private CommonLib.RET_TYPE RegisterStorage(CommonLib.RequestObj reqObj)
@@ -299,13 +299,13 @@ namespace DllMstrSysMan
             StorageServer pStorage = reqObj.m_lstData[0] as StorageServer;
             if (pStorage == null)
             {
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
-            if (CheckStorageDuplication(pStorage) != 0)
+            if (CheckStorageDuplication(pStorage) != RET_TYPE.SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.ERR_REDUNDANT_STORAGE;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             // This expects the master to have at least one NIC entry.
@@ -315,10 +315,10 @@ namespace DllMstrSysMan
             pStorage.SetUnitStatus((int)UNIT_STATUS.SERVER_REG_WAIT);
 
             Unit pUnit = pStorage;
-            if (CreateUnitToDB(ref pUnit) != 0)
+            if (CreateUnitToDB(ref pUnit) != RET_TYPE.SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             // The local storage keeps its current server mode. Every other storage is set to
@@ -328,23 +328,23 @@ namespace DllMstrSysMan
                 pStorage.m_nServerMode = SERVER_MODE.WORKING;
             }
 
-            if (InsertUnitToObjlist(pUnit) != 0)
+            if (InsertUnitToObjlist(pUnit) != RET_TYPE.SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             reqObj.m_nStorageUID = pStorage.m_nUID;
-            if (RequestToRemoting(reqObj) != 0)
+            if (RequestToRemoting(reqObj) != RET_TYPE.SUCCESS)
             {
                 // If the remote request fails, the DB row and the list entry written above are
                 // deleted so the next registration does not find a stale storage.
                 DeleteUnitFromDB(pUnit);
                 DeleteUnitFromObjlist(pUnit);
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private RET_TYPE CheckStorageDuplication(StorageServer storage)
@@ -364,13 +364,13 @@ namespace DllMstrSysMan
                             && stg.m_NetworkInfo.m_nStorageRemotePort == storage.m_NetworkInfo.m_nStorageRemotePort
                             && stg.m_nStatus != (int)UNIT_STATUS.UNIT_REMOVED)
                         {
-                            return (RET_TYPE)(-1);
+                            return RET_TYPE.FAIL;
                         }
                     }
                 }
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private CommonLib.RET_TYPE OnCreateStorage(CommonLib.RequestObj reqObj)
@@ -378,7 +378,7 @@ namespace DllMstrSysMan
             Unit pUnit = reqObj.m_lstData[0] as Unit;
             if (pUnit == null)
             {
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             bool bSetDefaultDiskSetting = false;
@@ -388,7 +388,7 @@ namespace DllMstrSysMan
             StorageServer pStorage = pUnit as StorageServer;
             if (pStorage == null)
             {
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             AddAnyAddressToStorageSysNic(pStorage);
@@ -411,27 +411,27 @@ namespace DllMstrSysMan
                     pStorage.m_nServerMode = SERVER_MODE.WORKING;
                 }
 
-                if (UpdateUnitToObjlist(pUnit) != 0)
+                if (UpdateUnitToObjlist(pUnit) != RET_TYPE.SUCCESS)
                 {
                     reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                    return (RET_TYPE)(-1);
+                    return RET_TYPE.FAIL;
                 }
             }
 
-            if (UpdateUnitToDB(pUnit) != 0)
+            if (UpdateUnitToDB(pUnit) != RET_TYPE.SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
-            if (SendEventWithResponse(reqObj, pUnit, EVENT_TYPE.STORAGE_ADDED) != 0)
+            if (SendEventWithResponse(reqObj, pUnit, EVENT_TYPE.STORAGE_ADDED) != RET_TYPE.SUCCESS)
             {
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
-            if (SendUnitListInfoToStorage(pUnit, bSetDefaultDiskSetting) != 0)
+            if (SendUnitListInfoToStorage(pUnit, bSetDefaultDiskSetting) != RET_TYPE.SUCCESS)
             {
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             if (bSetDefaultDiskSetting)
@@ -447,9 +447,9 @@ namespace DllMstrSysMan
             {
                 MasterServer pMaster = GetMasterServerFromObjlist();
                 SyncMasterNic1InfoFromStorageNicInfo(pMaster, pStorage);
-                if (UpdateUnitToDB(pMaster) != 0)
+                if (UpdateUnitToDB(pMaster) != RET_TYPE.SUCCESS)
                 {
-                    return (RET_TYPE)(-1);
+                    return RET_TYPE.FAIL;
                 }
 
                 StartHeartBeatTimer();
@@ -458,7 +458,7 @@ namespace DllMstrSysMan
                 StartListenCheckTimer();
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private void AddAnyAddressToStorageSysNic(StorageServer storage)
@@ -468,8 +468,7 @@ namespace DllMstrSysMan
             if (storage.m_SystemCfg.m_lstNicInfo.Count > 0 &&
                 storage.m_SystemCfg.m_lstNicInfo[0].m_strMACAddress != "00:00:00:00:00:00")
             {
-                NicInfo pNicInfo = new NicInfo();
-                storage.m_SystemCfg.m_lstNicInfo.Insert(0, pNicInfo);
+                storage.m_SystemCfg.m_lstNicInfo.Insert(0, new NicInfo());
             }       
         }
 
@@ -484,7 +483,7 @@ namespace DllMstrSysMan
             Device device = reqObj.m_lstData[0] as Device;
             if (device == null)
             {
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             List<Unit> storageList = new List<Unit>();
@@ -492,7 +491,7 @@ namespace DllMstrSysMan
             if (storageList.Count == 0)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_INVALED_STORAGE_ID;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             // Only the first storage in the list is checked. Its ACTIVE bit must be set, and other
@@ -500,7 +499,7 @@ namespace DllMstrSysMan
             if ((storageList[0].m_nStatus & (int)UNIT_STATUS.ACTIVE) != (int)UNIT_STATUS.ACTIVE)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_INVALED_STORAGE_ID;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             // The capacity check, duplicate check and temporary-entry cleanup run under one lock,
@@ -509,16 +508,16 @@ namespace DllMstrSysMan
             {
                 if (!bModifyRegister)
                 {
-                    if (CheckDeviceFullBeforeRegister() != 0)
+                    if (CheckDeviceFullBeforeRegister() != RET_TYPE.SUCCESS)
                     {
                         reqObj.m_nResCode = RES_CODE.MAX_DEVICE;
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
 
-                    if (CheckDeviceDuplication(device) != 0)
+                    if (CheckDeviceDuplication(device) != RET_TYPE.SUCCESS)
                     {
                         reqObj.m_nResCode = RES_CODE.ERR_REDUNDANT_DEVICE;
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
 
                     // New registrations start as temporary devices. A modify-register keeps the
@@ -529,50 +528,50 @@ namespace DllMstrSysMan
                 device.m_nDepthP = 1;
                 device.SetUnitStatus((int)UNIT_STATUS.SERVER_REG_WAIT);
 
-                if (DeleteSameTempDevice(device) != 0)
+                if (DeleteSameTempDevice(device) != RET_TYPE.SUCCESS)
                 {
                     reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                    return (RET_TYPE)(-1);
+                    return RET_TYPE.FAIL;
                 }
 
-                if (DeleteSameTempDeviceWithMAC(device) != 0)
+                if (DeleteSameTempDeviceWithMAC(device) != RET_TYPE.SUCCESS)
                 {
                     reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                    return (RET_TYPE)(-1);
+                    return RET_TYPE.FAIL;
                 }
             }
 
             Unit pUnit = device;
-            if (CreateUnitToDB(ref pUnit) != 0)
+            if (CreateUnitToDB(ref pUnit) != RET_TYPE.SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_LOCAL_DB;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
-            if (InsertUnitToObjlist(pUnit) != 0)
+            if (InsertUnitToObjlist(pUnit) != RET_TYPE.SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.FAIL_OBJ_LIST;
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
             reqObj.m_nStorageUID = device.m_nParentPID;
-            if (RequestToRemoting(reqObj) != 0)
+            if (RequestToRemoting(reqObj) != RET_TYPE.SUCCESS)
             {
                 DeleteUnitFromDB(pUnit);
                 DeleteUnitFromObjlist(pUnit);
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private RET_TYPE CheckDeviceDuplication(Device device)
         {
             List<Unit> deviceList = new List<Unit>();
             GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.DEVICE_OVERLAPPED);    //overlapped camera도 포함
-            GetUnitListFromObjlist(ref deviceList, (UNIT_TYPE)2);
+            GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.IP_DEVICE);
             GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.DEVICE_RESERVED);
-            GetUnitListFromObjlist(ref deviceList, (UNIT_TYPE)30);
+            GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.IO_BOX);
             foreach (Device dev in deviceList)
             {
                 // Address type 1 compares address and port. NQDDNS compares only the DDNS ID. Any
@@ -583,7 +582,7 @@ namespace DllMstrSysMan
                         dev.m_nDevicePort == device.m_nDevicePort &&
                         dev.m_nStatus != (int)UNIT_STATUS.UNIT_REMOVED)
                     {
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
                 }
                 else if (device.m_nAddressType == (int)Device.ADDRESS_TYPE.NQDDNS)
@@ -591,12 +590,12 @@ namespace DllMstrSysMan
                     if (dev.m_strDDNSID == device.m_strDDNSID &&
                         dev.m_nStatus != (int)UNIT_STATUS.UNIT_REMOVED)
                     {
-                        return (RET_TYPE)(-1);
+                        return RET_TYPE.FAIL;
                     }
                 }
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private RET_TYPE CheckDeviceFullBeforeRegister()
@@ -604,8 +603,8 @@ namespace DllMstrSysMan
             List<Unit> deviceList = new List<Unit>();
             GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.DEVICE_OVERLAPPED);    //overlapped camera도 포함
             GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.DEVICE_RESERVED);
-            GetUnitListFromObjlist(ref deviceList, (UNIT_TYPE)2);
-            GetUnitListFromObjlist(ref deviceList, (UNIT_TYPE)30);
+            GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.IP_DEVICE);
+            GetUnitListFromObjlist(ref deviceList, UNIT_TYPE.IO_BOX);
             MasterServer pMaster = this.GetMasterServerFromObjlist();
            
             int iMaxDevice = 0;
@@ -625,10 +624,10 @@ namespace DllMstrSysMan
             // the list, the next registration is refused.
             if (deviceList.Count >= iMaxDevice)
             {
-                return (RET_TYPE)(-1);
+                return RET_TYPE.FAIL;
             }
 
-            return 0;
+            return RET_TYPE.SUCCESS;
         }
 
         private int GetDeviceVideoSourceCount(List<BaseObj> unitList)
