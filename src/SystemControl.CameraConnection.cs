@@ -20,8 +20,8 @@ namespace DllMstrSysMan
 		private void SetCameraVideoSource(Video reqVideo, Video orgVideo, List<BaseObj> unitList)
 		{
 			// The D_SELECTED bit is cleared first so that a selected video still compares equal to
-			// ENABLE. Any other event type leaves every source on the camera unchanged.
-			int eventType = reqVideo.m_nStatus & ~(int)UNIT_STATUS.D_SELECTED;
+			// ENABLE. Any other status leaves every source on the camera unchanged.
+			int videoStatus = reqVideo.m_nStatus & ~(int)UNIT_STATUS.D_SELECTED;
 
 			// The camera is looked up through the parent of the stored video, not the requested
 			// copy, so the request only needs to carry a matching UID.
@@ -30,7 +30,7 @@ namespace DllMstrSysMan
 			if (camera == null)
 				return;
 
-			if (eventType == (int)UNIT_STATUS.ENABLE)
+			if (videoStatus == (int)UNIT_STATUS.ENABLE)
 			{
 				bool bModCamera = false;
 				// 해당 Camera에 Live Video로 등록된 Video Unit이 있는지 점검함
@@ -680,7 +680,7 @@ namespace DllMstrSysMan
 			target.m_Record.m_nAutoRemoveDay = source.m_Record.m_nAutoRemoveDay;
 
 			// The name is copied only for a single-source camera.
-			if (source.m_nVideoSourceCount == (int)1)
+			if (source.m_nVideoSourceCount == 1)
 			{
 				target.m_strName = source.m_strName;
 			}

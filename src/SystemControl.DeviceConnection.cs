@@ -28,13 +28,12 @@ namespace DllMstrSysMan
             GetUnitListFromObjlist(ref lstDevice, UNIT_TYPE.IP_SPEAKER);
             GetUnitListFromObjlist(ref lstDevice, UNIT_TYPE.IO_BOX);
             GetUnitListFromObjlist(ref lstDevice, UNIT_TYPE.IP_DEVICE);
-            UInt32 storageUID_temp = storageUID;
             foreach (Device device in lstDevice)
             {
                 // Only devices owned by this storage that have at least one activated camera are
                 // reconnected. An empty list or no match still returns SUCCESS, and a failure from
                 // ConnectToDevice is ignored so that the other devices still get their attempt.
-                if (device.m_nParentPID == storageUID_temp &&
+                if (device.m_nParentPID == storageUID &&
                     device.m_nActivateCameraCount > 0)	// Activated 된 Camera가 있으면 Retry Connect
                 {
                     // This flag is set before the request is built, so the device is already
@@ -264,7 +263,7 @@ namespace DllMstrSysMan
                                 if (activeVideo.m_nStatus == (UInt32)UNIT_STATUS.CONNECTION_USED)
                                 {
                                     camera.m_nLiveVideoSourceUID = activeVideo.m_nUID;
-                                    camera.m_LiveVideoSource = this.GetVideoSourceIndex(activeVideo.m_byteOID[(int)tagUnitOID.UNIT_TYPE]);
+                                    camera.m_LiveVideoSource = this.GetVideoSourceIndex(activeVideo.m_byteOID[tagUnitOID.UNIT_TYPE]);
                                     break;
                                 }
                             }
@@ -304,7 +303,7 @@ namespace DllMstrSysMan
                                 if (activeVideo.m_nStatus == (UInt32) UNIT_STATUS.CONNECTION_USED)
                                 {
                                     camera.m_nLiveVideoSource2UID = activeVideo.m_nUID;
-                                    camera.m_LiveVideoSource2 = this.GetVideoSourceIndex(activeVideo.m_byteOID[(int)tagUnitOID.UNIT_TYPE]);
+                                    camera.m_LiveVideoSource2 = this.GetVideoSourceIndex(activeVideo.m_byteOID[tagUnitOID.UNIT_TYPE]);
                                     break;
                                 }
                             }
@@ -335,7 +334,7 @@ namespace DllMstrSysMan
                                 if (activeVideo.m_nStatus == (UInt32)UNIT_STATUS.CONNECTION_USED)
                                 {
                                     camera.m_nRecordVideoSourceUID = activeVideo.m_nUID;
-                                    camera.m_RecordVideoSource = this.GetVideoSourceIndex(activeVideo.m_byteOID[(int)tagUnitOID.UNIT_TYPE]);
+                                    camera.m_RecordVideoSource = this.GetVideoSourceIndex(activeVideo.m_byteOID[tagUnitOID.UNIT_TYPE]);
                                     break;
                                 }
                             }
@@ -369,7 +368,7 @@ namespace DllMstrSysMan
                                 if (activeVideo.m_nStatus == (UInt32)UNIT_STATUS.CONNECTION_USED)
                                 {
                                     camera.m_nRecordVideoSource2UID = activeVideo.m_nUID;
-                                    camera.m_RecordVideoSource2 = this.GetVideoSourceIndex(activeVideo.m_byteOID[(int)tagUnitOID.UNIT_TYPE]);
+                                    camera.m_RecordVideoSource2 = this.GetVideoSourceIndex(activeVideo.m_byteOID[tagUnitOID.UNIT_TYPE]);
                                     break;
                                 }
                             }
@@ -402,7 +401,7 @@ namespace DllMstrSysMan
                                 if (activeVideo.m_nStatus == (UInt32)UNIT_STATUS.CONNECTION_USED)
                                 {
                                     camera.m_nMobileVideoSourceUID = activeVideo.m_nUID;
-                                    camera.m_MobileVideoSource = this.GetVideoSourceIndex(activeVideo.m_byteOID[(int)tagUnitOID.UNIT_TYPE]);
+                                    camera.m_MobileVideoSource = this.GetVideoSourceIndex(activeVideo.m_byteOID[tagUnitOID.UNIT_TYPE]);
                                     break;
                                 }
                             }
@@ -452,9 +451,9 @@ namespace DllMstrSysMan
                         }
                         else if (camera.m_nVideoSourceCount == 0)
                         {
-                            cameraVideoInfo.m_nUID = ((Unit)camera).m_nUID;
+                            cameraVideoInfo.m_nUID = camera.m_nUID;
                         }
-                        Unit deviceRecord = GetParentPFromObjlist(((Unit)camera).m_nUID);	
+                        Unit deviceRecord = GetParentPFromObjlist(camera.m_nUID);	
                         if (deviceRecord == null)
                         {
                             return RET_TYPE.RET_TYPE_FAIL;

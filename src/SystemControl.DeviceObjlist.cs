@@ -210,8 +210,7 @@ namespace DllMstrSysMan
 
                     // A failed object-list update is only logged, and the unit is still saved and
                     // forwarded.
-                    RET_TYPE retType = UpdateUnitToObjlist(unit);
-                    if (retType != RET_TYPE.RET_SUCCESS)
+                    if (UpdateUnitToObjlist(unit) != RET_TYPE.RET_SUCCESS)
                     {
                         NVRUtil.OutputDebugString(string.Format("!!!!! UpdateDeviceObjlistWithResponse::UpdateUnitToObjlist UID[{0}] Name[{1}] Status[{2}] ###", unit.m_nUID, unit.m_strName, unit.m_nStatus));
                     }
@@ -454,8 +453,7 @@ namespace DllMstrSysMan
                         continue;
                     }
 
-                    RET_TYPE retType = UpdateUnitToObjlist(unit);
-                    if (retType != RET_TYPE.RET_SUCCESS)
+                    if (UpdateUnitToObjlist(unit) != RET_TYPE.RET_SUCCESS)
                     {
                         NVRUtil.OutputDebugString(string.Format("!!!!! UpdateDeviceObjlistWhenConnect::UpdateUnitToObjlist UID[{0}] Name[{1}] Status[{2}] ###", unit.m_nUID, unit.m_strName, unit.m_nStatus));
                     }

@@ -61,10 +61,10 @@ namespace DllMstrSysMan
                 unit.m_RecordInfo.m_nMaxPreRec = this.GetMaxPreRecordTime(activatedCameraInfo);
                 // An empty INI value keeps the existing file size; a non-numeric value makes
                 // Convert.ToInt32 throw.
-                string text = MSInfoManager.IniReadValue(MSInfoManager.CommonSession, "RecFileSize");
-                if (text != "")
+                string recFileSize = MSInfoManager.IniReadValue(MSInfoManager.CommonSession, "RecFileSize");
+                if (recFileSize != "")
                 {
-                    unit.m_RecordInfo.m_nFileSize = Convert.ToInt32(text);
+                    unit.m_RecordInfo.m_nFileSize = Convert.ToInt32(recFileSize);
                 }
                 RequestObj requestObj = new RequestObj();
                 requestObj.m_nSeqID = this.m_MstrSysManager.GetNextSeqID();
@@ -72,8 +72,7 @@ namespace DllMstrSysMan
                 requestObj.m_nStorageUID = unit.m_nUID;
                 // A copy is sent, so the remoting layer does not work on the object-list entry
                 // itself.
-                StorageServer storageServer = unit.Copy() as StorageServer;
-                requestObj.m_lstData.Add(storageServer);
+                requestObj.m_lstData.Add(unit.Copy());
                 if (this.RequestToRemoting(requestObj) != RET_TYPE.SUCCESS)
                 {
                     return RET_TYPE.FAIL;
@@ -100,17 +99,17 @@ namespace DllMstrSysMan
                 return RET_TYPE.FAIL;
             }
             this.OutputDebugStringStorageDisk("OnConnectStorage sync before");
-            bool flag = false;
-            // flag becomes true when any disk status was corrected from the DB, and it decides
+            bool bDiskDiff = false;
+            // bDiskDiff becomes true when any disk status was corrected from the DB, and it decides
             // whether the disk list is resent to the storage.
-            if (this.SyncStorageDiskInfoFromDB(ref storageServer, ref flag, true) != RET_TYPE.SUCCESS)
+            if (this.SyncStorageDiskInfoFromDB(ref storageServer, ref bDiskDiff, true) != RET_TYPE.SUCCESS)
             {
                 return RET_TYPE.FAIL;
             }
-            bool flag2 = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(obj = this.lockObjList, ref flag2);
+                Monitor.Enter(obj = this.lockObjList, ref lockTaken);
                 if (this.SyncStorageBasicInfo(storageServer) != RET_TYPE.SUCCESS)
                 {
                     return RET_TYPE.FAIL;
@@ -129,14 +128,14 @@ namespace DllMstrSysMan
                 storageServer.m_RecordInfo.m_nMaxPreRec = this.GetMaxPreRecordTime(activatedCameraInfo);
                 // The 1 status bit is added before the unit is written back to the object list, so
                 // the connected state and the synced settings appear together.
-                unit.AddUnitStatus(1);
+                unit.AddUnitStatus((int)UNIT_STATUS.CONNECTION_USED);
                 string value = MSInfoManager.IniReadValue(MSInfoManager.CommonSession, "DiskDefaultSetting");
                 // The first-start default disk setup is applied only when the INI flag is Y.
-                // Applying it forces a disk resend through flag.
+                // Applying it forces a disk resend through bDiskDiff.
                 if (string.Equals(value, "Y", StringComparison.OrdinalIgnoreCase))
                 {
                     this.SetDefaultDiskSetting(ref storageServer);
-                    flag = true;
+                    bDiskDiff = true;
                 }
                 if (this.UpdateUnitToObjlist(unit) != RET_TYPE.SUCCESS)
                 {
@@ -145,7 +144,7 @@ namespace DllMstrSysMan
             }
             finally
             {
-                if (flag2)
+                if (lockTaken)
                 {
                     Monitor.Exit(obj);
                 }
@@ -162,13 +161,13 @@ namespace DllMstrSysMan
             {
                 return RET_TYPE.FAIL;
             }
-            if (this.SendUnitListInfoToStorage(unit, flag) != RET_TYPE.SUCCESS)
+            if (this.SendUnitListInfoToStorage(unit, bDiskDiff) != RET_TYPE.SUCCESS)
             {
                 return RET_TYPE.FAIL;
             }
             // The INI flag is reset to N only after the units and disks were sent successfully, so
             // a failed connect retries the default setup on the next connect.
-            if (flag)
+            if (bDiskDiff)
             {
                 MSInfoManager.IniWriteValue(MSInfoManager.CommonSession, "DiskDefaultSetting", "N");
                 NVRUtil.OutputDebugString(5, this, string.Format("#### MstrSysMan: - Set Default Disk setting on service first start", new object[0]));
@@ -184,10 +183,8 @@ namespace DllMstrSysMan
             {
                 reqObj.m_nCommand = REQ_TYPE.UPDATE_OBJECT;
             }
-            Unit unitFromObjlist = this.GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID);
-            this.SendObjectEvent(unitFromObjlist, EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.STOR_SERVER_START);
-            Unit unitFromObjlist2 = this.GetUnitFromObjlist(DEF_NETWORK.DEFAULT_ADMIN_UID);
-            this.SendObjectEvent(unitFromObjlist2, EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.UPDATE_CSCONNECTED);
+            this.SendObjectEvent(this.GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID), EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.STOR_SERVER_START);
+            this.SendObjectEvent(this.GetUnitFromObjlist(DEF_NETWORK.DEFAULT_ADMIN_UID), EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.UPDATE_CSCONNECTED);
             return RET_TYPE.SUCCESS;
         }
         /// <summary>
@@ -214,7 +211,7 @@ namespace DllMstrSysMan
                     // an empty string throws here. Several names sharing a first letter map to the
                     // same drive index.
                     DRIVE_INDEX drive_IDX = this.ConvertDiskNameToDriveIndex(dbDiskInfo.m_strName.Substring(0, 1));
-                    bool flag = false;
+                    bool bFound = false;
                     foreach (DiskInfo current in storage.m_lstDiskInfo)
                     {
                         // Entries already REMOVED_COMPLETE on the server side are skipped, so a DB
@@ -229,14 +226,14 @@ namespace DllMstrSysMan
                                 current.m_nDiskStatus = dbDiskInfo.m_nDiskStatus;
                                 bDiff = true;
                             }
-                            flag = true;
+                            bFound = true;
                             break;
                         }
                     }
                     // A DB disk the server no longer reports, and that is not already fully
                     // removed, is treated as removed. bCheckIscsi chooses between dropping it
                     // outright and the gentler path that keeps the camera assignments recoverable.
-                    if (!flag && dbDiskInfo.m_nDiskStatus != DISK_STATUS.REMOVED_COMPLETE)
+                    if (!bFound && dbDiskInfo.m_nDiskStatus != DISK_STATUS.REMOVED_COMPLETE)
                     {
                         // With bCheckIscsi false the row is deleted from the DB, and cameras are
                         // released from it with the status forced to NORMAL before the call.
@@ -290,10 +287,10 @@ namespace DllMstrSysMan
                                 // A camera is affected only when every bit of drive_IDX is present
                                 // in its recording-disk mask, which for a single-drive index means
                                 // the camera records on that drive.
-                                bool flag2 = (list[i].m_Record.m_RecDisk & drive_IDX) == drive_IDX;
-                                if (flag2)
+                                bool bRecordsOnDrive = (list[i].m_Record.m_RecDisk & drive_IDX) == drive_IDX;
+                                if (bRecordsOnDrive)
                                 {
-                                    if (flag2)
+                                    if (bRecordsOnDrive)
                                     {
                                         // The removed drive is remembered in m_RemovedRecDisk and
                                         // the schedule saved in m_nRemovedScheduleUID before the
@@ -310,7 +307,7 @@ namespace DllMstrSysMan
                                     if (list[i].m_Record.m_RecDisk == DRIVE_INDEX.DRIVE_NONE && list[i].m_Record.m_nScheduleUID != 0u)
                                     {
                                         list[i].m_Record.m_nScheduleUID = 0u;
-                                        if (this.UpdateCameraScheduleToStorage(list[i], 56) != RET_TYPE.SUCCESS)
+                                        if (this.UpdateCameraScheduleToStorage(list[i], PARAM_ISCSI_DISK_REMOVED) != RET_TYPE.SUCCESS)
                                         {
                                             return RET_TYPE.FAIL;
                                         }
@@ -416,7 +413,7 @@ namespace DllMstrSysMan
             storageRes.m_SystemCfg.m_nSysRestartDuration = storageServer.m_SystemCfg.m_nSysRestartDuration;
             storageRes.m_SystemCfg.m_tSysRestartTime = storageServer.m_SystemCfg.m_tSysRestartTime;
             storageRes.m_SystemCfg.m_nEventDiscardDuration = storageServer.m_SystemCfg.m_nEventDiscardDuration;
-            this.AddAnyAddressToStorageSysNic(storageRes as StorageServer);
+            this.AddAnyAddressToStorageSysNic(storageRes);
             return RET_TYPE.SUCCESS;
         }
         /// <summary>
@@ -439,15 +436,15 @@ namespace DllMstrSysMan
             }
             this.DoStartClientMan();
             this.OutputDebugStringStorageDisk("OnEventConnectStorage sync before");
-            bool flag = false;
-            if (this.SyncStorageDiskInfoFromDB(ref storageServer, ref flag, true) != RET_TYPE.SUCCESS)
+            bool bDiskDiff = false;
+            if (this.SyncStorageDiskInfoFromDB(ref storageServer, ref bDiskDiff, true) != RET_TYPE.SUCCESS)
             {
                 return RET_TYPE.FAIL;
             }
-            bool flag2 = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(obj = this.lockObjList, ref flag2);
+                Monitor.Enter(obj = this.lockObjList, ref lockTaken);
                 if (this.SyncStorageBasicInfo(storageServer) != RET_TYPE.SUCCESS)
                 {
                     return RET_TYPE.FAIL;
@@ -464,12 +461,12 @@ namespace DllMstrSysMan
                 int activatedCameraInfo = this.GetActivatedCameraInfo(storageServer);
                 this.GetActivatedAlarmOutInfo(storageServer);
                 storageServer.m_RecordInfo.m_nMaxPreRec = this.GetMaxPreRecordTime(activatedCameraInfo);
-                unit.AddUnitStatus(1);
+                unit.AddUnitStatus((int)UNIT_STATUS.CONNECTION_USED);
                 string value = MSInfoManager.IniReadValue(MSInfoManager.CommonSession, "DiskDefaultSetting");
                 if (string.Equals(value, "Y", StringComparison.OrdinalIgnoreCase))
                 {
                     this.SetDefaultDiskSetting(ref storageServer);
-                    flag = true;
+                    bDiskDiff = true;
                 }
                 if (this.UpdateUnitToObjlist(unit) != RET_TYPE.SUCCESS)
                 {
@@ -478,7 +475,7 @@ namespace DllMstrSysMan
             }
             finally
             {
-                if (flag2)
+                if (lockTaken)
                 {
                     Monitor.Exit(obj);
                 }
@@ -492,11 +489,11 @@ namespace DllMstrSysMan
             // The event type is set before the units are sent. This is the only field that
             // distinguishes this path's unit from the request-reply path.
             unit.m_nEventType = EVENT_TYPE.CONNECT_STORAGE;
-            if (this.SendUnitListInfoToStorage(unit, flag) != RET_TYPE.SUCCESS)
+            if (this.SendUnitListInfoToStorage(unit, bDiskDiff) != RET_TYPE.SUCCESS)
             {
                 return RET_TYPE.FAIL;
             }
-            if (flag)
+            if (bDiskDiff)
             {
                 MSInfoManager.IniWriteValue(MSInfoManager.CommonSession, "DiskDefaultSetting", "N");
                 NVRUtil.OutputDebugString(5, this, string.Format("#### MstrSysMan: - Set Default Disk setting on service first start", new object[0]));
@@ -509,10 +506,8 @@ namespace DllMstrSysMan
             {
                 return RET_TYPE.FAIL;
             }
-            Unit unitFromObjlist = this.GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID);
-            this.SendObjectEvent(unitFromObjlist, EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.STOR_SERVER_START);
-            Unit unitFromObjlist2 = this.GetUnitFromObjlist(DEF_NETWORK.DEFAULT_ADMIN_UID);
-            this.SendObjectEvent(unitFromObjlist2, EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.UPDATE_CSCONNECTED);
+            this.SendObjectEvent(this.GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID), EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.STOR_SERVER_START);
+            this.SendObjectEvent(this.GetUnitFromObjlist(DEF_NETWORK.DEFAULT_ADMIN_UID), EVENT_TYPE.CONNECT_STORAGE, 0, SUB_EVENT_TYPE.UPDATE_CSCONNECTED);
             SSLConfig sSLConfig = new SSLConfig();
             // Only an exact uppercase Y enables SSL; unlike DiskDefaultSetting, this comparison is
             // case-sensitive.
