@@ -1189,7 +1189,7 @@ namespace CommonLib
 
     public enum UNIT_TYPE
     {
-        // device kinds are 1, 2, 3, 30 (the IDX notes in CheckInvalidUnitFromDB, (UNIT_TYPE)2 and 30 in CheckDeviceDuplication); each device list maps onto them
+        // device kinds are 1, 2, 3, 30 (the IDX notes in CheckInvalidUnitFromDB); each device list maps onto them
         SERVER_UNIT = 1,
         DEVICE = SERVER_UNIT,
         DEVICE_RESERVED = SERVER_UNIT,
