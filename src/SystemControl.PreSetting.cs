@@ -11,7 +11,7 @@ namespace DllMstrSysMan
     {
         #region Pre Related methods
 
-        private Unit GetUnitFromeDeviceFamiliy(List<Unit> aDeviceFamily, UNIT_TYPE type, int index)
+        private Unit GetUnitFromDeviceFamily(List<Unit> aDeviceFamily, UNIT_TYPE type, int index)
         {
             // Turns the index into two upper-case hex digits, so index 10 becomes "0A". This
             // matches the channel field cut from the string form of an OID.

@@ -343,7 +343,7 @@ namespace DllMstrSysMan
             reqObj.m_lstData.Add(updateStorage);
 
             List<BaseObj> lstChangedCam = new List<BaseObj>();
-            List<Unit> lstDeactivedCam = new List<Unit>();
+            List<Unit> lstDeactivatedCam = new List<Unit>();
             bool bIsActivate = false;
             for (int i = 0; i < lstUnit.Count; i++)
             {
@@ -407,7 +407,7 @@ namespace DllMstrSysMan
 
                     lstChangedCam.Add(cam);
 
-                    lstDeactivedCam.Add(cam);
+                    lstDeactivatedCam.Add(cam);
 
                     OutputDebugString((int)DEBUG_LEVEL.DEBUG_INFO, null, string.Format("&&&&&&&&&& Camera Deactivate Name[{0}] Status[{1}] ActCamCount[{2}] &&&&&&&&&&",
                                                         cam.m_strName, cam.m_nStatus, dev.m_nActivateCameraCount));
@@ -418,10 +418,10 @@ namespace DllMstrSysMan
             }
 
             // Camera Deactivate에 대해서 운영중인 CMS에게 Deactivate된 Camera UID 전송.
-            if (lstDeactivedCam.Count > 0)
+            if (lstDeactivatedCam.Count > 0)
             {
                 List<BaseObj> lstNeedToSend = new List<BaseObj>();
-                foreach (WebCam camera in lstDeactivedCam)
+                foreach (WebCam camera in lstDeactivatedCam)
                 {
                     Device pDev = GetParentPFromObjlist(camera.m_nUID) as Device;
                     // The deactivation event goes only to cameras whose parent device still has
@@ -471,8 +471,8 @@ namespace DllMstrSysMan
             // send to local storage server
             RequestObj reqToLS = new RequestObj();
             reqToLS.m_nSeqID = m_MstrSysManager.GetNextSeqID();
-            reqToLS.m_nCommand = (CommonLib.REQ_TYPE)REQ_TYPE.SET_MONITORING;
-            reqToLS.m_nSubCommand = (CommonLib.SUB_REQ_TYPE)SUB_REQ_TYPE.SET_ACTIVATED_CAMERA;
+            reqToLS.m_nCommand = REQ_TYPE.SET_MONITORING;
+            reqToLS.m_nSubCommand = SUB_REQ_TYPE.SET_ACTIVATED_CAMERA;
             reqToLS.m_nStorageUID = reqObj.m_nStorageUID;
             reqToLS.m_lstData = lstChangedCam;
             if (RequestToRemoting(reqToLS) != RET_TYPE.RET_SUCCESS)
@@ -758,8 +758,8 @@ namespace DllMstrSysMan
             // send to local storage server
             RequestObj reqToLS = new RequestObj();
             reqToLS.m_nSeqID = m_MstrSysManager.GetNextSeqID();
-            reqToLS.m_nCommand = (CommonLib.REQ_TYPE)REQ_TYPE.SET_MONITORING;
-            reqToLS.m_nSubCommand = (CommonLib.SUB_REQ_TYPE)SUB_REQ_TYPE.SET_ACTIVATED_ALARMOUT;
+            reqToLS.m_nCommand = REQ_TYPE.SET_MONITORING;
+            reqToLS.m_nSubCommand = SUB_REQ_TYPE.SET_ACTIVATED_ALARMOUT;
             reqToLS.m_nStorageUID = reqObj.m_nStorageUID;
             reqToLS.m_lstData = lstChanged;
             if (RequestToRemoting(reqToLS) != RET_TYPE.RET_SUCCESS)

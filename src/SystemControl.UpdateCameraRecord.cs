@@ -554,7 +554,7 @@ namespace DllMstrSysMan
             // a count-based resolution, the maximums stay as they were and the method returns
             // false.
             CommonLib.REC_FRAME_TYPE oldNormalRecFrameType = cameraTmp.m_Record.m_NormalMaxRecFrameType;
-            int oldNormaRecFPS = cameraTmp.m_Record.m_NormalMaxRecFPS;
+            int oldNormalRecFPS = cameraTmp.m_Record.m_NormalMaxRecFPS;
             CommonLib.REC_FRAME_TYPE oldEventRecFrameType = cameraTmp.m_Record.m_EventMaxRecFrameType;
             int oldEventRecFPS = cameraTmp.m_Record.m_EventMaxRecFPS;
 
@@ -707,7 +707,7 @@ namespace DllMstrSysMan
             // True if any of the four maximums differ from the snapshot, so the caller can decide
             // whether to save and push the camera.
             if (oldNormalRecFrameType != cameraTmp.m_Record.m_NormalMaxRecFrameType ||
-                oldNormaRecFPS != cameraTmp.m_Record.m_NormalMaxRecFPS ||
+                oldNormalRecFPS != cameraTmp.m_Record.m_NormalMaxRecFPS ||
                 oldEventRecFrameType != cameraTmp.m_Record.m_EventMaxRecFrameType ||
                 oldEventRecFPS != cameraTmp.m_Record.m_EventMaxRecFPS
                 )

@@ -9,10 +9,6 @@ using MSLib;
 using MSLib.Utility;
 
 
-using CResCode = CommonLib.RES_CODE;
-using CAction = CommonLib.ACTION_TYPE;
-using CCmd = CommonLib.REQ_TYPE;
-using CEventType = CommonLib.EVENT_TYPE;
 
 
 
@@ -338,7 +334,7 @@ namespace DllMstrSysMan
                         ("ONVIF" == deviceReq.m_strModelName))
                     {
                         reqObj.m_bSyncResponse = true;
-                        reqObj.m_nResCode = CResCode.UNLICENSED_ERROR;
+                        reqObj.m_nResCode = RES_CODE.UNLICENSED_ERROR;
                         return RET_TYPE.ERR_FAIL;
                     }
 
@@ -509,7 +505,7 @@ namespace DllMstrSysMan
         {
             bool bIntegrity = true;
             List<Unit> listDevices = new List<Unit>();
-            List<Unit> listNotInegrityDevices = new List<Unit>();
+            List<Unit> listNotIntegrityDevices = new List<Unit>();
 
             GetUnitListFromObjlist(ref listDevices, UNIT_TYPE.NVR_DEVICE);
             GetUnitListFromObjlist(ref listDevices, UNIT_TYPE.ENCODER_DEVICE);
@@ -523,14 +519,14 @@ namespace DllMstrSysMan
                 // the device as an orphan.
                 if (0 == device.m_nParentPID || null == parentUnit || parentUnit.m_nType != UNIT_TYPE.STORAGE)
                 {
-                    listNotInegrityDevices.Add(device);
+                    listNotIntegrityDevices.Add(device);
                     bIntegrity = false;
                 }
             }
             // Removal happens in a second pass so the unit list is not changed while it is being
             // scanned. Failures are logged and do not stop the remaining deletions. The list
             // removal runs even if the database deletion fails.
-            foreach (Unit device in listNotInegrityDevices)
+            foreach (Unit device in listNotIntegrityDevices)
             {
                 NVRUtil.OutputDebugString(5, this, string.Format("#### CheckDeviceRelationalIntegrity() - DELETE Device Family  device.UID[{0}]", device.m_nUID));
 
@@ -552,7 +548,7 @@ namespace DllMstrSysMan
             bool bIntegrity = true;
 
             List<Unit> listCameras = new List<Unit>();
-            List<Unit> listNotInegrityCameras = new List<Unit>();
+            List<Unit> listNotIntegrityCameras = new List<Unit>();
 
             GetUnitListFromObjlist(ref listCameras, UNIT_TYPE.DEVICE_CAMERA);
 
@@ -567,12 +563,12 @@ namespace DllMstrSysMan
                      parentUnit.m_nType != UNIT_TYPE.DECODER_DEVICE &&
                      parentUnit.m_nType != UNIT_TYPE.DTV_DEVICE))
                 {
-                    listNotInegrityCameras.Add(camera);
+                    listNotIntegrityCameras.Add(camera);
                     bIntegrity = false;
                 }
             }
 
-            foreach (Unit camera in listNotInegrityCameras)
+            foreach (Unit camera in listNotIntegrityCameras)
             {
                 NVRUtil.OutputDebugString(5, this, string.Format("#### CheckCameraRelationalIntegrity() - DELETE camera Family  camera.UID[{0}]", camera.m_nUID));
 
@@ -594,7 +590,7 @@ namespace DllMstrSysMan
             bool bIntegrity = true;
 
             List<Unit> listVideos = new List<Unit>();
-            List<Unit> listNotInegrityVideos = new List<Unit>();
+            List<Unit> listNotIntegrityVideos = new List<Unit>();
 
             GetUnitListFromObjlist(ref listVideos, UNIT_TYPE.DEVICE_MEDIA);
 
@@ -604,11 +600,11 @@ namespace DllMstrSysMan
                 // A video is kept only when its parent is a camera.
                 if (0 == video.m_nParentPID || null == parentUnit || parentUnit.m_nType != UNIT_TYPE.DEVICE_CAMERA)
                 {
-                    listNotInegrityVideos.Add(video);
+                    listNotIntegrityVideos.Add(video);
                     bIntegrity = false;
                 }
             }
-            foreach (Unit video in listNotInegrityVideos)
+            foreach (Unit video in listNotIntegrityVideos)
             {
                 NVRUtil.OutputDebugString(5, this, string.Format("#### CheckVideoRelationalIntegrity() - DELETE video  video.UID[{0}]", video.m_nUID));
 
@@ -630,7 +626,7 @@ namespace DllMstrSysMan
             bool bIntegrity = true;
 
             List<Unit> listAlarms = new List<Unit>();
-            List<Unit> listNotInegrityAlarms = new List<Unit>();
+            List<Unit> listNotIntegrityAlarms = new List<Unit>();
 
             GetUnitListFromObjlist(ref listAlarms, UNIT_TYPE.STORAGE_INTERNAL_ALARM);
             GetUnitListFromObjlist(ref listAlarms, UNIT_TYPE.STORAGE_EXTERNAL_ALARM);
@@ -646,11 +642,11 @@ namespace DllMstrSysMan
                      parentUnit.m_nType != UNIT_TYPE.DECODER_DEVICE &&
                      parentUnit.m_nType != UNIT_TYPE.DTV_DEVICE))
                 {
-                    listNotInegrityAlarms.Add(alarm);
+                    listNotIntegrityAlarms.Add(alarm);
                     bIntegrity = false;
                 }
             }
-            foreach (Unit alarm in listNotInegrityAlarms)
+            foreach (Unit alarm in listNotIntegrityAlarms)
             {
                 NVRUtil.OutputDebugString(5, this, string.Format("#### CheckAlarmRelationalIntegrity() - DELETE alarm  alarm.UID[{0}]", alarm.m_nUID));
 

@@ -73,12 +73,12 @@ namespace DllMstrSysMan
             reqObj.m_lstData.Clear();
             reqObj.m_lstData.Add(pUser_old);
 
-            List<Unit> m_aStoragelist = new List<Unit>();
-            GetUnitListFromObjlist(ref m_aStoragelist, UNIT_TYPE.STORE);
+            List<Unit> lstStorage = new List<Unit>();
+            GetUnitListFromObjlist(ref lstStorage, UNIT_TYPE.STORE);
             // Each storage server gets its own request with a fresh sequence ID. The first
             // remoting failure stops the loop, so later servers are not told and earlier ones keep
             // the change.
-            foreach (Unit storage in m_aStoragelist)
+            foreach (Unit storage in lstStorage)
             {
                 RequestObj reqSender = new RequestObj();
                 reqSender.m_nSeqID = m_MstrSysManager.GetNextSeqID();
@@ -219,12 +219,12 @@ namespace DllMstrSysMan
         // ClientInfo 정보 갱신
         private RET_TYPE UpdateClientInfo(RequestObj reqObj)
         {
-            MasterServer pTemp = reqObj.m_lstData[0] as MasterServer;
-            if (pTemp != null)
+            MasterServer masterReq = reqObj.m_lstData[0] as MasterServer;
+            if (masterReq != null)
             {
                 // The login flag is false, so the client-connected flag is left as it is. Only the
                 // OID is updated.
-                UpdateClientInfo(pTemp.m_strClientOID, false);
+                UpdateClientInfo(masterReq.m_strClientOID, false);
             }
             return RET_TYPE.RESULT_SUCCESS;
         }
@@ -241,7 +241,7 @@ namespace DllMstrSysMan
             {
                 // The camera is copied so the listed object is not touched until the DB write
                 // succeeds.
-                Camera pCamera = camera.Copy() as Camera;
+                Camera pCamera = camera.Copy();
                 Unit unitInReq = this.GetUnitFromList(pCamera.m_nUID, reqObj.m_lstData);
                 // A camera's presence in the request is the wanted VA state. The flag is flipped
                 // only where it differs, for example present with 0 becomes 1 and absent with 1
@@ -577,7 +577,7 @@ namespace DllMstrSysMan
             else
             {
                 NVRUtil.OutputDebugString(COMMON_DEFINE.DEBUG_MEDIA, null, string.Format("$$$$$ UpdateUnitFamilyWithEvent::SetUnitStatus {0} [{1}->{2}] $$$$$", unit.m_strName, unit.m_nStatus, status | UNIT_STATUS.USE_STATUS_ACTIVATION));
-                unit.SetUnitStatus((int)((int)status | (int)UNIT_STATUS.USE_STATUS_ACTIVATION));
+                unit.SetUnitStatus((int)status | (int)UNIT_STATUS.USE_STATUS_ACTIVATION);
             }
 
             if (unit.m_nType == UNIT_TYPE.CAMERA)

@@ -27,7 +27,7 @@ namespace DllMstrSysMan
                 // the new device object.
                 if (reqObj.m_nResCode != RES_CODE.SUCCESS)
                 {
-                    ((Unit)((Device)reqObj.m_lstData[0])).m_nEventType = EVENT_TYPE.DELETE_UNIT_OBJ;
+                    ((Device)reqObj.m_lstData[0]).m_nEventType = EVENT_TYPE.DELETE_UNIT_OBJ;
                     reqObj.m_nCommand = REQ_TYPE.EVENT_RESPONSE;
                     reqObj.m_nSubCommand = SUB_REQ_TYPE.CONNECT_MAC_DEVICE;
                 }
@@ -65,7 +65,7 @@ namespace DllMstrSysMan
                         OutputDebugString(1, null, string.Format("!!!! <CD-2-ERR> Not same camera count - Delete new Device reqSeqID[{0}] !!!!", reqObj.m_nSeqID), null);
                         DeleteDevice(deleteReqObj);
 
-                        ((Unit)((Device)reqObj.m_lstData[0])).m_nEventType = EVENT_TYPE.DELETE_UNIT_OBJ;
+                        ((Device)reqObj.m_lstData[0]).m_nEventType = EVENT_TYPE.DELETE_UNIT_OBJ;
                         reqObj.m_nCommand = REQ_TYPE.EVENT_RESPONSE;
                         reqObj.m_nSubCommand = SUB_REQ_TYPE.CONNECT_MAC_DEVICE;
                         // The result code defaults to INVALID_RIGHT for a camera-count mismatch. A
@@ -190,7 +190,7 @@ namespace DllMstrSysMan
                     Camera aNewCam = aNewUnit as Camera;
                     // Old and new cameras are paired by slot index taken from the object id, not
                     // by list position. The camera counts have already been checked to be equal.
-                    Camera aOldCam = GetUnitFromeDeviceFamiliy(aOldDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(aNewCam, aNewCam.m_byteOID)) as Camera;
+                    Camera aOldCam = GetUnitFromDeviceFamily(aOldDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(aNewCam, aNewCam.m_byteOID)) as Camera;
                     if (aNewCam != null && aOldCam != null)
                     {
                         aNewCam.m_nParentPID = aNewDevice.m_nUID;
@@ -204,7 +204,7 @@ namespace DllMstrSysMan
                 else if (aNewUnit.m_nType == UNIT_TYPE.ALARM_IN)
                 {
                     AlarmIn aNewAlarm = aNewUnit as AlarmIn;
-                    AlarmIn aOldAlarm = GetUnitFromeDeviceFamiliy(aOldDeviceFamily, UNIT_TYPE.ALARM_IN, GetUnitIndex(aNewAlarm, aNewAlarm.m_byteOID)) as AlarmIn;
+                    AlarmIn aOldAlarm = GetUnitFromDeviceFamily(aOldDeviceFamily, UNIT_TYPE.ALARM_IN, GetUnitIndex(aNewAlarm, aNewAlarm.m_byteOID)) as AlarmIn;
                     if (aNewAlarm != null && aOldAlarm != null)
                     {
                         aNewAlarm.m_nParentPID = aNewDevice.m_nUID;
@@ -214,7 +214,7 @@ namespace DllMstrSysMan
                 else if (aNewUnit.m_nType == UNIT_TYPE.ALARM_OUT)
                 {
                     AlarmOut aNewAlarmOut = aNewUnit as AlarmOut;
-                    AlarmOut aOldAlarmOut = GetUnitFromeDeviceFamiliy(aOldDeviceFamily, UNIT_TYPE.ALARM_OUT, GetUnitIndex(aNewAlarmOut, aNewAlarmOut.m_byteOID)) as AlarmOut;
+                    AlarmOut aOldAlarmOut = GetUnitFromDeviceFamily(aOldDeviceFamily, UNIT_TYPE.ALARM_OUT, GetUnitIndex(aNewAlarmOut, aNewAlarmOut.m_byteOID)) as AlarmOut;
                     if (aNewAlarmOut != null && aOldAlarmOut != null)
                     {
                         aNewAlarmOut.m_nParentPID = aNewDevice.m_nUID;
@@ -224,7 +224,7 @@ namespace DllMstrSysMan
                 else if (aNewUnit.m_nType == UNIT_TYPE.VIDEO)
                 {
                     Video aNewVideo = aNewUnit as Video;
-                    Video aOldVideo = GetUnitFromeDeviceFamiliy(aOldDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(aNewVideo, aNewVideo.m_byteOID)) as Video;
+                    Video aOldVideo = GetUnitFromDeviceFamily(aOldDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(aNewVideo, aNewVideo.m_byteOID)) as Video;
                     if (aNewVideo != null && aOldVideo != null)
                     {
                         // nParentPID holds the UID of the most recent camera created in this loop.
@@ -426,7 +426,7 @@ namespace DllMstrSysMan
                     if (newCam == null)
                         continue;
 
-                    Camera oldCam = GetUnitFromeDeviceFamiliy(aOldDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(newCam, newCam.m_byteOID)) as Camera;
+                    Camera oldCam = GetUnitFromDeviceFamily(aOldDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(newCam, newCam.m_byteOID)) as Camera;
                     if (oldCam == null)
                         continue;
 
@@ -434,7 +434,7 @@ namespace DllMstrSysMan
                     Video liveVideo = GetUnitFromObjlist(oldCam.m_nLiveVideoSourceUID) as Video;
                     if (liveVideo != null)
                     {
-                        Unit findVideo = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(liveVideo, liveVideo.m_byteOID));
+                        Unit findVideo = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(liveVideo, liveVideo.m_byteOID));
                         if (findVideo != null)
                             newCam.m_nLiveVideoSourceUID = findVideo.m_nUID;
                     }
@@ -442,7 +442,7 @@ namespace DllMstrSysMan
                     Video liveVideo2 = GetUnitFromObjlist(oldCam.m_nLiveVideoSource2UID) as Video;
                     if (liveVideo2 != null)
                     {
-                        Unit findVideo = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(liveVideo2, liveVideo2.m_byteOID));
+                        Unit findVideo = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(liveVideo2, liveVideo2.m_byteOID));
                         if (findVideo != null)
                             newCam.m_nLiveVideoSource2UID = findVideo.m_nUID;
                     }
@@ -450,7 +450,7 @@ namespace DllMstrSysMan
                     Video recordVideo = GetUnitFromObjlist(oldCam.m_nRecordVideoSourceUID) as Video;
                     if (recordVideo != null)
                     {
-                        Unit findVideo = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(recordVideo, recordVideo.m_byteOID));
+                        Unit findVideo = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(recordVideo, recordVideo.m_byteOID));
                         if (findVideo != null)
                             newCam.m_nRecordVideoSourceUID = findVideo.m_nUID;
                     }
@@ -458,7 +458,7 @@ namespace DllMstrSysMan
                     Video recordVideo2 = GetUnitFromObjlist(oldCam.m_nRecordVideoSource2UID) as Video;
                     if (recordVideo2 != null)
                     {
-                        Unit findVideo = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(recordVideo2, recordVideo2.m_byteOID));
+                        Unit findVideo = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(recordVideo2, recordVideo2.m_byteOID));
                         if (findVideo != null)
                             newCam.m_nRecordVideoSource2UID = findVideo.m_nUID;
                     }
@@ -466,7 +466,7 @@ namespace DllMstrSysMan
                     Video mobileVideo = GetUnitFromObjlist(oldCam.m_nMobileVideoSourceUID) as Video;
                     if (mobileVideo != null)
                     {
-                        Unit findVideo = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(mobileVideo, mobileVideo.m_byteOID));
+                        Unit findVideo = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.VIDEO, GetUnitIndex(mobileVideo, mobileVideo.m_byteOID));
                         if (findVideo != null)
                             newCam.m_nMobileVideoSourceUID = findVideo.m_nUID;
                     }
@@ -478,7 +478,7 @@ namespace DllMstrSysMan
                         AlarmIn linkedAlarmIn = GetUnitFromObjlist(linkedAlarmInUID) as AlarmIn;
                         if (linkedAlarmIn != null)
                         {
-                            Unit findAlarmIn = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.ALARM_IN, GetUnitIndex(linkedAlarmIn, linkedAlarmIn.m_byteOID));
+                            Unit findAlarmIn = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.ALARM_IN, GetUnitIndex(linkedAlarmIn, linkedAlarmIn.m_byteOID));
                             if (findAlarmIn != null)
                                 newCam.m_lstLinkedAlarmInUID.Add(findAlarmIn.m_nUID);
                         }
@@ -562,7 +562,7 @@ namespace DllMstrSysMan
                         {
                             // Schedule entries that pointed at the old camera are rewritten in
                             // place. Entries with no new match keep the old UID.
-                            Unit linkedCam = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(oldUnitData, ((Camera)oldUnitData).m_byteOID));
+                            Unit linkedCam = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(oldUnitData, ((Camera)oldUnitData).m_byteOID));
                             if (linkedCam != null)
                                 schedule.m_lstCameraUID[j] = linkedCam.m_nUID;
                         }
@@ -606,7 +606,7 @@ namespace DllMstrSysMan
                 }
                 else if (oldUnitData.m_nType == UNIT_TYPE.CAMERA)
                 {
-                    Unit newCamera = GetUnitFromeDeviceFamiliy(aNewDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(oldUnitData, ((Camera)oldUnitData).m_byteOID));
+                    Unit newCamera = GetUnitFromDeviceFamily(aNewDeviceFamily, UNIT_TYPE.CAMERA, GetUnitIndex(oldUnitData, ((Camera)oldUnitData).m_byteOID));
                     RequestObj reqObjRemoting = new RequestObj();
                     reqObjRemoting.m_nSeqID = m_MstrSysManager.GetNextSeqID();
                     reqObjRemoting.m_nCommand = REQ_TYPE.EVENT_RESPONSE;
