@@ -7,7 +7,6 @@ using CommonLib.Control;
 using CommonLib.Units;
 using CommonUtil;
 
-using WebCam = CommonLib.Units.Camera;
 
 namespace DllMstrSysMan
 {
@@ -20,17 +19,17 @@ namespace DllMstrSysMan
                         
             for (int i = 0; i < reqObj.m_lstData.Count; i++ )
             {
-                WebCam new_cam = reqObj.m_lstData[i] as WebCam;
+                Camera new_cam = reqObj.m_lstData[i] as Camera;
                 if (new_cam == null)
                     continue;
 
-                WebCam old_cam = GetUnitFromObjlist(new_cam.m_nUID) as WebCam;
+                Camera old_cam = GetUnitFromObjlist(new_cam.m_nUID) as Camera;
                 if (old_cam == null)
                     continue;
 
                 // All edits go to a copy, so the cached object is left as it was if the database
                 // write fails. The cache is replaced only after the database write succeeds.
-                WebCam update_cam = old_cam.Copy();
+                Camera update_cam = old_cam.Copy();
 
                 // Every camera that was found is recorded here. If nothing changes, the reply
                 // carries back the current state of the requested cameras.
@@ -97,7 +96,7 @@ namespace DllMstrSysMan
             return RET_TYPE.RET_SUCCESS;
         }
 
-        private bool IsChangedCameraEvent(WebCam reqCam, WebCam cam)
+        private bool IsChangedCameraEvent(Camera reqCam, Camera cam)
         {
             if (reqCam.m_nEventDuration != cam.m_nEventDuration)
                 return true;
@@ -135,7 +134,7 @@ namespace DllMstrSysMan
             lock (lockRecord)
             {
                 List<BaseObj> lstReturn = new List<BaseObj>();
-                List<WebCam> lstReturn_ChangedScheCamera = new List<WebCam>();       // 스케쥴UID, 레코드 디스크가 함께 변경되야 하는 카메라 리스트
+                List<Camera> lstReturn_ChangedScheCamera = new List<Camera>();       // 스케쥴UID, 레코드 디스크가 함께 변경되야 하는 카메라 리스트
                 List<BaseObj> lstNotChanged = new List<BaseObj>();
                 // One counter per drive letter, 26 in all, filled before and after the change so
                 // the two snapshots can be compared at the end.
@@ -167,17 +166,17 @@ namespace DllMstrSysMan
                 // check & update RecDisk
                 for (int i = 0; i < reqObj.m_lstData.Count; i++)
                 {
-                    WebCam new_cam = reqObj.m_lstData[i] as WebCam;
+                    Camera new_cam = reqObj.m_lstData[i] as Camera;
                     if (new_cam == null)
                         continue;
 
                     RecordInfo newInfo = new_cam.m_Record;
 
-                    WebCam old_cam = GetUnitFromObjlist(new_cam.m_nUID) as WebCam;
+                    Camera old_cam = GetUnitFromObjlist(new_cam.m_nUID) as Camera;
                     if (old_cam == null)
                         continue;
 
-                    WebCam update_cam = old_cam.Copy();
+                    Camera update_cam = old_cam.Copy();
 
                     RecordInfo updateInfo = update_cam.m_Record;
 
@@ -347,7 +346,7 @@ namespace DllMstrSysMan
             bool bIsActivate = false;
             for (int i = 0; i < lstUnit.Count; i++)
             {
-                WebCam cam = lstUnit[i] as WebCam;
+                Camera cam = lstUnit[i] as Camera;
                 if (cam == null)
                     continue;
 
@@ -421,7 +420,7 @@ namespace DllMstrSysMan
             if (lstDeactivatedCam.Count > 0)
             {
                 List<BaseObj> lstNeedToSend = new List<BaseObj>();
-                foreach (WebCam camera in lstDeactivatedCam)
+                foreach (Camera camera in lstDeactivatedCam)
                 {
                     Device pDev = GetParentPFromObjlist(camera.m_nUID) as Device;
                     // The deactivation event goes only to cameras whose parent device still has
@@ -504,13 +503,13 @@ namespace DllMstrSysMan
         {
             StorageServer localStorage = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
             
-            List<WebCam> lstCamera = new List<WebCam>();
+            List<Camera> lstCamera = new List<Camera>();
             foreach (Unit unit in reqObj.m_lstData)
             {
                 // Matches the exact camera type only, so derived types are skipped.
-                if (unit.GetType() == typeof(WebCam))
+                if (unit.GetType() == typeof(Camera))
                 {
-                    lstCamera.Add(unit as WebCam);
+                    lstCamera.Add(unit as Camera);
                 }
             }
 
@@ -520,7 +519,7 @@ namespace DllMstrSysMan
             reqObj.m_nSubCommand = SUB_REQ_TYPE.GET_NETWORK_STORAGE;
             reqObj.m_lstData.Clear();
 
-            foreach (WebCam cam in lstCamera)
+            foreach (Camera cam in lstCamera)
             {
                 Device dev = GetParentPFromObjlist(cam.m_nUID) as Device;
                 if (dev == null)
@@ -629,7 +628,7 @@ namespace DllMstrSysMan
 
             for (int i = 0; i < lstCamera.Count; i++)
             {
-                WebCam cam = lstCamera[i] as WebCam;
+                Camera cam = lstCamera[i] as Camera;
                 if (cam == null || cam.m_bActivated != (byte)ACTIVATE_STATUS.ACTIVATED)
                     continue;
 
@@ -772,13 +771,13 @@ namespace DllMstrSysMan
         {
             Unit unit = (Unit)eventObj.m_lstData[0];
 
-            WebCam new_cam = unit as WebCam;
+            Camera new_cam = unit as Camera;
             if (new_cam == null)
                 return RET_TYPE.RET_FAILURE;
 
             // The cached camera is found by OID rather than UID. The connection bit decides
             // whether the update is treated as connected or disconnected.
-            WebCam cam = GetCameraFromObjlist(new_cam.m_byteOID);
+            Camera cam = GetCameraFromObjlist(new_cam.m_byteOID);
             if (cam != null)
             {
                 if ((new_cam.m_nStatus & (int)STATUS.CONNECTION) != (int)STATUS.CONNECTION)
