@@ -740,10 +740,10 @@ namespace DllMstrSysMan
 				return RET_TYPE.RT_ERROR;
 			}
 
-			return DisconnetDevice(device, SUB_REQ_TYPE.DEFAULT_SUB_REQ);
+			return DisconnectDevice(device, SUB_REQ_TYPE.DEFAULT_SUB_REQ);
 		}
 
-		private RET_TYPE DisconnetDevice(Device device, SUB_REQ_TYPE subReq)
+		private RET_TYPE DisconnectDevice(Device device, SUB_REQ_TYPE subReq)
 		{
 			//Disconnection 포트를 통해서 SM-> SM으로 넘긴다.
 			RequestObj req = new RequestObj();

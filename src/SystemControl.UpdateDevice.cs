@@ -348,7 +348,7 @@ namespace DllMstrSysMan
                     }
                     else if (RES_CODE.DEVICE_TYPE_NOT_SUPPORTED == resCodeCheckModel)
                     {
-                        DisconnetDevice(deviceOrgCopy, SUB_REQ_TYPE.DEVICE_UPDATE);
+                        DisconnectDevice(deviceOrgCopy, SUB_REQ_TYPE.DEVICE_UPDATE);
                         // Waits at most 10 seconds (10 * 1000 ms) for the disconnect to finish,
                         // then re-registers either way. The reset re-arms the event so the next
                         // disconnect waits again.

@@ -89,7 +89,7 @@ namespace DllMstrSysMan
                         OutputDebugString(5, null, string.Format("!!!! <CD-2> Disconnect new Device UID[{0}] Name[{1}] reqSeqID[{2}] !!!!", ((Device)reqObj.m_lstData[0]).m_nUID, ((Device)reqObj.m_lstData[0]).m_strName, reqObj.m_nSeqID), null);
                         // The new device is disconnected before its children are rebuilt from the
                         // old family.
-                        DisconnetDevice(reqObj.m_lstData[0] as Device, SUB_REQ_TYPE.DELETE_DEVICE_TRUE);
+                        DisconnectDevice(reqObj.m_lstData[0] as Device, SUB_REQ_TYPE.DELETE_DEVICE_TRUE);
 
                         UpdateNewDeviceList(reqObj, aOldDeviceFamily);
 
