@@ -71,11 +71,11 @@ namespace DllMstrSysMan
         {
             // This listens on every local address on the client-to-master discovery port.
             IPEndPoint iep = new IPEndPoint(IPAddress.Any, AUTOSCAN.CLIENT_TO_MASTER);
-            EndPoint epRemote = (EndPoint)iep;
+            EndPoint epRemote = iep;
 
             try
             {
-                m_RecvSock.Bind((EndPoint)iep);
+                m_RecvSock.Bind(iep);
                 byte[] byteData = new byte[DATA_PACKET_SIZE];
                 // Only one receive is pending at a time; ReceiveDataPacket posts the next one.
                 m_RecvSock.BeginReceiveFrom(byteData, 0, DATA_PACKET_SIZE, SocketFlags.None, ref epRemote, new AsyncCallback(ReceiveDataPacket), byteData);
@@ -209,7 +209,7 @@ namespace DllMstrSysMan
 
                                     if (clientNetID == nicNetID)
                                     {
-                                        string strchkMAC = CovertToMACAddressFormat(card.GetPhysicalAddress().ToString());
+                                        string strchkMAC = ConvertToMACAddressFormat(card.GetPhysicalAddress().ToString());
 
                                         // When the adapter's MAC is not in the stored list, the
                                         // last stored MAC is sent instead; the first pass uses the
@@ -251,7 +251,7 @@ namespace DllMstrSysMan
 
                                         if (clientNetID == nicNetID)
                                         {
-                                            string strchkMAC = CovertToMACAddressFormat(card.GetPhysicalAddress().ToString());
+                                            string strchkMAC = ConvertToMACAddressFormat(card.GetPhysicalAddress().ToString());
 
                                             if (lstMacAddress == null || lstMacAddress.Count == 0 || lstMacAddress.Contains(strchkMAC))
                                             {
@@ -335,7 +335,7 @@ namespace DllMstrSysMan
                     // fills it exactly.
                     byte[] txData = new byte[Marshal.SizeOf(res)];
                     ConvertResponse2RawData(res, ref txData);
-                    m_SendSock.SendTo(txData, (EndPoint)iepSend);
+                    m_SendSock.SendTo(txData, iepSend);
                     NVRUtil.OutputDebugString(3, this, string.Format("[AutoSearchServer.OnResponseOfScan] model[{0}] name[{1}] mac[{2}] ip[{3}] port[{4}] http_port[{5}]", strModelName, st.m_strName, strMacAddr, strIPAddr, _ms.m_NetworkInfo.m_nMasterControlPort, st.m_NetworkInfo.m_nHTTPPort));
                 }
 
@@ -369,7 +369,7 @@ namespace DllMstrSysMan
                     {
                         foreach (UnicastIPAddressInformation uipInfo in card.GetIPProperties().UnicastAddresses)
                         {
-                            string strchkMAC = CovertToMACAddressFormat(card.GetPhysicalAddress().ToString());
+                            string strchkMAC = ConvertToMACAddressFormat(card.GetPhysicalAddress().ToString());
                            
                             if (lstMacAddress == null || lstMacAddress.Count == 0 || lstMacAddress.Contains(strchkMAC))
                             {
@@ -407,15 +407,15 @@ namespace DllMstrSysMan
         /// <returns></returns>
         private string GetNetIDToSecondDot(string ip)
         {
+            int nFirstDot = 0;
             int nSecondDot = 0;
-            int nThirdDot = 0;
 
-            nSecondDot = ip.IndexOf(".");
-            nThirdDot = ip.IndexOf(".", nSecondDot + 1, ip.Length - (nSecondDot + 1));
+            nFirstDot = ip.IndexOf(".");
+            nSecondDot = ip.IndexOf(".", nFirstDot + 1, ip.Length - (nFirstDot + 1));
 
-            if (nThirdDot > 0)
+            if (nSecondDot > 0)
             {
-                return ip.Substring(0, nThirdDot);
+                return ip.Substring(0, nSecondDot);
             }
 
             return "";
@@ -428,17 +428,17 @@ namespace DllMstrSysMan
         /// <returns></returns>
         private string GetNetIDToThirdDot(string ip)
         {
+            int nFirstDot = 0;
             int nSecondDot = 0;
             int nThirdDot = 0;
-            int nFourthDot = 0;
 
-            nSecondDot = ip.IndexOf(".");
+            nFirstDot = ip.IndexOf(".");
+            nSecondDot = ip.IndexOf(".", nFirstDot + 1, ip.Length - (nFirstDot + 1));
             nThirdDot = ip.IndexOf(".", nSecondDot + 1, ip.Length - (nSecondDot + 1));
-            nFourthDot = ip.IndexOf(".", nThirdDot + 1, ip.Length - (nThirdDot + 1));
 
-            if (nFourthDot > 0)
+            if (nThirdDot > 0)
             {
-                return ip.Substring(0, nFourthDot);
+                return ip.Substring(0, nThirdDot);
             }
 
             return "";
@@ -463,7 +463,7 @@ namespace DllMstrSysMan
                         // unreadable file gives an empty list, which makes callers use the adapter's own MAC.
                         if (_arrInfos.Length > 2)
                         {
-                            lstMac.Add(CovertToMACAddressFormat(_arrInfos[0]));
+                            lstMac.Add(ConvertToMACAddressFormat(_arrInfos[0]));
                         }
                     }
                 }
@@ -549,7 +549,7 @@ namespace DllMstrSysMan
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        private string CovertToMACAddressFormat(string source)
+        private string ConvertToMACAddressFormat(string source)
         {
             if (source == null || source.Length < 1)
                 return "";

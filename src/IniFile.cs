@@ -51,26 +51,25 @@ namespace DllMstrSysMan
            // "fail" is returned as the value when the key or section is missing, and values longer
            // than 254 characters are cut short.
            GetPrivateProfileString(Section, Key, "fail", temp, 255, path);
-           String outpast = "";
-           outpast = temp.ToString();
-           if (outpast.Length > 1)
+           String strValue = temp.ToString();
+           if (strValue.Length > 1)
            {
                // Only a quote followed by a space is removed, the mirror of IniWriteValue; a quote
                // with no space next to it is kept.
-               if (outpast.Substring(0, 2) == "' ")
+               if (strValue.Substring(0, 2) == "' ")
                {
-                   outpast = outpast.Substring(1, outpast.Length - 1);
+                   strValue = strValue.Substring(1, strValue.Length - 1);
                }
            }
-           if (outpast.Length > 1)
+           if (strValue.Length > 1)
            {
-               if (outpast.Substring(outpast.Length - 2, 2) == " '")
+               if (strValue.Substring(strValue.Length - 2, 2) == " '")
                {
-                   outpast = outpast.Substring(0, outpast.Length - 1);
+                   strValue = strValue.Substring(0, strValue.Length - 1);
                }
            }
 
-           return outpast;
+           return strValue;
        }
 
   }

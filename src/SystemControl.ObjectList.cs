@@ -306,8 +306,8 @@ namespace DllMstrSysMan
                     {
                         String unitOID = "";
                         String checkOID = "";
-                        var nUnit = unit as Device;
-                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, nUnit.m_byteOID);
+                        var device = unit as Device;
+                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, device.m_byteOID);
 
                         NVRUtil.ConvertbyteOIDTostrOID(ref checkOID, byteOID);
 
@@ -331,8 +331,8 @@ namespace DllMstrSysMan
                     {
                         String unitOID = "";
                         String checkOID = "";
-                        var nUnit = unit as Camera;
-                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, nUnit.m_byteOID);
+                        var camera = unit as Camera;
+                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, camera.m_byteOID);
 
                         NVRUtil.ConvertbyteOIDTostrOID(ref checkOID, byteOID);
 
@@ -356,8 +356,8 @@ namespace DllMstrSysMan
                     {
                         String unitOID = "";
                         String checkOID = "";
-                        var nUnit = unit as CommonLib.Units.AlarmIn;
-                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, nUnit.m_byteOID);
+                        var alarmIn = unit as CommonLib.Units.AlarmIn;
+                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, alarmIn.m_byteOID);
 
                         NVRUtil.ConvertbyteOIDTostrOID(ref checkOID, byteOID);
 
@@ -381,8 +381,8 @@ namespace DllMstrSysMan
                     {
                         String unitOID = "";
                         String checkOID = "";
-                        var nUnit = unit as CommonLib.Units.AlarmOut;
-                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, nUnit.m_byteOID);
+                        var alarmOut = unit as CommonLib.Units.AlarmOut;
+                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, alarmOut.m_byteOID);
 
                         NVRUtil.ConvertbyteOIDTostrOID(ref checkOID, byteOID);
 
@@ -406,8 +406,8 @@ namespace DllMstrSysMan
                     {
                         String unitOID = "";
                         String checkOID = "";
-                        var nUnit = unit as CommonLib.Units.Video;
-                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, nUnit.m_byteOID);
+                        var video = unit as CommonLib.Units.Video;
+                        NVRUtil.ConvertbyteOIDTostrOID(ref unitOID, video.m_byteOID);
 
                         NVRUtil.ConvertbyteOIDTostrOID(ref checkOID, byteOID);
 
@@ -529,8 +529,8 @@ namespace DllMstrSysMan
                 IEnumerable<Unit> childList = from Unit obj in m_aObjectlist where obj.m_nUID == unit.m_nUID select obj;
                 foreach (Unit node in childList)
                 {
-                    int count = m_aObjectlist.IndexOf(node);
-                    m_aObjectlist.RemoveAt(count);
+                    int idx = m_aObjectlist.IndexOf(node);
+                    m_aObjectlist.RemoveAt(idx);
                     return RET_TYPE.OK;
                 }
             }
