@@ -30,9 +30,7 @@ namespace DllMstrSysMan
 			compressLib.SetEncryptionKey(s_EncryptionKey);
 			try
 			{
-				string temp = MSInfoManager.Path;
-				string path = "";
-				path = temp + @"config\export\";
+				string path = MSInfoManager.Path + @"config\export\";
 				// The staging name is fixed, so a leftover from an earlier run is removed first.
 				if (File.Exists(path + @"\~temp_export.cab"))
 				{
@@ -63,9 +61,7 @@ namespace DllMstrSysMan
 			extractLib.SetDecryptionKey(s_EncryptionKey);
 			try
 			{
-				string temp = MSInfoManager.Path;
-				string path = "";
-				path = temp + @"config\import\";
+				string path = MSInfoManager.Path + @"config\import\";
 				if (File.Exists(path + @"\~temp_import.cab"))
 				{
 					File.Delete(path + @"\~temp_import.cab");

@@ -142,9 +142,8 @@ namespace DllMstrSysMan
         /// <returns></returns>
         public int InitializeDB()
         {
-            REQ_TYPE nCommand = REQ_TYPE.REQ_INITIALIZE;
             RequestObj reqObj = new RequestObj();
-            reqObj.m_nCommand = nCommand;
+            reqObj.m_nCommand = REQ_TYPE.REQ_INITIALIZE;
             // The reset reads which parts to initialize from the data (SystemInitEx): all of them.
             reqObj.m_lstData.Add(new SystemInitialize { m_InitType = SYSTEM_INIT_TYPE.E_INIT_HARDWARE | SYSTEM_INIT_TYPE.E_INIT_NETWORK | SYSTEM_INIT_TYPE.E_INIT_RECORDING | SYSTEM_INIT_TYPE.E_INIT_SYSTEM });
             this.Request(reqObj);
@@ -153,16 +152,15 @@ namespace DllMstrSysMan
 
         public int TestDB()
         {
-            REQ_TYPE nCommand = REQ_TYPE.REQ_RECOVERY_EXPORTED_SETUP;
             RequestObj reqObj = new RequestObj();
-            ConfgImport cfgInport = new ConfgImport();
-            cfgInport.m_strFileName = "nvr_export_cfg.cab";
-            cfgInport.m_CfgImportType = CFG_IMPORT_TYPE.CFG_IMPORT_NONE;
+            ConfgImport cfgImport = new ConfgImport();
+            cfgImport.m_strFileName = "nvr_export_cfg.cab";
+            cfgImport.m_CfgImportType = CFG_IMPORT_TYPE.CFG_IMPORT_NONE;
             // The import type starts from NONE and then only the license flag is ORed in.
-            cfgInport.m_CfgImportType = cfgInport.m_CfgImportType | CFG_IMPORT_TYPE.IMPORT_CFG_LICENSE;
-            reqObj.m_lstData.Add(cfgInport);
+            cfgImport.m_CfgImportType = cfgImport.m_CfgImportType | CFG_IMPORT_TYPE.IMPORT_CFG_LICENSE;
+            reqObj.m_lstData.Add(cfgImport);
 
-            reqObj.m_nCommand = nCommand;
+            reqObj.m_nCommand = REQ_TYPE.REQ_RECOVERY_EXPORTED_SETUP;
             this.Request(reqObj);
             return 0;
         }

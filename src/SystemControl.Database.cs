@@ -278,7 +278,7 @@ namespace DllMstrSysMan
                     // is overwritten with the default type and name rather than deleted.
                     switch( unit.m_nUID )
                     {
-                        case 2:
+                        case DEF_NETWORK.ROOT_SCHEDULE_UID:
                             if( unit.m_nType != UNIT_TYPE.SCHEDULE_GROUP )
                             {
                                 NVRUtil.OutputDebugString( 1, this, string.Format( "#### CheckInvalidUnitFromDB - Invalid Unit (Invalid Type by Default Unit) - Name[{0}] UID[{1}] Type[{2}] ParentPID[{3}]", unit.m_strName, unit.m_nUID, unit.m_nType, unit.m_nParentPID ) );
@@ -305,7 +305,7 @@ namespace DllMstrSysMan
                                 lstUpdateUnit.Add( unit );
                             }
                             break;
-                        case 4:
+                        case DEF_NETWORK.DEFAULT_ADMIN_GROUP_UID:
                             if( unit.m_nType != UNIT_TYPE.ADMINISTRATOR_GROUP )
                             {
                                 NVRUtil.OutputDebugString( 1, this, string.Format( "#### CheckInvalidUnitFromDB - Invalid Unit (Invalid Type by Default Unit) - Name[{0}] UID[{1}] Type[{2}] ParentPID[{3}]", unit.m_strName, unit.m_nUID, unit.m_nType, unit.m_nParentPID ) );
@@ -315,7 +315,7 @@ namespace DllMstrSysMan
                                 lstUpdateUnit.Add( unit );
                             }
                             break;
-                        case 5:
+                        case DEF_NETWORK.DEFAULT_ADMIN_UID:
                             if( unit.m_nType != UNIT_TYPE.USER_UNIT )
                             {
                                 NVRUtil.OutputDebugString( 1, this, string.Format( "#### CheckInvalidUnitFromDB - Invalid Unit (Invalid Type by Default Unit) - Name[{0}] UID[{1}] Type[{2}] ParentPID[{3}]", unit.m_strName, unit.m_nUID, unit.m_nType, unit.m_nParentPID ) );
@@ -337,7 +337,7 @@ namespace DllMstrSysMan
                                 lstUpdateUnit.Add( unit );
                             }
                             break;
-                        case 9:
+                        case DEF_NETWORK.LOCAL_STORAGE_UID:
                             if( unit.m_nType != UNIT_TYPE.STORAGE_UNIT )
                             {
                                 NVRUtil.OutputDebugString( 1, this, string.Format( "#### CheckInvalidUnitFromDB - Invalid Unit (Invalid Type by Default Unit) - Name[{0}] UID[{1}] Type[{2}] ParentPID[{3}]", unit.m_strName, unit.m_nUID, unit.m_nType, unit.m_nParentPID ) );
