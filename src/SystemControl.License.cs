@@ -391,8 +391,8 @@ namespace DllMstrSysMan
                 if (nLicenseChannel == (int)LICENSE_TYPE.ZERO_OPEN)
                 {
                     // When the licensed channel equals the ZERO_OPEN value, the limit passed on is
-                    // the negated number. Line 388 still stores the unnegated license.m_nChannel
-                    // as the maximum device count.
+                    // the negated number. The m_nMaxDeviceCount assignment below still stores the
+                    // unnegated license.m_nChannel as the maximum device count.
                     nLicenseChannel *= -1;
                 }
 
