@@ -287,10 +287,10 @@ namespace DllMstrSysMan
 
                     StorageServer storageReq = storageRes.Copy();
 
-                    request_storage.m_nStorageUID = (uint)storageReq.m_nUID;
+                    request_storage.m_nStorageUID = storageReq.m_nUID;
 
                     request_storage.m_lstData.Clear();
-                    request_storage.m_lstData.Add((BaseObj)storageReq);
+                    request_storage.m_lstData.Add(storageReq);
 
                     if (RequestToRemoting(request_storage) != RET_TYPE.RET_SUCCESS)
                     {
@@ -520,10 +520,10 @@ namespace DllMstrSysMan
 
                 StorageServer storageReq = storageRes.Copy();
 
-                request.m_nStorageUID = (uint)storageReq.m_nUID;
+                request.m_nStorageUID = storageReq.m_nUID;
 
                 request.m_lstData.Clear();
-                request.m_lstData.Add((BaseObj)storageReq);
+                request.m_lstData.Add(storageReq);
 
                 if (RequestToRemoting(request) != RET_TYPE.RET_SUCCESS)
                 {
@@ -643,7 +643,7 @@ namespace DllMstrSysMan
                                 request_drive.m_nParam2 = (int)drive;
                                 // The DiskInfo sent here is the object inside storageRes, so its
                                 // new status is the same one held in storageRes.
-                                request_drive.m_lstData.Add((BaseObj)diskInfo);
+                                request_drive.m_lstData.Add(diskInfo);
 
                                 if (RequestToRemoting(request_drive) != RET_TYPE.RET_SUCCESS)
                                 {

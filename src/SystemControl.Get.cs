@@ -26,7 +26,7 @@ namespace DllMstrSysMan	// main data control & logical engine
         /// </summary>
         private bool IsSCSIDisk( string driveName )
         {
-            bool bFlag = false;
+            bool bIsSCSI = false;
             ManagementClass querySearcher = null;
             ManagementObjectCollection queryCollection = null;
             ManagementClass querySearcher2 = null;
@@ -45,15 +45,15 @@ namespace DllMstrSysMan	// main data control & logical engine
                 {
                     using (ManagementObjectCollection disks = systemDisk.GetInstances())
                     {
-                        foreach (ManagementObject partition in disks)
+                        foreach (ManagementObject diskDrive in disks)
                         {
                             // A disk that reports no InterfaceType makes ToString throw, which
                             // ends the whole search with false.
-                            if (partition != null && (partition["InterfaceType"].ToString() == "SCSI"))
+                            if (diskDrive != null && (diskDrive["InterfaceType"].ToString() == "SCSI"))
                             {
-                                if (!dicSCSIDisk.ContainsKey((string)partition["DeviceId"]))
+                                if (!dicSCSIDisk.ContainsKey((string)diskDrive["DeviceId"]))
                                 {
-                                    dicSCSIDisk.Add((string)partition["DeviceId"], new Dictionary<string, string>());
+                                    dicSCSIDisk.Add((string)diskDrive["DeviceId"], new Dictionary<string, string>());
                                     continue;	//add
                                 }
                             }
@@ -105,7 +105,7 @@ namespace DllMstrSysMan	// main data control & logical engine
                             // Compare name of the first letter
                              if ( driveName.Substring( 0, 1 ).Equals( strName.Substring( 0, 1 ) ) ) //driveName
                              {
-                                 bFlag = true;
+                                 bIsSCSI = true;
                                  break;
                              }
                         }
@@ -142,7 +142,7 @@ namespace DllMstrSysMan	// main data control & logical engine
 			    }
             }
 
-            return bFlag;
+            return bIsSCSI;
         }
 
 			  /// <summary>
@@ -173,7 +173,7 @@ namespace DllMstrSysMan	// main data control & logical engine
                     // drive past the last index is never counted.
                     DRIVE_INDEX rDrvIndex = (DRIVE_INDEX)(1 << i); // ex) i = A:0, B:1, (1 << i) = A:1, B:2
                     // 레코딩에 설정된 disk
-                    if ((cam.m_Record.m_RecDisk & (DRIVE_INDEX)rDrvIndex) != 0)
+                    if ((cam.m_Record.m_RecDisk & rDrvIndex) != 0)
                     {
                         // 1. 설정된 disk 속성 : 1 채널
                         if (cam.m_bAutoRecoveryBackupOn == 1)
@@ -284,22 +284,22 @@ namespace DllMstrSysMan	// main data control & logical engine
                     // task is removed per call.
                     if (DeletingArchivingTask != null)
                         break;
-                    ArchivingTask temp2 = temp as ArchivingTask;
-                    if (temp2 != null)
-                        DeletingArchivingTask = temp2;
-                    foreach (ArchivingTask temp3 in reqAS.m_ArchivingTaskList)
+                    ArchivingTask dbTask = temp as ArchivingTask;
+                    if (dbTask != null)
+                        DeletingArchivingTask = dbTask;
+                    foreach (ArchivingTask reqTask in reqAS.m_ArchivingTaskList)
                     {
-                        if (temp2.m_nUID == temp3.m_nUID)
+                        if (dbTask.m_nUID == reqTask.m_nUID)
                             DeletingArchivingTask = null;
                     }
                 }
                 // Tasks ranked after the deleted one move up by one so the priorities stay
                 // contiguous. For example, deleting priority 2 out of 1..4 turns 3 and 4 into 2
                 // and 3.
-                foreach (ArchivingTask temp3 in reqAS.m_ArchivingTaskList)
+                foreach (ArchivingTask reqTask in reqAS.m_ArchivingTaskList)
                 {
-                    if (DeletingArchivingTask.m_Priority < temp3.m_Priority)
-                        temp3.m_Priority--;
+                    if (DeletingArchivingTask.m_Priority < reqTask.m_Priority)
+                        reqTask.m_Priority--;
                 }
            
                 Unit objToWork = DeletingArchivingTask;
@@ -484,7 +484,7 @@ namespace DllMstrSysMan	// main data control & logical engine
                     break;
                 case SUB_REQ_TYPE.GET_CLIENT_INFO:
                     reqObj.m_bSyncResponse = true;
-                    ret = GetClienInfo(reqObj);
+                    ret = GetClientInfo(reqObj);
                     break;
                 case SUB_REQ_TYPE.GET_SSL:
                     reqObj.m_bSyncResponse = true;
@@ -556,11 +556,10 @@ namespace DllMstrSysMan	// main data control & logical engine
         /// </summary>
         private RET_TYPE GetAdminUserInfo(RequestObj reqObj)
         {
-        	uint adminID = DEF_NETWORK.DEFAULT_ADMIN_UID;
         	User adminUser = null;
-        	adminUser = GetUnitFromObjlist(adminID) as User;
+        	adminUser = GetUnitFromObjlist(DEF_NETWORK.DEFAULT_ADMIN_UID) as User;
 
-            User adminUser2 = null;
+            User defaultUser = null;
             List<Unit> userList = new List<Unit>();
             GetUnitListFromObjlist(ref userList, UNIT_TYPE.USER);
             foreach (Unit u in userList)
@@ -568,12 +567,12 @@ namespace DllMstrSysMan	// main data control & logical engine
                 User user = u as User;
                 if (user != null && user.m_nFuncPermission == User.GetDefaultPermission())
                 {
-                    adminUser2 = user;
+                    defaultUser = user;
                     break;
                 }
             }
 
-            if( adminUser == null || adminUser2 == null )
+            if( adminUser == null || defaultUser == null )
             {
                 reqObj.m_nResCode = RES_CODE.ERR_UNKNOWN_OBJECT;
                 return RET_TYPE.ERR_UNKNOWN;
@@ -581,7 +580,7 @@ namespace DllMstrSysMan	// main data control & logical engine
 				
 			reqObj.m_lstData.Clear();
             reqObj.m_lstData.Add(adminUser);
-            reqObj.m_lstData.Add(adminUser2);
+            reqObj.m_lstData.Add(defaultUser);
             return RET_TYPE.OK;
         }
 
@@ -599,7 +598,7 @@ namespace DllMstrSysMan	// main data control & logical engine
             return RET_TYPE.OK;
         }
 		
-        private RET_TYPE GetClienInfo(RequestObj reqObj)
+        private RET_TYPE GetClientInfo(RequestObj reqObj)
         {
             MasterServer object_to_get = GetMasterServerFromObjlist();
             if (object_to_get != null)
@@ -655,10 +654,9 @@ namespace DllMstrSysMan	// main data control & logical engine
         private RET_TYPE OnGetDiskInfo(RequestObj resObj)
         {
             StorageServer dbStgServer = null;
-            uint storageID = DEF_NETWORK.LOCAL_STORAGE_UID;
             lock (lockStorageServer)
             {
-                StorageServer typStgServer = GetUnitFromObjlist(storageID) as StorageServer;
+                StorageServer typStgServer = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
                 StorageServer reqStgServer = resObj.m_lstData[0] as StorageServer;
                 if (typStgServer == null || reqStgServer == null)
                 {
@@ -739,8 +737,7 @@ namespace DllMstrSysMan	// main data control & logical engine
 
                     DiskInfo dblistitem = new DiskInfo();
                     dblistitem.m_nDriveType = DRIVE_TYPE.FIXED;
-                    string driveName = ConvertDriveIndexToDiskNameEx(resObj.m_nParam2);
-                    dblistitem.m_strName = string.Format("{0}:", driveName);
+                    dblistitem.m_strName = string.Format("{0}:", ConvertDriveIndexToDiskNameEx(resObj.m_nParam2));
                     dbStgServer.m_lstDiskInfo.Add(dblistitem);
 
                     dbStgServer.m_nEventType = EVENT_TYPE.DISK_LIST_CHANGED;

@@ -460,8 +460,7 @@ namespace DllMstrSysMan
         {
             // If HA_HOME_PATH is unset, the path becomes just "\REGISTERED", relative to the
             // current drive root.
-            string strHAHomePath = Environment.GetEnvironmentVariable("HA_HOME_PATH");
-            string strRegisteredFile = strHAHomePath + "\\REGISTERED";
+            string strRegisteredFile = Environment.GetEnvironmentVariable("HA_HOME_PATH") + "\\REGISTERED";
             if (File.Exists(strRegisteredFile))
             {
                 OutputDebugString(3, "InitService", String.Format("HA is REGISTERED EXIST!!!"));
@@ -570,7 +569,7 @@ namespace DllMstrSysMan
             RequestDBObj reqDB = new RequestDBObj();
             // Reads storage servers in QRY_EXCEPTSTORAGE mode. The unit type on the query object
             // selects which table is targeted.
-            reqDB.m_nQryMode = (QUERY_MODE)(QUERY_MODE.QRY_READ | QUERY_MODE.QRY_EXCEPTSTORAGE);
+            reqDB.m_nQryMode = QUERY_MODE.QRY_READ | QUERY_MODE.QRY_EXCEPTSTORAGE;
             reqDB.m_qryObj = new Unit();
             reqDB.m_qryObj.m_nType = UNIT_TYPE.UNIT_STORAGESERVER;
             
@@ -674,12 +673,12 @@ namespace DllMstrSysMan
                                 // types is reset to 0 at start-up, so stale runtime states from
                                 // the last run do not persist. Cameras also have their record-fail
                                 // status cleared.
-                                if (unit.m_nStatus != -1 && unit.m_nStatus != 4096 && unit.m_nStatus != 0)
+                                if (unit.m_nStatus != (int)UNIT_STATUS.UNDEFIND && unit.m_nStatus != (int)UNIT_STATUS.DEVICE_DISABLE && unit.m_nStatus != (int)UNIT_STATUS.STATUS_NORMAL)
                                 {
-                                    unit.SetUnitStatus(0);
+                                    unit.SetUnitStatus((int)UNIT_STATUS.STATUS_NORMAL);
                                     if (unit.m_nType == UNIT_TYPE.UNIT_CAMERA)
                                     {
-                                        ((Camera)unit).SetRecordFailStatus(0);
+                                        ((Camera)unit).SetRecordFailStatus(RECORD_SUB_FAIL.NONE);
                                     }
                                 }
                             }

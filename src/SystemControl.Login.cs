@@ -92,11 +92,11 @@ namespace DllMstrSysMan {
                 return RET_TYPE.APP_FAIL;
             }
 
-            if (client.m_strName.Equals((admin as Unit).m_strName)) {
+            if (client.m_strName.Equals(admin.m_strName)) {
                 bDirectLogin = true;
                 target = admin.Copy();
             }
-            else if (client.m_strName.Equals((user as Unit).m_strName)) {
+            else if (client.m_strName.Equals(user.m_strName)) {
                 bDirectLogin = false;
                 target = user.Copy();
             }
@@ -256,11 +256,9 @@ namespace DllMstrSysMan {
             try {
                 object o = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Client"
                     , "Install", "No Value");
-                string key;
 
                 if (o != null) {
-                    key = o.ToString();
-                    Build = key;
+                    Build = o.ToString();
                 }
             }
             catch(Exception ex) {
@@ -689,8 +687,7 @@ namespace DllMstrSysMan {
         #region ListenCheck
         RET_TYPE StartListenCheckTimer()
         {
-            TimerCallback timeCB = new TimerCallback(ListenCheckTC);
-            m_listenCheckTimer = new Timer(timeCB, 0, 10 * 1000, 60 * 1000);
+            m_listenCheckTimer = new Timer(new TimerCallback(ListenCheckTC), 0, 10 * 1000, 60 * 1000);
 
             return RET_TYPE.APP_SUCCESS;
         }

@@ -18,7 +18,7 @@ namespace DllMstrSysMan
 {
     internal partial class SystemControl
     {
-        private RET_TYPE OnEventRaidStatusInfo(EventObj EventObj)
+        private RET_TYPE OnEventRaidStatusInfo(EventObj evtObj)
         {
             StorageServer storageServer = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
             if (storageServer == null)
@@ -36,7 +36,7 @@ namespace DllMstrSysMan
                 storageCopy.m_lstRaidDriveGroupInfo.Clear();
             }
 
-            foreach (BaseObj baseObj in EventObj.m_lstData)
+            foreach (BaseObj baseObj in evtObj.m_lstData)
             {
                 RaidDriveGroupInfo raidInfo = (RaidDriveGroupInfo)baseObj;
                 storageCopy.m_lstRaidDriveGroupInfo.Add(raidInfo);
@@ -54,16 +54,16 @@ namespace DllMstrSysMan
             Device device = GetUnitFromObjlist(evtObj.m_nUID) as Device;
             if (device != null && (device.IsIPCam2() || device.IsONVIF()))
             {
-                RequestObj retObj = new RequestObj();
-                retObj.m_nSeqID = m_MstrSysManager.GetNextSeqID();
-                retObj.m_nCommand = REQ_TYPE.SET;
-                retObj.m_nSubCommand = SUB_REQ_TYPE.DEVICE_RECONNECT;
-                retObj.m_nStorageUID = device.m_nParentPID;
-                retObj.m_lstData.Add(device);
+                RequestObj reqObj = new RequestObj();
+                reqObj.m_nSeqID = m_MstrSysManager.GetNextSeqID();
+                reqObj.m_nCommand = REQ_TYPE.SET;
+                reqObj.m_nSubCommand = SUB_REQ_TYPE.DEVICE_RECONNECT;
+                reqObj.m_nStorageUID = device.m_nParentPID;
+                reqObj.m_lstData.Add(device);
 
                 OutputDebugString(5, null, string.Format("@@@@@ DEVICE_RECONNECT Codec Changed Event Device[{0}] $$$$$$", device.m_strName));
 
-                ConnectToDevice(retObj);
+                ConnectToDevice(reqObj);
             }
             return RET_TYPE.OK;
         }
@@ -504,7 +504,7 @@ namespace DllMstrSysMan
                                 oEventObj.m_tEvent = logEntry.TimeGenerated;
                                 lstEventObj.Add(oEventObj);
                             }
-                            else if (logEntry.EventID == 2)
+                            else if (logEntry.EventID == (int)EVENT_ID_MEDIA_SERVER.MEDIA_SERVICE_STOP)
                             {
                                 EventObj oEventObj = new EventObj();
                                 oEventObj.m_nCommand = EVENT_TYPE.SERVICE_BOOT_STOP;
@@ -562,16 +562,16 @@ namespace DllMstrSysMan
 
         private bool IsHavePermission(RequestObj reqObj)
         {
-            User adminUserObj = null;
+            User loginUser = null;
             bool isAdmin = false;
             if (m_dicLoginlist.ContainsKey((uint)reqObj.m_lSessionID))
             {
-                adminUserObj = (User)m_dicLoginlist[(uint)reqObj.m_lSessionID];
-                if (adminUserObj.m_nFuncPermission == User.GetAdminPermission())
+                loginUser = m_dicLoginlist[(uint)reqObj.m_lSessionID];
+                if (loginUser.m_nFuncPermission == User.GetAdminPermission())
                     isAdmin = true;
             }
 
-            if (adminUserObj == null)
+            if (loginUser == null)
             {
                 return true;
             }
@@ -614,9 +614,8 @@ namespace DllMstrSysMan
             }
 
             //Remove old one
-            var currKeys = m_dicLoginlist.Keys;
             List<uint> removeKeys = new List<uint>();
-            foreach (uint key in currKeys)
+            foreach (uint key in m_dicLoginlist.Keys)
             {
                 removeKeys.Add(key);
             }

@@ -37,9 +37,9 @@ namespace DllMstrSysMan
 
             StorageServer storageServer = new StorageServer();
 
-            ((Server)GetMasterServerFromObjlist()).m_byteOID.CopyTo(((Server)storageServer).m_byteOID, 0);
+            GetMasterServerFromObjlist().m_byteOID.CopyTo(storageServer.m_byteOID, 0);
             MasterServer masterServer = GetMasterServerFromObjlist();
-            ((Server)storageServer).m_lstPeerAddress[0] = ((Server)masterServer).m_lstPeerAddress[0];
+            storageServer.m_lstPeerAddress[0] = masterServer.m_lstPeerAddress[0];
 
             // Registration depends on the default admin existing, because its name and password
             // become the storage login credentials.
@@ -50,27 +50,24 @@ namespace DllMstrSysMan
                 return RET_TYPE.ERROR_PROCESS;
             }
 
-            storageServer.m_strUserID = ((Unit)adminUser).m_strName;
+            storageServer.m_strUserID = adminUser.m_strName;
             storageServer.m_strPassword = adminUser.m_strPassword;
             
             // The language is read from the shared INI section so the storage runs in the same
             // language as the master service.
-            string szLocalLanguage = MSInfoManager.IniReadValue(MSInfoManager.CommonSession, "Language");            
-            ((Server)storageServer).m_SystemCfg.m_nLanguage = (LANGUAGE_TYPE)CommonUtil.Utility.ConvertToLangID(szLocalLanguage);
+            storageServer.m_SystemCfg.m_nLanguage = (LANGUAGE_TYPE)CommonUtil.Utility.ConvertToLangID(MSInfoManager.IniReadValue(MSInfoManager.CommonSession, "Language"));
 
             reqObj.m_lstData.Add(storageServer);
 
             // Zero counts as success here; any other return value counts as failure.
-            if (RegisterStorage(reqObj) == 0)
+            if (RegisterStorage(reqObj) == RET_TYPE.SUCCESS)
             {
-                List<object> TempList = new List<object>();
-                OutputDebugString(3, "RegisterDefaultStorageServer Request SUCCESS!", "reqObj", TempList);
+                OutputDebugString(3, "RegisterDefaultStorageServer Request SUCCESS!", "reqObj", new List<object>());
                 return RET_TYPE.SUCCESS;
             }
             else
             {
-                List<object> TempList = new List<object>();
-                OutputDebugString(1, "RegisterDefaultStorageServer Request Fail!", "reqObj", TempList);
+                OutputDebugString(1, "RegisterDefaultStorageServer Request Fail!", "reqObj", new List<object>());
                 return RET_TYPE.ERROR_PROCESS;
             }
         }
@@ -85,7 +82,7 @@ namespace DllMstrSysMan
             if (storage == null)
                 return;
 
-            foreach (DiskInfo disk in ((Server)storage).m_lstDiskInfo)
+            foreach (DiskInfo disk in storage.m_lstDiskInfo)
             {
                 NVRUtil.OutputDebugString(5, this, string.Format("### MstrSysMan::SetDefaultDiskSetting() Try to Set Disk Allocation  diskName[{0}] free_space[{1}]", disk.m_strName, disk.m_nFreeSpace));
 
@@ -111,8 +108,7 @@ namespace DllMstrSysMan
 
             m_bRequestWaitThread = true;
 
-            ThreadStart start = new ThreadStart(ProcRequestWait);
-            m_RequestWaitThread = new Thread(start);
+            m_RequestWaitThread = new Thread(new ThreadStart(ProcRequestWait));
 
             m_RequestWaitThread.Start();
         }
@@ -201,8 +197,7 @@ namespace DllMstrSysMan
         /// </summary>
         RET_TYPE FinalizeLoginSession()
         {
-            var keys = m_dicLoginlist.Keys;
-            foreach (uint nEntryID in keys)
+            foreach (uint nEntryID in m_dicLoginlist.Keys)
             {
                 User user =  m_dicLoginlist[nEntryID];
 
@@ -211,8 +206,7 @@ namespace DllMstrSysMan
 
             m_dicLoginlist.Clear();
 
-            var toolKeys = m_dicToolLoginlist.Keys;
-            foreach (uint nEntryID in toolKeys)
+            foreach (uint nEntryID in m_dicToolLoginlist.Keys)
             {
                 User user = m_dicToolLoginlist[nEntryID];
 
@@ -432,7 +426,7 @@ namespace DllMstrSysMan
                         if (MakeNetworkDriveName(ref strDriveName) == RET_TYPE.ERROR_PROCESS || networkDisk == null)
                             return RET_TYPE.ERROR_PROCESS;
 
-                        ((DiskInfo)networkDisk).m_strName = strDriveName;
+                        networkDisk.m_strName = strDriveName;
                         reqObj.m_lstData.Clear();
                         reqObj.m_lstData.Add(networkDisk);
 
@@ -521,7 +515,7 @@ namespace DllMstrSysMan
                 case REQ_TYPE.CREATE:
                     // Parameter 53 on a DEVICE create is routed to MAC device handling; the same
                     // value on DELETE is routed to MAC address deletion.
-                    if (reqObj.m_nSubCommand == SUB_REQ_TYPE.DEVICE && reqObj.m_nParam == 53)
+                    if (reqObj.m_nSubCommand == SUB_REQ_TYPE.DEVICE && reqObj.m_nParam == (int)SUB_COMMAND_TYPE.NEW_DEVICE_AND_REGISTER_INFO_CHANGE)
                     {
                         OnCreateNewMacDevice(reqObj);
                         break;
@@ -596,7 +590,7 @@ namespace DllMstrSysMan
                             return RET_TYPE.ERROR_PROCESS;
                         }
 
-                        Device device = GetUnitFromObjlist(((Unit)camera).m_nParentPID) as Device;
+                        Device device = GetUnitFromObjlist(camera.m_nParentPID) as Device;
                         if (device == null)
                         {
                             OutputDebugString(1, "", string.Format("[ERROR] OnUpdateCamera Failed. device. SEQ[{0}]", reqObj.m_nSeqID), null);
@@ -609,7 +603,7 @@ namespace DllMstrSysMan
                         delReqObj.m_nSubCommand = SUB_REQ_TYPE.DEVICE;
                         delReqObj.m_lstData.Add(device);
 
-                        OutputDebugString(1, "", string.Format("[ERROR] OnUpdateCamera Failed. Delete Device. RES[{0}],UID[{1}]", reqObj.m_nResCode, ((Unit)device).m_nUID), null);
+                        OutputDebugString(1, "", string.Format("[ERROR] OnUpdateCamera Failed. Delete Device. RES[{0}],UID[{1}]", reqObj.m_nResCode, device.m_nUID), null);
                         DeleteDevice(delReqObj);
 
                         reqObj.m_nCommand = REQ_TYPE.CREATE;
@@ -631,7 +625,7 @@ namespace DllMstrSysMan
                     break;
 
                 case REQ_TYPE.DELETE:
-                    if (reqObj.m_nParam == 53)
+                    if (reqObj.m_nParam == (int)SUB_REQ_TYPE.DELETE_DEVICE_TRUE)
                     {
                         OnDeleteDeviceMACAddress(reqObj);
                         return ret;
