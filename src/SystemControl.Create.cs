@@ -387,17 +387,15 @@ namespace DllMstrSysMan
         /// </summary>
         RET_TYPE SetDefaultVideoSourceToCamera(RequestObj reqObj,Device device)
         {
-            object lockTemp;
-
             IEnumerable<Camera> camList = from obj in reqObj.m_lstData.Cast<Unit>() where obj.m_nType == UNIT_TYPE.CAMERA select (Camera)obj;
 
             foreach (Camera camObj in camList)
             {
                 IEnumerable<Video> videoList = from obj in reqObj.m_lstData.Cast<Unit>() where obj.m_nType == UNIT_TYPE.VIDEO_IN select (Video)obj;
 
-                // lockTemp only holds the lock target. Object-list updates happen under
-                // lockObjList, while the DB write happens outside the lock.
-                lock (lockTemp = lockObjList)
+                // Object-list updates happen under lockObjList, while the DB write happens
+                // outside the lock.
+                lock (lockObjList)
                 {
                     bool bPrimary = false;
                     bool bSecondary = false;

@@ -260,15 +260,15 @@ namespace DllMstrSysMan
 
         private RET_TYPE DeleteDevice(RequestObj reqObj)
         {
-            return RequsetToStorageWithDevice(reqObj);
+            return RequestToStorageWithDevice(reqObj);
         }
 
         private RET_TYPE RestartDevicePower(RequestObj reqObj)
         {
-            return RequsetToStorageWithDevice(reqObj);
+            return RequestToStorageWithDevice(reqObj);
         }
 
-        private RET_TYPE RequsetToStorageWithDevice(RequestObj reqObj)
+        private RET_TYPE RequestToStorageWithDevice(RequestObj reqObj)
         {
             // reqObj에는 현재 Device만 있다.
             Unit reqUnit = reqObj.m_lstData[0] as Unit;
@@ -354,32 +354,32 @@ namespace DllMstrSysMan
                 return RET_TYPE.RESULT_FAILURE;
             }
 
-            // Despite the variable name, this is whatever unit matches the requested UID, for
-            // example a schedule or a device.
-            Unit storage = GetUnitFromObjlist(reqUnit.m_nUID);
-            if (storage == null)
+            // This is whatever unit matches the requested UID, for example a schedule or a
+            // device.
+            Unit targetUnit = GetUnitFromObjlist(reqUnit.m_nUID);
+            if (targetUnit == null)
             {
                 return RET_TYPE.RESULT_FAILURE;
             }
 
             reqObj.m_lstData.Clear();
-            reqObj.m_lstData.Add(storage);
+            reqObj.m_lstData.Add(targetUnit);
 
             // The unit is removed from the DB and the object list, and clients are notified,
             // before any storage is told. A storage failure later does not undo these steps.
-            if (DeleteUnitFromDB(storage) != RET_TYPE.RESULT_SUCCESS)
+            if (DeleteUnitFromDB(targetUnit) != RET_TYPE.RESULT_SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.NVR_ERR_DATABASE_QUERY;
                 return RET_TYPE.RESULT_FAILURE;
             }
 
-            if (DeleteUnitFromObjlist(storage) != RET_TYPE.RESULT_SUCCESS)
+            if (DeleteUnitFromObjlist(targetUnit) != RET_TYPE.RESULT_SUCCESS)
             {
                 reqObj.m_nResCode = RES_CODE.NVR_ERR_ALREADY_EXIST_INFO;
                 return RET_TYPE.RESULT_FAILURE;
             }
 
-            if (SendEventWithResponse(reqObj, storage, EVENT_TYPE.REMOVE_UNIT) != RET_TYPE.RESULT_SUCCESS)
+            if (SendEventWithResponse(reqObj, targetUnit, EVENT_TYPE.REMOVE_UNIT) != RET_TYPE.RESULT_SUCCESS)
             {
                 return RET_TYPE.RESULT_FAILURE;
             }
@@ -432,7 +432,7 @@ namespace DllMstrSysMan
                 reqToStorage.m_nCommand = reqObj.m_nCommand;
                 reqToStorage.m_nSubCommand = reqObj.m_nSubCommand;
                 reqToStorage.m_nStorageUID = unitStorage.m_nUID;
-                reqToStorage.m_lstData.Add(storage);
+                reqToStorage.m_lstData.Add(targetUnit);
                 if (RequestToRemoting(reqToStorage) != RET_TYPE.RESULT_SUCCESS)
                 {
                     return RET_TYPE.RESULT_FAILURE;

@@ -29,24 +29,23 @@ namespace DllMstrSysMan
             }
             IniFile pFile = new IniFile(strConfigPath + @"Recording.ini");
             fileList.Add(new string[] { strConfigPath + @"Recording.ini", "Recording.ini" });
-            Unit storageUnit = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID);
-            StorageServer objStorage = storageUnit as StorageServer;
+            StorageServer objStorage = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
             if (objStorage == null)
             {
                 return RET_TYPE.RET_ERR;
             }
             int nLocalDiskCnt = 0;
             int nNasCnt = 0;
-            foreach (DiskInfo pRemoteDisk in objStorage.m_lstDiskInfo)
+            foreach (DiskInfo pDisk in objStorage.m_lstDiskInfo)
             {
-                if (pRemoteDisk.m_nDiskStatus == DISK_STATUS.E_ALLOCATED)
+                if (pDisk.m_nDiskStatus == DISK_STATUS.E_ALLOCATED)
                 {
-                    pFile.IniWriteValue("NVR", string.Format("Allocated Disk {0}", nLocalDiskCnt + 1), pRemoteDisk.m_strName);
+                    pFile.IniWriteValue("NVR", string.Format("Allocated Disk {0}", nLocalDiskCnt + 1), pDisk.m_strName);
                     nLocalDiskCnt++;
                 }
-                if (pRemoteDisk.m_nDriveType == DRIVE_TYPE.E_NAS)
+                if (pDisk.m_nDriveType == DRIVE_TYPE.E_NAS)
                 {
-                    NetworkDiskInfo pNasDiskInfo = pRemoteDisk as NetworkDiskInfo;
+                    NetworkDiskInfo pNasDiskInfo = pDisk as NetworkDiskInfo;
                     if (pNasDiskInfo != null)
                     {
                         string strNasName = string.Format("NAS {0}", nNasCnt);
@@ -113,11 +112,11 @@ namespace DllMstrSysMan
                     }
                 }
             }
-            List<Unit> allHolyday = new List<Unit>();
-            GetUnitListFromObjlist(ref allHolyday, UNIT_TYPE.E_HOLIDAY);
-            for (int nHolidayCnt = 0; nHolidayCnt < allHolyday.Count; nHolidayCnt++)
+            List<Unit> allHoliday = new List<Unit>();
+            GetUnitListFromObjlist(ref allHoliday, UNIT_TYPE.E_HOLIDAY);
+            for (int nHolidayCnt = 0; nHolidayCnt < allHoliday.Count; nHolidayCnt++)
             {
-                Holiday pHoliday = allHolyday[nHolidayCnt] as Holiday;
+                Holiday pHoliday = allHoliday[nHolidayCnt] as Holiday;
                 if (pHoliday != null)
                 {
                     iniLabel = string.Format("HOLIDAY {0}", nHolidayCnt + 1);
@@ -180,8 +179,7 @@ namespace DllMstrSysMan
             IniFile pFile = new IniFile(strConfigPath + @"Network.ini");
             fileList.Add(new string[] { strConfigPath + @"Network.ini", "Network.ini" });
             iniLabel = @"NETWORK";
-            Unit storageUnit = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID);
-            StorageServer objStorage = storageUnit as StorageServer;
+            StorageServer objStorage = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
             if (objStorage == null)
             {
                 return RET_TYPE.RET_ERR;
@@ -239,8 +237,7 @@ namespace DllMstrSysMan
             this.WriteUserToINI(pFile, "DEFAULT ADMIN", adminUser);
             this.WriteUserToINI(pFile, "DEFAULT USER", defaultUser);
             iniLabel = @"SETTING";
-            Unit storageUnit = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID);
-            StorageServer objStorage = storageUnit as StorageServer;
+            StorageServer objStorage = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
             if (objStorage == null)
             {
                 return RET_TYPE.RET_ERR;
@@ -272,8 +269,7 @@ namespace DllMstrSysMan
             IniFile pFile = new IniFile(strConfigPath + @"CabInfo.ini");
             fileList.Add(new string[] { strConfigPath + @"CabInfo.ini", "CabInfo.ini" });
             iniLabel = @"PRODUCT";
-            Unit storageUnit = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID);
-            StorageServer objStorage = storageUnit as StorageServer;
+            StorageServer objStorage = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
             if (objStorage == null)
             {
                 return RET_TYPE.RET_ERR;
@@ -309,7 +305,7 @@ namespace DllMstrSysMan
 
         private RET_TYPE SystemInitEx(RequestObj reqObj)
         {
-            SendObjectEvent(null, EVENT_TYPE.E_SET_SYSTEM, 0, 0);
+            SendObjectEvent(null, EVENT_TYPE.E_SET_SYSTEM, 0, SUB_EVENT_TYPE.NONE);
             ResponseInit(reqObj);
             if (!this.m_bCfgInit)
             {
@@ -508,7 +504,7 @@ namespace DllMstrSysMan
                     {
                         camera.m_Record.m_nScheduleUID = 0;
                         camera.m_Record.m_nRemovedScheduleUID = 0;
-                        if (UpdateUnitToDB(camera as Unit) != RET_TYPE.RET_OK)
+                        if (UpdateUnitToDB(camera) != RET_TYPE.RET_OK)
                         {
                             return RET_TYPE.RET_ERR;
                         }

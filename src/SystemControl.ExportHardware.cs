@@ -40,7 +40,7 @@ namespace DllMstrSysMan
             // Send client event
             SendObjectEvent(unit, EVENT_TYPE.CLIENT_EVENT, 0, SUB_EVENT_TYPE.CLIENT_EVENT_CONNECTED);
 
-            return 0;
+            return RET_TYPE.RET_SUCCESS;
         }
 
         private RET_TYPE OnDeleteUnitWithEvent(EventObj evtObj)
@@ -202,7 +202,6 @@ namespace DllMstrSysMan
                     GetDeviceFamilyFromObjlist(ref lstDeviceChild, unitDevice.m_nUID);
 
                     int nCam = 0;
-                    Int32 nCamUid = 0;
                     int nVid = 0;
                     int nAlarmIn = 0;
                     int nAlarmOut = 0;
@@ -257,7 +256,6 @@ namespace DllMstrSysMan
                         if (unit.m_nType == UNIT_TYPE.UNIT_CAMERA)
                         {
                             nCam++;
-                            nCamUid = nCam;
                             Camera cam = unit as Camera;
                             if (cam == null)
                             {
@@ -280,10 +278,10 @@ namespace DllMstrSysMan
                             NVRUtil.ConvertbyteOIDTostrOID(ref strOID, cam.m_byteOID);
                             iniFile.IniWriteValue(strSection, "OID", strOID);
                             iniFile.IniWriteValue(strSection, "UnitCap", ((Int64)cam.m_nUnitCap).ToString());
-                            iniFile.IniWriteValue(strSection, "PtzCap", ((Int32)cam.m_nPtzCap).ToString());
-                            iniFile.IniWriteValue(strSection, "PlayCap", ((Int32)cam.m_nPlayCap).ToString());
-                            iniFile.IniWriteValue(strSection, "SpeedCap", ((Int32)cam.m_nSpeedCap).ToString());
-                            iniFile.IniWriteValue(strSection, "SpeedSlowCap", ((Int32)cam.m_nSpeedSlowCap).ToString());
+                            iniFile.IniWriteValue(strSection, "PtzCap", cam.m_nPtzCap.ToString());
+                            iniFile.IniWriteValue(strSection, "PlayCap", cam.m_nPlayCap.ToString());
+                            iniFile.IniWriteValue(strSection, "SpeedCap", cam.m_nSpeedCap.ToString());
+                            iniFile.IniWriteValue(strSection, "SpeedSlowCap", cam.m_nSpeedSlowCap.ToString());
                             iniFile.IniWriteValue(strSection, "VideoOn", cam.m_bVideoOn.ToString());
                             iniFile.IniWriteValue(strSection, "AudioOn", cam.m_bAudioOn.ToString());
                             iniFile.IniWriteValue(strSection, "Covert", cam.m_bCovert.ToString());
@@ -349,7 +347,7 @@ namespace DllMstrSysMan
                             if (video != null)
                             {
                                 nVid++;
-                                strSection = String.Format("VIDEO {0}_{1}_{2}", i + 1, nCamUid, nVid);
+                                strSection = String.Format("VIDEO {0}_{1}_{2}", i + 1, nCam, nVid);
 
                                 iniFile.IniWriteValue(strSection, "Name", video.m_strName);
                                 iniFile.IniWriteValue(strSection, "Description", video.m_strDescription);

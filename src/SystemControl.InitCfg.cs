@@ -122,10 +122,9 @@ namespace DllMstrSysMan
             User adminGrp = GetUnitFromObjlist(DEF_NETWORK.DEFAULT_ADMIN_GROUP_UID) as User;
             if (adminGrp != null)
             {
-                User newAdminGrp = new User();
                 // The existing unit is copied so its UID and any fields not reset here are kept;
                 // only the name, description, contact fields and permission go back to defaults.
-                newAdminGrp = adminGrp.Copy();
+                User newAdminGrp = adminGrp.Copy();
 
                 newAdminGrp.m_strName = "Administrator group";
                 newAdminGrp.m_strDescription = "Default User Group";
@@ -140,8 +139,7 @@ namespace DllMstrSysMan
             User admin = GetUnitFromObjlist(DEF_NETWORK.DEFAULT_ADMIN_UID) as User;
             if (admin != null)
             {
-                User newAdmin = new User();
-                newAdmin = admin.Copy();
+                User newAdmin = admin.Copy();
 
                 newAdmin.m_strName = "admin";
                 newAdmin.m_strDescription = "Default Admin";
@@ -174,8 +172,7 @@ namespace DllMstrSysMan
 
             if (user != null)
             {
-                User newUser = new User();
-                newUser = user.Copy();
+                User newUser = user.Copy();
 
                 newUser.m_strName = "user";
                 newUser.m_strDescription = "Default User";
@@ -307,10 +304,9 @@ namespace DllMstrSysMan
         /// </summary>
         private RET_TYPE ResponseInit(RequestObj reqObj)
         {
-            RequestObj resObj = new RequestObj();
             // The response is a copy of the request with SUCCESS set, so the requester can match
             // it by the same sequence ID and command.
-            resObj = (RequestObj)reqObj.Copy();
+            RequestObj resObj = reqObj.Copy();
             resObj.m_nResCode = RES_CODE.SUCCESS;
 
             if (ResponseToRequestor(resObj) != RET_TYPE.RET_SUCCESS)
@@ -575,8 +571,7 @@ namespace DllMstrSysMan
 
                 string cabFileName = configImport.m_strFileName;
                 string tmpPath = MSInfoManager.Path;
-                string cabFullPath = "";
-                cabFullPath = tmpPath + "config\\import\\" + cabFileName;
+                string cabFullPath = tmpPath + "config\\import\\" + cabFileName;
                 string extractPath = tmpPath + "config\\import";
 
                 // The requested file name comes from the request, so it is resolved and checked
@@ -603,7 +598,7 @@ namespace DllMstrSysMan
                     maxCamera = objMaster.m_regInfo.m_nMaxDeviceCount;
 
                 //cab 파일 압축해제
-                if (ExtractCgfFiles(cabFullPath, extractPath) == false)
+                if (ExtractCfgFiles(cabFullPath, extractPath) == false)
                 {
                     bStartService = true;
                     m_bCfgImport = false;
@@ -714,8 +709,7 @@ namespace DllMstrSysMan
 
         private RET_TYPE ResponseImport(RequestObj reqObj, int progress)
         {
-            RequestObj resObj = new RequestObj();
-            resObj = (RequestObj)reqObj.Copy();
+            RequestObj resObj = reqObj.Copy();
 
             // A progress below 100 is reported as IN_PROCESS and exactly 100 as SUCCESS. Above 100
             // the result code copied from the request is left as it is.
@@ -757,7 +751,7 @@ namespace DllMstrSysMan
             }
         }
 
-        private bool ExtractCgfFiles(string strCabFullPath, string strExtractPath)
+        private bool ExtractCfgFiles(string strCabFullPath, string strExtractPath)
         {
             CabFile cabFile = new CabFile();
             return cabFile.ExtractFromCab(strCabFullPath, strExtractPath);
@@ -796,7 +790,7 @@ namespace DllMstrSysMan
         }
         private RET_TYPE ImportStorageBasicEx(string strExtractPath)
         {
-            IniFile obj = new IniFile(strExtractPath + "\\Hardware.ini");
+            IniFile iniFile = new IniFile(strExtractPath + "\\Hardware.ini");
             StorageServer storage = GetUnitFromObjlist(DEF_NETWORK.LOCAL_STORAGE_UID) as StorageServer;
             if (storage == null)
             {
@@ -805,28 +799,28 @@ namespace DllMstrSysMan
             StorageServer newStorage = storage.Copy();
             // The name and description are overwritten from the ini even when they are missing. A
             // missing value is returned as "fail" and is stored as is.
-            newStorage.m_strName        = obj.IniReadValue("NVR", "Name");
-            newStorage.m_strDescription = obj.IniReadValue("NVR", "Description");
+            newStorage.m_strName        = iniFile.IniReadValue("NVR", "Name");
+            newStorage.m_strDescription = iniFile.IniReadValue("NVR", "Description");
             int count = 0;
 
             string strSection = "";
-            string tempStr = "";
+            string strNasName = "";
             //General NAS Import
-            obj = new IniFile(strExtractPath + "\\Recording.ini");   // where export writes them (ExportRecordingCfg)
+            iniFile = new IniFile(strExtractPath + "\\Recording.ini");   // where export writes them (ExportRecordingCfg)
             while (true)
             {
-                bool bValid = false;
+                bool bExists = false;
                 strSection = string.Format("NAS {0}",count);
                 count = count + 1;
                  
-                tempStr = obj.IniReadValue(strSection, "m_strName");
+                strNasName = iniFile.IniReadValue(strSection, "m_strName");
 
-                if (tempStr == "fail")
+                if (strNasName == "fail")
                     break;
 
-                string strNasPath = obj.IniReadValue(strSection, "nas_path");
-                string strNasId = obj.IniReadValue(strSection, "nas_id");
-                string strNasPw = obj.IniReadValue(strSection, "nas_pw");
+                string strNasPath = iniFile.IniReadValue(strSection, "nas_path");
+                string strNasId = iniFile.IniReadValue(strSection, "nas_id");
+                string strNasPw = iniFile.IniReadValue(strSection, "nas_pw");
 
                 if (strNasPath == "fail" || strNasId == "fail" || strNasPw == "fail")
                     continue;
@@ -835,16 +829,16 @@ namespace DllMstrSysMan
                 // the same archive twice does not create duplicate network disks.
                 foreach (DiskInfo diskInfo in newStorage.m_lstDiskInfo)
                 {
-                    if (diskInfo.m_strName.Equals(tempStr))
+                    if (diskInfo.m_strName.Equals(strNasName))
                     {
-                        bValid = true;
+                        bExists = true;
                         break;
                     }
                 }
-                if (bValid == false)
+                if (bExists == false)
                 {
                     NetworkDiskInfo networkDisk = new NetworkDiskInfo();
-                    networkDisk.m_strName = tempStr;
+                    networkDisk.m_strName = strNasName;
                     networkDisk.nas_path = strNasPath;
                     networkDisk.nas_id = strNasId;
                     networkDisk.nas_pw = strNasPw;
